@@ -1,0 +1,5 @@
+/// <summary>
+/// Holds no members; store purchases go through UnityIAPInterface instead.
+/// </summary>
+public class OpenIABInterface {
+}
