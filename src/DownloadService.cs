@@ -76,8 +76,8 @@ public class DownloadService : MonoBehaviour
 				}
 				else
 				{
-					// With an empty queue the callback fires on the next frame; success is never
-					// set false in the shown code, so it reports true.
+					// With an empty queue the callback fires on the next frame; success is false
+					// when any file of the request failed.
 					currentRequest.callback(currentRequest.success);
 					currentRequest = null;
 				}
@@ -106,10 +106,16 @@ public class DownloadService : MonoBehaviour
 
 	IEnumerator DownloadFile(string url, string filename)
 	{
+		GoogleCloudInterface.working++;
 		try
 		{
 			var www = new WWW(url);
 			yield return www;
+			// A failed file marks the whole request failed; the next files are still fetched.
+			if(www.error != null)
+				currentRequest.success = false;
+			else
+				System.IO.File.WriteAllBytes(filename, www.bytes);
 		}
 		finally
 		{

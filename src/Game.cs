@@ -7,6 +7,9 @@ public enum USER_ROLE
 	USER_PRO,	// user PRO
 	ADMIN, 		// DEBUG MODE
 	TESTER,		// receives notification of new campaign ready to publish
+	MODERATOR,	// rates untested levels with a reason
+	BANNED,		// the game quits at login
+	GUEST,		// full version given at login
 	REVIEWER	// can see all campaign levels
 }
 

@@ -1105,7 +1105,7 @@ public class GameFlowService : MonoBehaviour
 	{
 		// With the full version, every unlock reports success without spending or recording
 		// anything.
-		if (gameFlow.unlocks.ContainsKey("full_version"))
+		if (gameFlow.unlocks.ContainsKey(FLOW.FULL_VERSION.ToString()))
 		{
 			return true;
 		}

@@ -517,6 +517,88 @@ public class GoogleCloudInterface {
         }
     }
 
+    public IEnumerator PublishLevel(PW_Level level, bool withFiles)
+    {
+        if (debug)
+            Debug.Log(">>> PublishLevel(" + level.name + ")");
+
+        WWWForm form = new WWWForm();
+        form.AddField("level", JSON_Level.CreateFromLevel(level).ToJson());
+        if (withFiles)
+        {
+            byte[] thumbData = level.getLevelThumbnailData();
+            if (thumbData != null)
+                form.AddBinaryData("thumbnail", thumbData, level._id + "s.png", "image/png");
+
+            for (int i = 0; i < level.GetNumberOfPages(); i++)
+            {
+                PW_Page page = level.GetPage(i);
+                form.AddBinaryData("data_" + i, page.getLevelData(), level._id + "_" + i + ".dat", "application/octet-stream");
+
+                byte[] backgroundData = page.getBackgroundData();
+                if (backgroundData != null)
+                    form.AddBinaryData("background_" + i, backgroundData, level._id + "_" + i + ".png", "image/png");
+
+                byte[] backscreenData = page.getLevelBackscreenData();
+                if (backscreenData != null)
+                    form.AddBinaryData("backscreen_" + i, backscreenData, level._id + "_" + i + "bs.png", "image/png");
+            }
+        }
+
+        // The form's own headers carry its multipart Content-Type; only the token is added.
+        Dictionary<string, string> formHeaders = form.headers;
+        formHeaders["Authorization"] = "Bearer " + accessToken;
+        formHeaders["redirect"] = "0";
+
+        WWW www = new WWW(url + WS_POST_LEVELS, form.data, formHeaders);
+        working++;
+        yield return www;
+        working--;
+
+        if (www.error != null)
+        {
+            Debug.LogError("PublishLevel " + www.error);
+            GoogleAnalytics.LogEvent("Error", "PublishLevel", GetResponseCode(www) + ":" + www.error.Substring(0, Mathf.Min(www.error.Length, 128)));
+            if (GetResponseCode(www) == 400)
+                TokenExpired();
+            else
+                AndroidNativeFunctions.ShowToast("No Internet (" + GetResponseCode(www) + "-31)");
+
+            Process.SendEvent("OnSaveLevelOnParseResult", false, www.error);
+            yield break;
+        }
+
+        if (debug)
+            Debug.Log("Response: " + www.text);
+
+        JSON_Level jsonLevel = JSON_Level.CreateFromJSON(www.text);
+        PW_Level storedLevel = jsonLevel.GetLevel(level.type, false);
+        if (storedLevel == null)
+        {
+            if (GetErrorCode(jsonLevel.error_code) == ERROR_CODE.TOKEN_EXPIRED)
+                TokenExpired();
+
+            Debug.LogError("PublishLevel " + jsonLevel.error_code);
+            Process.SendEvent("OnSaveLevelOnParseResult", false, jsonLevel.error_code);
+            yield break;
+        }
+
+        // The server may give the level another id; its files are then downloaded again under it.
+        level._id = storedLevel._id;
+        level.thumb_url = storedLevel.thumb_url;
+        level.createdAt = storedLevel.createdAt;
+        level.updatedAt = storedLevel.updatedAt;
+        level.version = storedLevel.version;
+        for (int i = 0; (i < level.GetNumberOfPages()) && (i < storedLevel.GetNumberOfPages()); i++)
+        {
+            level.GetPage(i).dataUrl = storedLevel.GetPage(i).dataUrl;
+            level.GetPage(i).backgroundUrl = storedLevel.GetPage(i).backgroundUrl;
+            level.GetPage(i).backscreenUrl = storedLevel.GetPage(i).backscreenUrl;
+        }
+
+        Process.SendEvent("OnSaveLevelOnParseResult", true, level);
+    }
+
     public IEnumerator GetListLevelsCampaign()
     {
         if (debug)
@@ -771,7 +853,7 @@ public class GoogleCloudInterface {
             else
                 AndroidNativeFunctions.ShowToast("No Internet (" + GetResponseCode(www) + "-94)");
 
-            Process.SendEvent("GetListLevelsCloudResult", false, www.error);
+            Process.SendEvent("OnGetListLevelsCloudResult", false, www.error);
             yield break;
         }
 
@@ -782,7 +864,7 @@ public class GoogleCloudInterface {
                 TokenExpired();
             
             Debug.LogError("GetListLevelsCloud " + jsonListLevels.error_code);
-            Process.SendEvent("GetListLevelsCloudResult", false, jsonListLevels.error_code);
+            Process.SendEvent("OnGetListLevelsCloudResult", false, jsonListLevels.error_code);
             yield break;
         }
 
@@ -1062,7 +1144,7 @@ public class GoogleCloudInterface {
             if (debug)
                 Debug.Log(">>> SetVote(" + level.name + ") = {\"vote\":\"" + difficulty + "\"}");
 
-            UnityWebRequest www = UnityWebRequest.Put(url + WS_SET_VOTE + "/" + level._id, "{\"vote\":\"" + difficulty + "\"}");
+            UnityWebRequest www = UnityWebRequest.Put(url + WS_SET_VOTE + "/" + level._id, "{\"vote\":\"" + difficulty + ((difficulty == Level.DIFFICULTY.REJECTED) && Game.instance.gameData.user.IsModerator() ? "\",\"reason\":\"" + level.description : string.Empty) + "\"}");
             SetHeaders(www);
             working++;
             yield return www.Send();
@@ -1371,7 +1453,7 @@ public class GoogleCloudInterface {
                 TokenExpired();
             else
                 AndroidNativeFunctions.ShowToast("No Internet (" + GetResponseCode(www) + "-24)");
-            Process.SendEvent("GetRandomLevel", false, www.error);
+            Process.SendEvent("GetRandomLevelResult", false, www.error);
             yield break;
         }
           

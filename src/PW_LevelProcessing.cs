@@ -1108,7 +1108,7 @@ public class PW_LevelProcessing
 		    str += " " + PW_Shape.SHAPE_TYPE.BLACK + "=" + values [(int)PW_Shape.SHAPE_TYPE.BLACK] + "\n";
 		    str += " " + PW_Shape.SHAPE_TYPE.BLUE + "=" + values [(int)PW_Shape.SHAPE_TYPE.BLUE] + "\n";
 		    str += " " + PW_Shape.SHAPE_TYPE.GREEN + "=" + values [(int)PW_Shape.SHAPE_TYPE.GREEN] + "\n";
-		    str += " " + PW_Shape.SHAPE_TYPE.BLUE + "=" + values [(int)PW_Shape.SHAPE_TYPE.BLUE] + "\n";
+		    str += " " + PW_Shape.SHAPE_TYPE.RED + "=" + values [(int)PW_Shape.SHAPE_TYPE.RED] + "\n";
 		    str += " " + PW_Shape.SHAPE_TYPE.INVALID + "=" + values [(int)PW_Shape.SHAPE_TYPE.INVALID] + "\n";
 		    
 		    return str;

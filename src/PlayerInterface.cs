@@ -34,7 +34,7 @@ public class PlayerInterface : MonoBehaviour {
 
             // Every scope except PERIOD_CHRISTMAS passes as soon as a PlayerPrefs key named after
             // its type exists; Christmas characters depend only on the date.
-            if((pcm.scope == PLAYER_SCOPE.PC_ONLY && Application.platform == RuntimePlatform.IPhonePlayer)
+            if((pcm.scope == PLAYER_SCOPE.IOS_ONLY && Application.platform == RuntimePlatform.IPhonePlayer)
              || (pcm.scope == PLAYER_SCOPE.ANDROID_ONLY)
              || (pcm.scope == PLAYER_SCOPE.ALL)
              || (pcm.scope == PLAYER_SCOPE.PAID_ONLY)

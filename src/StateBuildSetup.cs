@@ -1197,7 +1197,7 @@ public class StateBuildSetup : StateProcess
 			{
 				pageBackscreen = level.GetPage(selectedPage);
 			}
-			selectedShape.SetAction(shapeAction, pageBackscreen != null || pageBackscreen.backscreenType == PW_Page.BACKSCREEN_TYPE.NONE);
+			selectedShape.SetAction(shapeAction, pageBackscreen != null && pageBackscreen.backscreenType == PW_Page.BACKSCREEN_TYPE.NONE);
 			RefreshActionColor();
 			switch(shapeAction)
 			{

@@ -111,12 +111,12 @@ public class StateDetailLevel : StateProcess
 		gameObject_ButtonShare.SetActive( level.status == PW_Level.STATUS.PUBLISHED || level.status == PW_Level.STATUS.UNTESTED );
         text_Share.text = Local.Get( "Share with my buddy" );
 
+		// Like state comes from the local favorites list, so it is set here before Refresh draws
+		// the heart and before any like request is sent.
+		level.myLike = Game.instance.gameData.user.favorites.Contains(level._id); ;
 		Refresh();
 		RefreshPlayerChoice();
 
-		// Like state comes from the local favorites list, so it is set here before any like
-		// request is sent.
-		level.myLike = Game.instance.gameData.user.favorites.Contains(level._id); ;
 		// Scale is reset first because ScaleFrom animates from a vertical line back to the current
 		// scale, here one.
 		go_Bandeau.transform.localScale = Vector3.one ;

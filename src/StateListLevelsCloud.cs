@@ -141,16 +141,16 @@ public class StateListLevelsCloud : StateProcess
 		int firstLevel = page * NB_LEVEL_BY_PAGE - NB_LEVEL_BY_PAGE;
 		for (int n=NB_LEVEL_BY_PAGE; n<2*NB_LEVEL_BY_PAGE; n++) {
 			int numLevel = firstLevel + n;
-			if (numLevel >= 0 && numLevel < cloudListLevels.GetNumberOfLevels() + 1) {
+			if (numLevel >= 0 && numLevel < cloudListLevels.GetNumberOfLevels() + nbRandom) {
 				PW_Level level = null;
 				GameObject cellule = levelBox [n];
 				if (cellule != null) {
 					Transform progressBoxTransform = cellule.transform.FindChild ("progress");
 					if (progressBoxTransform != null) {
-						// Index 0 in this numbering is the Random cell and has no progress bar;
-						// level n sits at list index n - 1.
-						if (numLevel != 0) {
-	                        level = cloudListLevels.GetLevel(numLevel - 1);
+						// As in Refresh, indices under nbRandom are the Random cell, which has no
+						// progress bar; level n sits at list index n - nbRandom.
+						if (numLevel >= nbRandom) {
+	                        level = cloudListLevels.GetLevel(numLevel - nbRandom);
 	                        if (level.progress < 1) {
 				                progressBoxTransform.localScale = new Vector3 (level.progress ,1, 1);
 							} else {

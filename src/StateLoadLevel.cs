@@ -123,7 +123,7 @@ public class StateLoadLevel : StateProcess
 		AudioInterface.instance.PlayAudio(AUDIO_TYPE.AUDIO_05_MENU_BACKWARD);
 		// Back leads to the list that matches the level's type, and by default returns to the
 		// detail screen.
-		if ( level.type == LIST_LEVEL_TYPE.STORY )
+		if ( level.type == LIST_LEVEL_TYPE.LOCAL )
 		{
 			Process.SetState( typeof(StateListLevelsLocal) );
 		}

@@ -58,8 +58,8 @@ public class StateMainMenu : StateProcess
 
 		GameFlowService.instance.ShowStats(-1);
 
-		// Only an undefined status is moved to READY; a login already under way is kept.
-		if(AuthenticateInterface.status == AuthenticateInterface.STATUS.UNDEFINED)
+		// Only a waiting status is moved to READY; a login already under way is kept.
+		if(AuthenticateInterface.status == AuthenticateInterface.STATUS.WAITING)
 			AuthenticateInterface.status = AuthenticateInterface.STATUS.READY;
 
 		RefreshLock();

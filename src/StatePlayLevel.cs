@@ -441,7 +441,7 @@ public class StatePlayLevel : StateProcess
 				{
 					currentProfile = null;
 
-					if (level.type == LIST_LEVEL_TYPE.INVALID)
+					if (level.type == LIST_LEVEL_TYPE.LOCAL)
 					{
 						level.runs++;
 						OnClickClose();
@@ -487,7 +487,7 @@ public class StatePlayLevel : StateProcess
 			return;
 		}
 
-		if ((level.config.mode == LEVEL_MODE.BALL_TOUCH_ONE_BLUE) && (player != null) && (playerControlScript != null) && (playerControlScript.previousTouch == PlayerControl.TOUCH_TYPE.TYPE_RED))
+		if ((level.config.mode == LEVEL_MODE.BALL_TOUCH_ONE_BLUE) && (player != null) && (playerControlScript != null) && (playerControlScript.previousTouch == PW_Shape.SHAPE_TYPE.RED))
 		{
 			SetVictory();
 		}
@@ -558,8 +558,8 @@ public class StatePlayLevel : StateProcess
 			GameObject.Destroy(player);
 		}
 
-        // Levels of type INVALID keep their level reference and camera level when leaving.
-        if ((level != null) && (level.type != LIST_LEVEL_TYPE.INVALID))
+        // LOCAL levels keep their level reference and camera level when leaving.
+        if ((level != null) && (level.type != LIST_LEVEL_TYPE.LOCAL))
         {
             level = null;
             CameraZoom.instance.SetLevel(null);
@@ -655,7 +655,7 @@ public class StatePlayLevel : StateProcess
 
         currentProfile = null;
 
-		if (level.type == LIST_LEVEL_TYPE.INVALID)
+		if (level.type == LIST_LEVEL_TYPE.LOCAL)
 		{
             if (fromProcess != null)
             {

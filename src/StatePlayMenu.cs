@@ -53,7 +53,7 @@ public class StatePlayMenu : StateProcess
 		flowBuildLock.SetActive(!unlock);
 		buttonFavorites.SetActive(unlock);
 
-		float percent = GameFlowService.instance.PercentTo(FLOW.SIMPLE, FLOW.SERIE_01, FLOW.EASY);
+		float percent = GameFlowService.instance.PercentTo(3, 1, 1, 1);
 		// Progress above 100% is taken as a sign to call RestoreUnlockSeason; the label can still
 		// show more than 100% this time.
 		if (percent > 1.0f)

@@ -295,10 +295,11 @@ public class StateUnratedLevel : StateProcess
 
 	public void OnClickRejectReason(string reason)
 	{
-		// Only the reason is stored and the dialogs closed; loading stays true until a reply event
-		// calls OnClickNext.
+		// The reason rides with the rejection vote; loading stays true until SetVoteResult calls
+		// OnClickNext.
 		loading = true;
 		level.description = reason;
+		SetVote(Level.DIFFICULTY.REJECTED);
 		gameObject_dialogRejectValidation.SetActive(false);
 		gameObject_dialogSelectDifficulty.SetActive(false);
 		gameObject_dialogSelectRejectReason.SetActive(false);

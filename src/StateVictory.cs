@@ -462,9 +462,9 @@ public class StateVictory : StateProcess
 			GameFlowService.instance.ShowStats(-1);
 		}
 
-		// A failed ad brings back the navigation buttons that Refresh hid while the ad was on
-		// offer.
-		if(waitingAdvert && UnityAdsInterface.status == ShowResult.Failed)
+		// An ad that has ended (status back to READY) brings back the navigation buttons that
+		// Refresh hid while the ad was on offer.
+		if(waitingAdvert && UnityAdsInterface.status == UnityAdsInterface.STATUS.READY)
 		{
 			Debug.Log("waitingAdvert = false;");
 			waitingAdvert = false;

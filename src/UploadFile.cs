@@ -91,7 +91,6 @@ public enum LIST_LEVEL_TYPE{LOCAL,
 							UNTESTED,
 							CUSTOM};
 
-public enum USER_ROLE{USER=0, USER_FREE, ADMIN, MODERATOR, BANNED, GUEST, COUNT};
 public enum SEARCH_PARAM{NEW = 0, BEST_RATING, RANDOM, NONE, COUNT};
 
 public enum DialogInterface{Positive = -1, Negative = -2, Neutral = -3};

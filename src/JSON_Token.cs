@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// The token part of the login reply: the access token, when it expires, and the user.
+/// </summary>
+[System.Serializable]
+public class JSON_Token {
+    public string accessToken;
+    public string expires;
+    public JSON_User user;
+
+    public static JSON_Token CreateFromJSON(string jsonString) {
+        return JsonUtility.FromJson<JSON_Token>(jsonString);
+    }
+}

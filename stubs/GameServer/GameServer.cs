@@ -1,0 +1,732 @@
+// Stands in for the game's server (the host GoogleCloudInterface names) and for the two other hosts
+// the game calls: the analytics hits (/collect) and UploadFile's photo upload (/upload/upload.php).
+// A plain HTTP/1.1 server on 127.0.0.1 (TcpListener, one request per connection).
+// It keeps users, wallets, levels, likes and votes in DIR/db.json (read at start, written on each
+// change) and uploaded files under DIR/files/, served at PublicUrl + "/files/...": the game's
+// UNITY_HOSTS setting maps that host to this server.
+// Votes: each user's last vote counts; a level takes the value with the most votes (a tie goes to
+// the value voted last). REJECTED sets the status REJECTED and the reason given with it becomes the
+// description (what the author's list shows). Published levels are PUBLISHED and UNTESTED until then.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+public class GameServer
+{
+	public const string PublicUrl = "https://game-backend.example";
+	const string DateFormat = "yyyy-MM-ddTHH:mm:ss";
+	static readonly string[] Votes = { "EASY", "NORMAL", "HARD", "REJECTED" };
+	static readonly JsonSerializerSettings jsonSettings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
+
+	public class User
+	{
+		public string username, password, token, tokenExpires, device, platform, createdAt;
+		public string fullname = "", email = "", country = "", role = "USER_FREE", wallet = "";
+		public int year;
+		public List<string> favorites = new List<string>();
+	}
+
+	public class Page
+	{
+		public float x, y;
+		public int block;
+		public string backscreenType = "NONE", backscreenColor = "#FFFFFF";
+		public string dataUrl = "", backgroundUrl = "", backscreenUrl = "";
+	}
+
+	public class Vote
+	{
+		public string vote, reason;
+		public long order;
+	}
+
+	public class Level
+	{
+		public string _id, owner, name = "", description = "", status = "PUBLISHED", difficulty = "UNTESTED";
+		public string mode = "ESCAPE", color = "#000000", campaign = "", createdAt, updatedAt, thumb_url = "";
+		public int runs, version;
+		public float bestScore, zoom = 1, startX, startY;
+		public List<Page> pages = new List<Page>();
+		public Dictionary<string, Vote> votes = new Dictionary<string, Vote>();
+	}
+
+	public class Settings
+	{
+		public string minVersionAndroid = "0", globalMessage = "";
+		public int videoDelay = 300, skipVideoCost = 5, cacheLifetime = 5;
+	}
+
+	public class Db
+	{
+		public Dictionary<string, User> users = new Dictionary<string, User>();
+		public List<Level> levels = new List<Level>();
+		public Settings settings = new Settings();
+		public long voteCount;
+	}
+
+	class Request
+	{
+		public string method, path, query;
+		public Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+		public byte[] body = new byte[0];
+		public string Text { get { return Encoding.UTF8.GetString(body); } }
+	}
+
+	class Reply
+	{
+		public int code = 200;
+		public string type = "application/json";
+		public byte[] body = new byte[0];
+	}
+
+	class Part
+	{
+		public string filename;
+		public byte[] data;
+		public string Text { get { return Encoding.UTF8.GetString(data); } }
+	}
+
+	string dataDir;
+	string filesDir;
+	Db db;
+	TcpListener listener;
+	Thread thread;
+	readonly object dbLock = new object();
+	readonly Random random = new Random();
+
+	public void Start(int port, string dataDir)
+	{
+		this.dataDir = Path.GetFullPath(dataDir);
+		filesDir = Path.Combine(this.dataDir, "files");
+		Directory.CreateDirectory(filesDir);
+		string dbPath = Path.Combine(this.dataDir, "db.json");
+		db = File.Exists(dbPath) ? JsonConvert.DeserializeObject<Db>(File.ReadAllText(dbPath), jsonSettings) : new Db();
+		Save();
+
+		listener = new TcpListener(IPAddress.Loopback, port);
+		listener.Start();
+		thread = new Thread(AcceptLoop) { IsBackground = true, Name = "GameServer" };
+		thread.Start();
+	}
+
+	public void Stop()
+	{
+		listener.Stop();
+		thread.Join();
+	}
+
+	void AcceptLoop()
+	{
+		while (true)
+		{
+			TcpClient client;
+			try
+			{
+				client = listener.AcceptTcpClient();
+			}
+			catch (SocketException)
+			{
+				return;
+			}
+			catch (ObjectDisposedException)
+			{
+				return;
+			}
+			ThreadPool.QueueUserWorkItem(_ => Serve(client));
+		}
+	}
+
+	void Save()
+	{
+		string dbPath = Path.Combine(dataDir, "db.json");
+		File.WriteAllText(dbPath + ".tmp", JsonConvert.SerializeObject(db, Formatting.Indented));
+		File.Move(dbPath + ".tmp", dbPath, true);
+	}
+
+	// ---------------------------------------------------------------- HTTP
+
+	void Serve(TcpClient client)
+	{
+		using (client)
+		using (NetworkStream stream = client.GetStream())
+		{
+			Reply reply;
+			Request request = null;
+			try
+			{
+				request = ReadRequest(stream);
+				if (request == null)
+					return;
+				lock (dbLock)
+					reply = Handle(request);
+			}
+			catch (Exception e)
+			{
+				Console.Error.WriteLine(e);
+				reply = Error(500, "UNKNOWN");
+			}
+			Console.WriteLine(request?.method + " " + request?.path + " -> " + reply.code);
+			string head = "HTTP/1.1 " + reply.code + " " + Reason(reply.code) + "\r\n"
+				+ "Content-Type: " + reply.type + "\r\n"
+				+ "Content-Length: " + reply.body.Length + "\r\n"
+				+ "Connection: close\r\n\r\n";
+			try
+			{
+				byte[] headBytes = Encoding.ASCII.GetBytes(head);
+				stream.Write(headBytes, 0, headBytes.Length);
+				stream.Write(reply.body, 0, reply.body.Length);
+			}
+			catch (IOException)
+			{
+			}
+		}
+	}
+
+	static string Reason(int code)
+	{
+		switch (code)
+		{
+			case 200: return "OK";
+			case 400: return "Bad Request";
+			case 403: return "Forbidden";
+			case 404: return "Not Found";
+			case 409: return "Conflict";
+			default: return "Internal Server Error";
+		}
+	}
+
+	static Request ReadRequest(Stream stream)
+	{
+		string requestLine = ReadLine(stream);
+		if (string.IsNullOrEmpty(requestLine))
+			return null;
+		string[] words = requestLine.Split(' ');
+		Request request = new Request();
+		request.method = words[0].ToUpperInvariant();
+		string target = words.Length > 1 ? words[1] : "/";
+		int q = target.IndexOf('?');
+		request.query = q >= 0 ? target.Substring(q + 1) : "";
+		request.path = Regex.Replace(q >= 0 ? target.Substring(0, q) : target, "/+", "/");
+
+		string line;
+		while (!string.IsNullOrEmpty(line = ReadLine(stream)))
+		{
+			int colon = line.IndexOf(':');
+			if (colon > 0)
+				request.headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
+		}
+
+		string value;
+		MemoryStream body = new MemoryStream();
+		if (request.headers.TryGetValue("Transfer-Encoding", out value) && value.ToLowerInvariant().Contains("chunked"))
+		{
+			int size;
+			while ((size = int.Parse(ReadLine(stream).Split(';')[0].Trim(), NumberStyles.HexNumber)) > 0)
+			{
+				body.Write(ReadBytes(stream, size));
+				ReadLine(stream);
+			}
+			while (!string.IsNullOrEmpty(ReadLine(stream)))
+			{
+			}
+		}
+		else if (request.headers.TryGetValue("Content-Length", out value))
+		{
+			body.Write(ReadBytes(stream, int.Parse(value)));
+		}
+		request.body = body.ToArray();
+		return request;
+	}
+
+	static string ReadLine(Stream stream)
+	{
+		StringBuilder line = new StringBuilder();
+		int b;
+		while ((b = stream.ReadByte()) >= 0 && b != '\n')
+		{
+			if (b != '\r')
+				line.Append((char)b);
+		}
+		return (b < 0 && line.Length == 0) ? null : line.ToString();
+	}
+
+	static byte[] ReadBytes(Stream stream, int count)
+	{
+		byte[] bytes = new byte[count];
+		int read = 0;
+		while (read < count)
+		{
+			int n = stream.Read(bytes, read, count - read);
+			if (n <= 0)
+				throw new IOException("body cut short");
+			read += n;
+		}
+		return bytes;
+	}
+
+	static Reply Json(object value, int code = 200)
+	{
+		return new Reply { code = code, body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value)) };
+	}
+
+	static Reply Error(int code, string errorCode)
+	{
+		return Json(new JObject { ["error_code"] = errorCode }, code);
+	}
+
+	static JObject ParseJson(string text)
+	{
+		return string.IsNullOrWhiteSpace(text) ? new JObject() : JsonConvert.DeserializeObject<JObject>(text, jsonSettings);
+	}
+
+	// Multipart form (WWWForm with files) or urlencoded form (WWWForm with fields only).
+	static Dictionary<string, Part> ParseForm(Request request)
+	{
+		Dictionary<string, Part> parts = new Dictionary<string, Part>();
+		string type;
+		request.headers.TryGetValue("Content-Type", out type);
+		Match boundary = Regex.Match(type ?? "", "boundary=\"?([^\";]+)\"?");
+		if (!boundary.Success)
+		{
+			foreach (string pair in request.Text.Split('&'))
+			{
+				string[] kv = pair.Split(new[] { '=' }, 2);
+				if (kv.Length == 2)
+					parts[Unescape(kv[0])] = new Part { data = Encoding.UTF8.GetBytes(Unescape(kv[1])) };
+			}
+			return parts;
+		}
+
+		byte[] body = request.body;
+		byte[] delimiter = Encoding.ASCII.GetBytes("--" + boundary.Groups[1].Value);
+		byte[] blankLine = Encoding.ASCII.GetBytes("\r\n\r\n");
+		int pos = IndexOf(body, delimiter, 0);
+		while (pos >= 0)
+		{
+			int start = pos + delimiter.Length;
+			if (start + 1 >= body.Length || (body[start] == '-' && body[start + 1] == '-'))
+				break;
+			start += 2;
+			int next = IndexOf(body, delimiter, start);
+			int headerEnd = IndexOf(body, blankLine, start);
+			if (next < 0 || headerEnd < 0 || headerEnd > next)
+				break;
+			string headers = Encoding.UTF8.GetString(body, start, headerEnd - start);
+			Match name = Regex.Match(headers, "(?<![a-z])name=\"([^\"]*)\"");
+			Match filename = Regex.Match(headers, "filename=\"([^\"]*)\"");
+			int dataStart = headerEnd + 4;
+			int dataEnd = next - 2;
+			if (name.Success)
+			{
+				parts[name.Groups[1].Value] = new Part
+				{
+					filename = filename.Success ? filename.Groups[1].Value : null,
+					data = body.Skip(dataStart).Take(Math.Max(0, dataEnd - dataStart)).ToArray()
+				};
+			}
+			pos = next;
+		}
+		return parts;
+	}
+
+	static string Unescape(string text)
+	{
+		return Uri.UnescapeDataString(text.Replace('+', ' '));
+	}
+
+	static int IndexOf(byte[] data, byte[] pattern, int from)
+	{
+		for (int i = from; i <= data.Length - pattern.Length; i++)
+		{
+			int j = 0;
+			while (j < pattern.Length && data[i + j] == pattern[j])
+				j++;
+			if (j == pattern.Length)
+				return i;
+		}
+		return -1;
+	}
+
+	// ---------------------------------------------------------------- routes
+
+	Reply Handle(Request request)
+	{
+		string path = request.path;
+		string route = path.TrimEnd('/') + "/";
+
+		if (path == "/collect" || path.EndsWith("/collect"))
+			return new Reply { type = "text/plain" };
+		if (path == "/upload/upload.php")
+			return UploadPhoto(request);
+		if (path.StartsWith("/files/"))
+			return ServeFile(path.Substring("/files/".Length));
+		if (route == "/oauth/token/")
+			return Login(request);
+		if (route == "/rest/users/")
+			return CreateUser(request);
+
+		User user = Authenticated(request);
+		if (user == null)
+			return Error(400, "TOKEN_EXPIRED");
+
+		if (route == "/rest/settings/")
+			return Json(db.settings);
+		if (route == "/rest/campaigns/")
+			return LevelList(db.levels.Where(l => l.status == "CAMPAIGN").OrderBy(l => l.campaign, StringComparer.Ordinal));
+		if (route == "/rest/favorites/")
+			return LevelList(db.levels.Where(l => user.favorites.Contains(l._id)));
+		if (route == "/rest/levels/filters/")
+			return Filter(ParseJson(request.Text));
+		if (route == "/rest/levels/" && request.method == "GET")
+			return LevelList(db.levels.Where(l => l.owner == user.username));
+		if (route == "/rest/levels/")
+			return Publish(user, request);
+		if (route.StartsWith("/rest/levels/random/"))
+			return RandomLevel(route.Substring("/rest/levels/random/".Length).TrimEnd('/'));
+		if (route == "/rest/account/")
+			return SaveAccount(user, ParseJson(request.Text));
+		if (route == "/rest/wallet/")
+		{
+			user.wallet = (string)ParseJson(request.Text)["wallet"] ?? "";
+			Save();
+			return Json(UserJson(user));
+		}
+
+		Match action = Regex.Match(route, "^/rest/levels/(unpublish|runs|likes|votes)/([^/]+)/$");
+		if (action.Success)
+		{
+			Level level = db.levels.FirstOrDefault(l => l._id == action.Groups[2].Value);
+			if (level == null)
+				return Error(404, "NOT_FOUND");
+			JObject body = ParseJson(request.Text);
+			switch (action.Groups[1].Value)
+			{
+				case "unpublish":
+					if (level.owner != user.username)
+						return Error(403, "NOT_AUTHENTICATED");
+					level.status = "DELETED";
+					break;
+				case "runs":
+					level.runs++;
+					break;
+				case "likes":
+					user.favorites.Remove(level._id);
+					if ((bool?)body["isLiked"] == true)
+						user.favorites.Add(level._id);
+					break;
+				case "votes":
+					string vote = (string)body["vote"];
+					if (!Votes.Contains(vote) || (level.status != "PUBLISHED" && level.status != "REJECTED"))
+						return Error(409, "BAD_PARAMETER");
+					level.votes[user.username] = new Vote { vote = vote, reason = (string)body["reason"], order = ++db.voteCount };
+					CountVotes(level);
+					break;
+			}
+			Save();
+			return Json(LevelJson(level));
+		}
+
+		return Error(404, "NOT_FOUND");
+	}
+
+	User Authenticated(Request request)
+	{
+		string authorization;
+		if (!request.headers.TryGetValue("Authorization", out authorization) || !authorization.StartsWith("Bearer "))
+			return null;
+		string token = authorization.Substring("Bearer ".Length).Trim();
+		return db.users.Values.FirstOrDefault(u => token.Length > 0 && u.token == token
+			&& DateTime.ParseExact(u.tokenExpires, DateFormat, CultureInfo.InvariantCulture) > DateTime.Now);
+	}
+
+	// ---------------------------------------------------------------- users
+
+	Reply Login(Request request)
+	{
+		JObject body = ParseJson(request.Text);
+		User user;
+		if (!db.users.TryGetValue((string)body["username"] ?? "", out user))
+			return Error(404, "NOT_FOUND");
+		if (user.password != (string)body["password"])
+			return Error(200, "WRONG_CREDENTIALS");
+
+		user.token = Guid.NewGuid().ToString("N");
+		user.tokenExpires = DateTime.Now.AddDays(30).ToString(DateFormat, CultureInfo.InvariantCulture);
+		Save();
+		return Json(new JObject
+		{
+			["token"] = new JObject
+			{
+				["accessToken"] = user.token,
+				["expires"] = user.tokenExpires,
+				["user"] = UserJson(user)
+			},
+			["settings"] = JObject.FromObject(db.settings)
+		});
+	}
+
+	Reply CreateUser(Request request)
+	{
+		JObject body = ParseJson(request.Text);
+		string username = (string)body["username"];
+		string password = (string)body["password"];
+		if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password))
+			return Json(new JObject { ["error"] = "username and password are required" }, 409);
+		if (db.users.ContainsKey(username))
+			return Json(new JObject { ["error"] = "duplicate key: " + username }, 409);
+
+		User user = new User
+		{
+			username = username,
+			password = password,
+			device = (string)body["device"],
+			platform = (string)body["platform"],
+			createdAt = Now()
+		};
+		db.users[username] = user;
+		Save();
+		return Json(UserJson(user));
+	}
+
+	Reply SaveAccount(User user, JObject body)
+	{
+		// The role is the server's to give: what the game sends back of it is not taken.
+		user.fullname = (string)body["fullname"] ?? user.fullname;
+		user.email = (string)body["email"] ?? user.email;
+		user.country = (string)body["country"] ?? user.country;
+		user.year = (int?)body["year"] ?? user.year;
+		user.wallet = (string)body["wallet"] ?? user.wallet;
+		Save();
+		return Json(UserJson(user));
+	}
+
+	static JObject UserJson(User user)
+	{
+		return new JObject
+		{
+			["fullname"] = user.fullname,
+			["email"] = user.email,
+			["country"] = user.country,
+			["year"] = user.year,
+			["role"] = user.role,
+			["wallet"] = user.wallet,
+			["favorites"] = new JArray(user.favorites)
+		};
+	}
+
+	// ---------------------------------------------------------------- levels
+
+	JObject LevelJson(Level level)
+	{
+		User owner;
+		db.users.TryGetValue(level.owner ?? "", out owner);
+		JObject json = JObject.FromObject(level);
+		json.Remove("owner");
+		json.Remove("votes");
+		json["author"] = new JObject
+		{
+			["name"] = owner?.fullname ?? "",
+			["ID"] = level.owner ?? "",
+			["country"] = owner?.country ?? "",
+			["year"] = owner?.year ?? 0
+		};
+		json["likes"] = db.users.Values.Count(u => u.favorites.Contains(level._id));
+		return json;
+	}
+
+	Reply LevelList(IEnumerable<Level> levels)
+	{
+		return Json(new JObject { ["levels"] = new JArray(levels.Select(LevelJson)) });
+	}
+
+	// {"page":1,"size":18,"filters":{"status":"PUBLISHED","createdAt":{"$lte":"..."}},"sort":{"createdAt":-1}}
+	// A string filter matches equal values, except name: any name that contains it (any case).
+	Reply Filter(JObject param)
+	{
+		IEnumerable<JObject> levels = db.levels.Select(LevelJson).ToList();
+		foreach (JProperty filter in (param["filters"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+		{
+			string field = filter.Name;
+			if (filter.Value is JObject operators)
+			{
+				foreach (JProperty op in operators.Properties())
+					levels = levels.Where(l => Matches(Compare(l[field], op.Value), op.Name)).ToList();
+			}
+			else if (field == "name")
+			{
+				string text = (string)filter.Value ?? "";
+				levels = levels.Where(l => ((string)l["name"] ?? "").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+			}
+			else
+			{
+				levels = levels.Where(l => Compare(l[field], filter.Value) == 0).ToList();
+			}
+		}
+
+		JProperty sort = (param["sort"] as JObject)?.Properties().FirstOrDefault();
+		if (sort != null)
+		{
+			IComparer<JToken> comparer = Comparer<JToken>.Create(Compare);
+			levels = (int)sort.Value < 0 ? levels.OrderByDescending(l => l[sort.Name], comparer) : levels.OrderBy(l => l[sort.Name], comparer);
+		}
+
+		int size = (int?)param["size"] ?? 100;
+		int page = Math.Max(1, (int?)param["page"] ?? 1);
+		return Json(new JObject { ["levels"] = new JArray(levels.Skip((page - 1) * size).Take(size)) });
+	}
+
+	static bool Matches(int comparison, string op)
+	{
+		switch (op)
+		{
+			case "$lt": return comparison < 0;
+			case "$lte": return comparison <= 0;
+			case "$gt": return comparison > 0;
+			case "$gte": return comparison >= 0;
+			case "$ne": return comparison != 0;
+			default: return comparison == 0;
+		}
+	}
+
+	// Numbers as numbers, dates ("s" format) as dates, anything else as text.
+	static int Compare(JToken a, JToken b)
+	{
+		string textA = a == null ? "" : a.ToString();
+		string textB = b == null ? "" : b.ToString();
+		double numberA, numberB;
+		DateTime dateA, dateB;
+		if (a != null && b != null && (a.Type == JTokenType.Integer || a.Type == JTokenType.Float)
+			&& double.TryParse(textA, NumberStyles.Float, CultureInfo.InvariantCulture, out numberA)
+			&& double.TryParse(textB, NumberStyles.Float, CultureInfo.InvariantCulture, out numberB))
+			return numberA.CompareTo(numberB);
+		if (DateTime.TryParseExact(textA, DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out dateA)
+			&& DateTime.TryParseExact(textB, DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out dateB))
+			return dateA.CompareTo(dateB);
+		return string.CompareOrdinal(textA, textB);
+	}
+
+	Reply RandomLevel(string difficulty)
+	{
+		List<Level> levels = db.levels.Where(l => l.status == "PUBLISHED" && l.difficulty == difficulty).ToList();
+		if (levels.Count == 0)
+			return Error(404, "NOT_FOUND");
+		return Json(LevelJson(levels[random.Next(levels.Count)]));
+	}
+
+	// The form field "level" is the level's JSON (JSON_Level); files: thumbnail, data_N,
+	// background_N, backscreen_N. A level id the user already published is updated; an id that is
+	// free is kept; an id of someone else's level gets a new one.
+	Reply Publish(User user, Request request)
+	{
+		Dictionary<string, Part> form = ParseForm(request);
+		Part levelPart;
+		if (!form.TryGetValue("level", out levelPart))
+			return Error(409, "BAD_PARAMETER");
+		JObject sent = ParseJson(levelPart.Text);
+
+		string id = (string)sent["_id"];
+		Level level = db.levels.FirstOrDefault(l => l._id == id);
+		if (level != null && level.owner != user.username)
+			level = null;
+		if (level == null)
+		{
+			if (string.IsNullOrEmpty(id) || db.levels.Any(l => l._id == id) || !Regex.IsMatch(id, "^[A-Za-z0-9_-]+$"))
+				id = Guid.NewGuid().ToString("N").Substring(0, 24);
+			level = new Level { _id = id, owner = user.username, createdAt = Now() };
+			db.levels.Add(level);
+		}
+
+		level.name = (string)sent["name"] ?? "";
+		level.description = (string)sent["description"] ?? "";
+		level.mode = (string)sent["mode"] ?? "ESCAPE";
+		level.color = (string)sent["color"] ?? "#000000";
+		level.zoom = (float?)sent["zoom"] ?? 1;
+		level.startX = (float?)sent["startX"] ?? 0;
+		level.startY = (float?)sent["startY"] ?? 0;
+		level.status = "PUBLISHED";
+		level.difficulty = "UNTESTED";
+		level.votes.Clear();
+		level.version++;
+		level.updatedAt = Now();
+
+		JArray sentPages = sent["pages"] as JArray ?? new JArray();
+		List<Page> pages = new List<Page>();
+		for (int i = 0; i < sentPages.Count; i++)
+		{
+			Page page = i < level.pages.Count ? level.pages[i] : new Page();
+			page.x = (float?)sentPages[i]["x"] ?? 0;
+			page.y = (float?)sentPages[i]["y"] ?? 0;
+			page.block = (int?)sentPages[i]["block"] ?? 0;
+			page.backscreenType = (string)sentPages[i]["backscreenType"] ?? "NONE";
+			page.backscreenColor = (string)sentPages[i]["backscreenColor"] ?? "#FFFFFF";
+			page.dataUrl = StoreFile(form, "data_" + i, level._id, i + ".dat") ?? page.dataUrl;
+			page.backgroundUrl = StoreFile(form, "background_" + i, level._id, i + ".png") ?? page.backgroundUrl;
+			page.backscreenUrl = StoreFile(form, "backscreen_" + i, level._id, i + "bs.png") ?? page.backscreenUrl;
+			pages.Add(page);
+		}
+		level.pages = pages;
+		level.thumb_url = StoreFile(form, "thumbnail", level._id, "thumb.png") ?? level.thumb_url;
+
+		Save();
+		return Json(LevelJson(level));
+	}
+
+	string StoreFile(Dictionary<string, Part> form, string field, string folder, string name)
+	{
+		Part part;
+		if (!form.TryGetValue(field, out part) || part.data.Length == 0)
+			return null;
+		Directory.CreateDirectory(Path.Combine(filesDir, folder));
+		File.WriteAllBytes(Path.Combine(filesDir, folder, name), part.data);
+		return PublicUrl + "/files/" + folder + "/" + name;
+	}
+
+	void CountVotes(Level level)
+	{
+		var winner = level.votes.Values.GroupBy(v => v.vote)
+			.OrderByDescending(g => g.Count()).ThenByDescending(g => g.Max(v => v.order)).First();
+		level.difficulty = winner.Key;
+		level.status = winner.Key == "REJECTED" ? "REJECTED" : "PUBLISHED";
+		if (winner.Key == "REJECTED")
+		{
+			Vote reasoned = winner.Where(v => !string.IsNullOrEmpty(v.reason)).OrderBy(v => v.order).LastOrDefault();
+			if (reasoned != null)
+				level.description = reasoned.reason;
+		}
+	}
+
+	// ---------------------------------------------------------------- files
+
+	Reply UploadPhoto(Request request)
+	{
+		Part file;
+		if (!ParseForm(request).TryGetValue("theFile", out file))
+			return new Reply { code = 409, type = "text/plain", body = Encoding.UTF8.GetBytes("no file") };
+		string name = Path.GetFileName(file.filename ?? "") is string n && n.Length > 0 ? n : Guid.NewGuid().ToString("N") + ".png";
+		Directory.CreateDirectory(Path.Combine(filesDir, "uploads"));
+		File.WriteAllBytes(Path.Combine(filesDir, "uploads", name), file.data);
+		return new Reply { type = "text/plain", body = Encoding.UTF8.GetBytes("OK") };
+	}
+
+	Reply ServeFile(string relative)
+	{
+		string path = Path.GetFullPath(Path.Combine(filesDir, Uri.UnescapeDataString(relative)));
+		if (!path.StartsWith(filesDir + Path.DirectorySeparatorChar) || !File.Exists(path))
+			return Error(404, "NOT_FOUND");
+		return new Reply { type = path.EndsWith(".png") ? "image/png" : "application/octet-stream", body = File.ReadAllBytes(path) };
+	}
+
+	static string Now()
+	{
+		return DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture);
+	}
+}

@@ -1,0 +1,8 @@
+// Stands in for SimpleJSON, a JSON asset. The game's scripts only name its namespace in a `using`
+// line, so the namespace holds one empty placeholder type to exist.
+namespace SimpleJSON
+{
+	internal class Placeholder
+	{
+	}
+}

@@ -1,0 +1,64 @@
+// Stands in for the Unity Ads module (UnityEngine.Advertisements): ready once initialized; Show reports Advertisement.testResult (Skipped unless a test sets it) on the next frame.
+using System;
+
+namespace UnityEngine.Advertisements
+{
+	public enum ShowResult
+	{
+		Failed,
+		Skipped,
+		Finished
+	}
+
+	public class ShowOptions
+	{
+		public Action<ShowResult> resultCallback { get; set; }
+	}
+
+	public static class Advertisement
+	{
+		public enum DebugLevel
+		{
+			None = 0,
+			Error = 1,
+			Warning = 2,
+			Info = 4,
+			Debug = 8
+		}
+
+		/// <summary>
+		/// What Show reports. Only tests set it.
+		/// </summary>
+		public static ShowResult testResult = ShowResult.Skipped;
+
+		public static DebugLevel debugLevel { get; set; }
+
+		public static bool isSupported { get { return true; } }
+
+		public static bool isInitialized { get; private set; }
+
+		internal static void ResetState() {
+			isInitialized = false;
+		}
+
+		public static void Initialize(string appId, bool testMode = false) {
+			isInitialized = true;
+		}
+
+		public static bool IsReady(string placementId = null) {
+			return isInitialized;
+		}
+
+		/// <summary>
+		/// The ad "plays" and the callback hears testResult a frame later, through the caller's own object.
+		/// </summary>
+		public static void Show(string placementId = null, ShowOptions options = null) {
+			Debug.Log("Advertisement.Show " + placementId + " -> " + testResult);
+			if (options == null || options.resultCallback == null)
+				return;
+			Action<ShowResult> callback = options.resultCallback;
+			ShowResult result = testResult;
+			ServiceCallbacks.NextFrame(callback.Target, () => callback(result));
+		}
+	}
+}

@@ -1,0 +1,167 @@
+// Part of the stand-in for the Unity engine: holders for animation, sound, GL and the immediate GUI.
+using System;
+
+namespace UnityEngine
+{
+	public sealed class Animator : Behaviour
+	{
+		// The state last played.
+		int m_State;
+
+		public static int StringToHash(string name)
+		{
+			// FNV-1a: a fixed number per name
+			uint hash = 2166136261;
+			foreach (char c in name)
+			{
+				hash ^= c;
+				hash *= 16777619;
+			}
+			return (int)hash;
+		}
+
+		public void Play(string stateName)
+		{
+			Play(StringToHash(stateName));
+		}
+
+		public void Play(int stateNameHash)
+		{
+			m_State = stateNameHash;
+		}
+	}
+
+	public sealed class Animation : Behaviour
+	{
+		// The animation last played.
+		string m_Playing;
+
+		public bool Play()
+		{
+			m_Playing = string.Empty;
+			return true;
+		}
+
+		public bool Play(string animation)
+		{
+			m_Playing = animation;
+			return true;
+		}
+	}
+
+	public sealed class AudioClip : Object
+	{
+	}
+
+	public sealed class AudioSource : Behaviour
+	{
+		public AudioClip clip;
+		public float volume = 1f;
+		public bool mute;
+
+		public void Play()
+		{
+		}
+
+		public void Stop()
+		{
+		}
+
+		public void PlayOneShot(AudioClip clip)
+		{
+		}
+
+		public void PlayOneShot(AudioClip clip, float volumeScale)
+		{
+		}
+	}
+
+	public sealed class GL
+	{
+		public const int LINES = 1;
+
+		public static void Begin(int mode)
+		{
+		}
+
+		public static void End()
+		{
+		}
+
+		public static void Vertex(Vector3 v)
+		{
+		}
+
+		public static void LoadOrtho()
+		{
+		}
+
+		public static void PushMatrix()
+		{
+		}
+
+		public static void PopMatrix()
+		{
+		}
+	}
+
+	[Serializable]
+	public sealed class GUIStyleState
+	{
+		public Color textColor = Color.black;
+	}
+
+	[Serializable]
+	public sealed class GUIStyle
+	{
+		public int fontSize;
+		public GUIStyleState normal = new GUIStyleState();
+
+		public GUIStyle()
+		{
+		}
+	}
+
+	public sealed class GUIContent
+	{
+		public string text = string.Empty;
+
+		public GUIContent()
+		{
+		}
+
+		public GUIContent(string text)
+		{
+			this.text = text;
+		}
+	}
+
+	/// <summary>Nothing is drawn; a button is never pressed.</summary>
+	public sealed class GUI
+	{
+		public static Color color = Color.white;
+		public static Color contentColor = Color.white;
+
+		public static bool Button(Rect position, string text)
+		{
+			return false;
+		}
+
+		public static bool Button(Rect position, string text, GUIStyle style)
+		{
+			return false;
+		}
+
+		public static void Label(Rect position, string text)
+		{
+		}
+
+		public static void Label(Rect position, string text, GUIStyle style)
+		{
+		}
+
+		public static void DrawTexture(Rect position, Texture image)
+		{
+		}
+	}
+}
