@@ -40,6 +40,8 @@ public class PW_Shape
 	const float MASK_DEPTH = 0.01f;
 	// pixels between two points of the smoothed outline
 	const float SMOOTH_STEP = 3f;
+	// pixels of a cell of the grid that the triangulation sorts the outline into
+	const float GRID_CELL = 8f;
 
 	const float TRANSLATE_AMPLITUDE = 20f;	// world units
 	const float TRANSLATE_SPEED = 1f;		// radians per second
@@ -130,6 +132,7 @@ public class PW_Shape
 		yMax = Mathf.Max (yMax, y);
 	}
 
+	// true when the pixel was added to this fill
 	public bool Contains (Point2D point)
 	{
 		return points.Contains ((int)point.x + (int)point.y * 65536);
@@ -268,6 +271,8 @@ public class PW_Shape
 	/// <summary>
 	/// Ear clipping of the outline. A vertex on a straight line is dropped without a triangle;
 	/// when no ear is left (an outline that crosses itself) the current vertex is cut anyway.
+	/// The vertices sit in a grid of GRID_CELL pixels, so an ear is checked against the vertices
+	/// near it only.
 	/// </summary>
 	public void Triangulate ()
 	{
@@ -288,32 +293,48 @@ public class PW_Shape
 			surfacePt.Reverse ();
 
 		Vector2[] pt = new Vector2[n];
-		List<int> index = new List<int> ();
+		int[] prev = new int[n];
+		int[] next = new int[n];
+		bool[] removed = new bool[n];
+		float left = float.MaxValue, bottom = float.MaxValue, right = float.MinValue, top = float.MinValue;
 		for (int i = 0; i < n; i++) {
 			pt [i] = new Vector2 (surfacePt [i].x, surfacePt [i].y);
-			index.Add (i);
+			prev [i] = (i + n - 1) % n;
+			next [i] = (i + 1) % n;
+			left = Mathf.Min (left, pt [i].x);
+			right = Mathf.Max (right, pt [i].x);
+			bottom = Mathf.Min (bottom, pt [i].y);
+			top = Mathf.Max (top, pt [i].y);
+		}
+		int columns = (int)((right - left) / GRID_CELL) + 1;
+		int rows = (int)((top - bottom) / GRID_CELL) + 1;
+		List<int>[] grid = new List<int>[columns * rows];
+		for (int i = 0; i < n; i++) {
+			int cell = (int)((pt [i].x - left) / GRID_CELL) + (int)((pt [i].y - bottom) / GRID_CELL) * columns;
+			if (grid [cell] == null)
+				grid [cell] = new List<int> ();
+			grid [cell].Add (i);
 		}
 
+		int remaining = n;
 		int current = 0;
 		int tries = 0;
-		while (index.Count > 3) {
-			int count = index.Count;
-			current %= count;
-			int ia = index [(current + count - 1) % count];
-			int ib = index [current];
-			int ic = index [(current + 1) % count];
+		while (remaining > 3) {
+			int ia = prev [current];
+			int ib = current;
+			int ic = next [current];
 			float cross = Cross (pt [ia], pt [ib], pt [ic]);
 
 			bool ear;
 			if (cross == 0)
 				ear = true;
-			else if (cross > 0 && !AnyInside (pt, index, ia, ib, ic))
+			else if (cross > 0 && !AnyInside (pt, prev, next, removed, grid, columns, left, bottom, ia, ib, ic))
 				ear = true;
 			else
-				ear = tries >= count;
+				ear = tries >= remaining;
 
 			if (!ear) {
-				current++;
+				current = next [current];
 				tries++;
 				continue;
 			}
@@ -322,13 +343,17 @@ public class PW_Shape
 				result.Add (ic);
 				result.Add (ib);
 			}
-			index.RemoveAt (current);
+			removed [ib] = true;
+			next [ia] = ic;
+			prev [ic] = ia;
+			remaining--;
+			current = ic;
 			tries = 0;
 		}
-		if (Cross (pt [index [0]], pt [index [1]], pt [index [2]]) != 0) {
-			result.Add (index [0]);
-			result.Add (index [2]);
-			result.Add (index [1]);
+		if (Cross (pt [prev [current]], pt [current], pt [next [current]]) != 0) {
+			result.Add (prev [current]);
+			result.Add (next [current]);
+			result.Add (current);
 		}
 		triangles = result.ToArray ();
 	}
@@ -339,21 +364,30 @@ public class PW_Shape
 	}
 
 	// only a reflex vertex of the outline can lie in an ear
-	static bool AnyInside (Vector2[] pt, List<int> index, int ia, int ib, int ic)
+	static bool AnyInside (Vector2[] pt, int[] prev, int[] next, bool[] removed, List<int>[] grid, int columns, float left, float bottom, int ia, int ib, int ic)
 	{
-		int count = index.Count;
 		Vector2 a = pt [ia], b = pt [ib], c = pt [ic];
-		for (int m = 0; m < count; m++) {
-			int j = index [m];
-			if (j == ia || j == ib || j == ic)
-				continue;
-			Vector2 p = pt [j];
-			if (p == a || p == b || p == c)
-				continue;
-			if (Cross (pt [index [(m + count - 1) % count]], p, pt [index [(m + 1) % count]]) > 0)
-				continue;
-			if (Cross (a, b, p) >= 0 && Cross (b, c, p) >= 0 && Cross (c, a, p) >= 0)
-				return true;
+		int x0 = (int)((Mathf.Min (a.x, Mathf.Min (b.x, c.x)) - left) / GRID_CELL);
+		int x1 = (int)((Mathf.Max (a.x, Mathf.Max (b.x, c.x)) - left) / GRID_CELL);
+		int y0 = (int)((Mathf.Min (a.y, Mathf.Min (b.y, c.y)) - bottom) / GRID_CELL);
+		int y1 = (int)((Mathf.Max (a.y, Mathf.Max (b.y, c.y)) - bottom) / GRID_CELL);
+		for (int gx = x0; gx <= x1; gx++) {
+			for (int gy = y0; gy <= y1; gy++) {
+				List<int> cell = grid [gx + gy * columns];
+				if (cell == null)
+					continue;
+				foreach (int j in cell) {
+					if (removed [j] || j == ia || j == ib || j == ic)
+						continue;
+					Vector2 p = pt [j];
+					if (p == a || p == b || p == c)
+						continue;
+					if (Cross (pt [prev [j]], p, pt [next [j]]) > 0)
+						continue;
+					if (Cross (a, b, p) >= 0 && Cross (b, c, p) >= 0 && Cross (c, a, p) >= 0)
+						return true;
+				}
+			}
 		}
 		return false;
 	}

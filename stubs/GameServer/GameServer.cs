@@ -133,15 +133,13 @@ public class GameServer
 			{
 				client = listener.AcceptTcpClient();
 			}
-			catch (SocketException)
+			catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
 			{
+				// Stop() closed the listener.
 				return;
 			}
-			catch (ObjectDisposedException)
-			{
-				return;
-			}
-			ThreadPool.QueueUserWorkItem(_ => Serve(client));
+			// A thread of its own, not the pool, so that a game run in the same process cannot starve it.
+			new Thread(() => Serve(client)) { IsBackground = true }.Start();
 		}
 	}
 
@@ -373,6 +371,9 @@ public class GameServer
 			return Login(request);
 		if (route == "/rest/users/")
 			return CreateUser(request);
+		// The campaign is the same for everyone: the game may ask for it before it has signed in.
+		if (route == "/rest/campaigns/")
+			return LevelList(db.levels.Where(l => l.status == "CAMPAIGN").OrderBy(l => l.campaign, StringComparer.Ordinal));
 
 		User user = Authenticated(request);
 		if (user == null)
@@ -380,8 +381,6 @@ public class GameServer
 
 		if (route == "/rest/settings/")
 			return Json(db.settings);
-		if (route == "/rest/campaigns/")
-			return LevelList(db.levels.Where(l => l.status == "CAMPAIGN").OrderBy(l => l.campaign, StringComparer.Ordinal));
 		if (route == "/rest/favorites/")
 			return LevelList(db.levels.Where(l => user.favorites.Contains(l._id)));
 		if (route == "/rest/levels/filters/")

@@ -1,5 +1,6 @@
 // Stands in for AndroidNativeFunctions, the asset that shows Android toasts and alert dialogs.
-// What would show on the screen is printed. ShowAlert answers at once with the positive button
+// What would show on the screen is printed and recorded with the device's calls
+// (AndroidDevice.Record: "toast(...)", "alert(...)"). ShowAlert answers at once with the positive button
 // (Android's BUTTON_POSITIVE, -1), as the device stand-in grants what it is asked. Its callback
 // takes the game's own DialogInterface enum, which this assembly cannot see, so the callback's
 // type is generic and the answer is made from the number -1.
@@ -10,12 +11,12 @@ public class AndroidNativeFunctions
 {
 	public static void ShowToast(string message, bool shortDuration = true)
 	{
-		Debug.Log("Toast: " + message);
+		AndroidDevice.Record("toast", message);
 	}
 
 	public static void ShowAlert<T>(string message, string title, string positiveButton, string negativeButton, string neutralButton, Action<T> onClickListener) where T : struct, Enum
 	{
-		Debug.Log("Alert: " + title + ": " + message + " [" + positiveButton + "] [" + negativeButton + "]" + (neutralButton != null ? " [" + neutralButton + "]" : string.Empty));
+		AndroidDevice.Record("alert", title, message, positiveButton, negativeButton, neutralButton);
 		Debug.Log("Alert answered: " + positiveButton);
 		if (onClickListener != null)
 			onClickListener((T)Enum.ToObject(typeof(T), -1));

@@ -46,6 +46,7 @@ namespace UnityEngine
 		public static void Frame()
 		{
 			m_FrameCount++;
+			WebRequestJob.WaitPending();
 			Time.Advance(FixedStep);
 
 			List<MonoBehaviour> list = new List<MonoBehaviour>(behaviours);

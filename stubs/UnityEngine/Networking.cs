@@ -42,7 +42,23 @@ namespace UnityEngine
 				return;
 			}
 
-			Task.Run(() => Send(method, target, body, headers));
+			lock (pending)
+				pending.Add(Task.Run(() => Send(method, target, body, headers)));
+		}
+
+		static List<Task> pending = new List<Task>();
+
+		/// <summary>
+		/// Waits for the requests started before this frame, so that each reply lands on the next frame
+		/// whatever the network's speed and runs repeat exactly.
+		/// </summary>
+		internal static void WaitPending() {
+			Task[] tasks;
+			lock (pending) {
+				tasks = pending.ToArray();
+				pending.Clear();
+			}
+			Task.WaitAll(tasks, 30000);
 		}
 
 		void ReadFile(string url) {

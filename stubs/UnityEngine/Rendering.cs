@@ -192,6 +192,8 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		bool m_Enabled = true;
+		// Serialized as in Unity, so a blank renderer gets a blank material.
+		[SerializeField]
 		Material m_Material;
 		// The material getter makes this renderer's own copy once, as Unity does.
 		[NonSerialized]
