@@ -109,6 +109,8 @@ public class DownloadService : MonoBehaviour
 		GoogleCloudInterface.working++;
 		try
 		{
+			// A fresh device has no folder for the list yet (a level opened from a link).
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filename));
 			var www = new WWW(url);
 			yield return www;
 			// A failed file marks the whole request failed; the next files are still fetched.

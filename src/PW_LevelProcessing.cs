@@ -221,7 +221,7 @@ public class PW_LevelProcessing
 						{
 								// shapes receives the new shapes only after triangulation, so
 								// GenerateMeshes and GrowMeshes see only finished shapes.
-								if (newShapes != null) {//mise à jour de shapes avec les nouveax shapes 
+								if (newShapes.Count > 0) {//mise à jour de shapes avec les nouveax shapes 
 										shapes.AddRange (newShapes);
 										step = STEP.GENERATE_MESHES;
 								} else {//sinon pas de shapes probleme 

@@ -19,7 +19,7 @@ public class StateBuildCropper : StateProcess {
 	RectTransform currentDot = null;	
 	bool moveAll = false;
 	
-	public RectTransform [] lines;
+	public RectTransform [] lines = new RectTransform[4];
 	
 	public Material mat;
 

@@ -27,6 +27,9 @@ public class StateDebug : StateProcess
 		if(levelProcessing!=null)
 		{
 			levelProcessing.Compute();
+			// The processor waits at PARSE_COLOR_DONE for its caller to go on to the meshes.
+			if(levelProcessing.step == PW_LevelProcessing.STEP.PARSE_COLOR_DONE)
+				levelProcessing.step = PW_LevelProcessing.STEP.COMPUTE_MESHES;
 			
 			if(levelProcessing.step == PW_LevelProcessing.STEP.DONE || levelProcessing.step == PW_LevelProcessing.STEP.ERROR)
 			{

@@ -7,6 +7,9 @@
 // Votes: each user's last vote counts; a level takes the value with the most votes (a tie goes to
 // the value voted last). REJECTED sets the status REJECTED and the reason given with it becomes the
 // description (what the author's list shows). Published levels are PUBLISHED and UNTESTED until then.
+// Campaign levels are the stored levels whose status is CAMPAIGN (with their stage in campaign).
+// New accounts are USER_FREE with an empty wallet; the role the game sends back is not taken.
+// In a test: new GameServer().Start(port, dataDir) ... Stop().
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -102,6 +105,8 @@ public class GameServer
 	Thread thread;
 	readonly object dbLock = new object();
 	readonly Random random = new Random();
+	/// <summary>The analytics hits received (their query strings), in order; lock it to read.</summary>
+	public readonly List<string> hits = new List<string>();
 
 	public void Start(int port, string dataDir)
 	{
@@ -362,7 +367,11 @@ public class GameServer
 		string route = path.TrimEnd('/') + "/";
 
 		if (path == "/collect" || path.EndsWith("/collect"))
+		{
+			lock (hits)
+				hits.Add(request.query);
 			return new Reply { type = "text/plain" };
+		}
 		if (path == "/upload/upload.php")
 			return UploadPhoto(request);
 		if (path.StartsWith("/files/"))

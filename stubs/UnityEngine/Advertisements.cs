@@ -1,4 +1,4 @@
-// Stands in for the Unity Ads module (UnityEngine.Advertisements): ready once initialized; Show reports Advertisement.testResult (Skipped unless a test sets it) on the next frame.
+// Stands in for the Unity Ads module (UnityEngine.Advertisements): initialized at start, as the engine's Ads service is, so ready; Show reports Advertisement.testResult (Skipped unless a test sets it) on the next frame.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -35,10 +35,10 @@ namespace UnityEngine.Advertisements
 
 		public static bool isSupported { get { return true; } }
 
-		public static bool isInitialized { get; private set; }
+		public static bool isInitialized { get; private set; } = true;
 
 		internal static void ResetState() {
-			isInitialized = false;
+			isInitialized = true;
 		}
 
 		public static void Initialize(string appId, bool testMode = false) {

@@ -136,7 +136,7 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Nothing is drawn; a button is never pressed.</summary>
+	/// <summary>Nothing is drawn; a button is pressed when the finger is lifted inside it.</summary>
 	public sealed class GUI
 	{
 		public static Color color = Color.white;
@@ -144,12 +144,21 @@ namespace UnityEngine
 
 		public static bool Button(Rect position, string text)
 		{
-			return false;
+			return Released(position);
 		}
 
 		public static bool Button(Rect position, string text, GUIStyle style)
 		{
-			return false;
+			return Released(position);
+		}
+
+		// GUI space has y down from the top of the screen, touches y up from the bottom.
+		static bool Released(Rect position)
+		{
+			if (Input.touchCount == 0 || Input.GetTouch(0).phase != TouchPhase.Ended)
+				return false;
+			Vector2 p = Input.GetTouch(0).position;
+			return position.Contains(new Vector2(p.x, Screen.height - p.y));
 		}
 
 		public static void Label(Rect position, string text)

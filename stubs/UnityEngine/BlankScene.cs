@@ -220,7 +220,8 @@ namespace UnityEngine
 				if (concrete == null || filling.Contains(concrete))
 					return null;
 				GameObject child = CreateBlankChild(owner, name);
-				return child.AddComponent(concrete);
+				// a Transform field holds a UI element's RectTransform, which stays when the blank answers with UI components
+				return child.AddComponent(concrete == typeof(Transform) ? typeof(RectTransform) : concrete);
 			}
 			if (type == typeof(Texture) || type == typeof(Texture2D))
 				return WhiteTexture(name);

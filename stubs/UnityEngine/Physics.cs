@@ -1,6 +1,8 @@
 // Part of the stand-in for the Unity engine: plain physics. 2D bodies get gravity and move each
 // fixed step; colliders whose boxes overlap get OnCollisionEnter2D/Stay2D/Exit2D with the normal of
-// the nearest side. Physics.Raycast tests the 3D colliders' boxes. Nothing is pushed apart.
+// the nearest side. A moving body that overlaps a collider the physics does not move is put back
+// out by that side (it stands on the ground); two moving bodies pass through each other.
+// Physics.Raycast tests the 3D colliders' boxes.
 using System;
 using System.Collections.Generic;
 
@@ -394,6 +396,10 @@ namespace UnityEngine
 					now[key] = new KeyValuePair<Collider2D, Collider2D>(a, b);
 					Send(a, b, ba, bb, message);
 					Send(b, a, bb, ba, message);
+					if (!IsDynamic(attached[j]))
+						PushOut(attached[i], ba, bb);
+					else if (!IsDynamic(attached[i]))
+						PushOut(attached[j], bb, ba);
 				}
 			}
 			foreach (var pair in touching)
@@ -431,6 +437,20 @@ namespace UnityEngine
 			contact.point = point;
 			contact.normal = normal;
 			Deliver(self, other, message, new ContactPoint2D[] { contact });
+		}
+
+		// Out by the nearest side of the other box, without the speed into it.
+		static void PushOut(Rigidbody2D body, Bounds mine, Bounds theirs)
+		{
+			float left = mine.max.x - theirs.min.x;
+			float right = theirs.max.x - mine.min.x;
+			float down = mine.max.y - theirs.min.y;
+			float up = theirs.max.y - mine.min.y;
+			float least = Mathf.Min(Mathf.Min(left, right), Mathf.Min(down, up));
+			Vector2 move = least == up ? new Vector2(0f, up) : least == down ? new Vector2(0f, -down) : least == left ? new Vector2(-left, 0f) : new Vector2(right, 0f);
+			body.transform.position += (Vector3)move;
+			if (Vector2.Dot(body.velocity, move) < 0f)
+				body.velocity -= Vector2.Dot(body.velocity, move) / move.sqrMagnitude * move;
 		}
 
 		static void SendExit(Collider2D self, Collider2D other)

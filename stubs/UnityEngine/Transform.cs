@@ -37,6 +37,9 @@ namespace UnityEngine
 
 		public Transform GetChild(int index)
 		{
+			// a blank makes the children asked for, as Find does
+			while (go.isBlank && index >= children.Count)
+				BlankScene.CreateBlankChild(go, "Child" + children.Count);
 			if (index < 0 || index >= children.Count)
 				throw new UnityException("Transform child out of bounds");
 			return children[index];

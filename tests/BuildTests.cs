@@ -1,0 +1,489 @@
+// Jobs 9-12 and 20 through the player: my levels, a new level from a picture, the editor, drawing
+// and the debug batch; and the picture processing (issues 4 and 5) as the game runs it.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using UnityEngine;
+using Xunit;
+
+public class BuildTests
+{
+	// ---------------------------------------------------------------- test data and scene
+
+	static readonly PW_Shape.SHAPE_TYPE[] OneOfEachColour = { PW_Shape.SHAPE_TYPE.BLUE, PW_Shape.SHAPE_TYPE.RED, PW_Shape.SHAPE_TYPE.GREEN, PW_Shape.SHAPE_TYPE.BLACK };
+
+	/// <summary>White paper with a black bar, a blue disc, a green blob and a red blob (or nothing).</summary>
+	static string Picture(string folder, string name = "page.png", bool drawn = true)
+	{
+		const int size = 256;
+		Color32[] pixels = new Color32[size * size];
+		for (int x = 0; x < size; x++)
+			for (int y = 0; y < size; y++)
+				pixels[x + y * size] = drawn ? Ink(x, y) : new Color32(255, 255, 255, 255);
+		Texture2D texture = new Texture2D(size, size);
+		texture.SetPixels32(pixels);
+		texture.Apply();
+		string file = Path.Combine(folder, name);
+		File.WriteAllBytes(file, texture.EncodeToPNG());
+		return file;
+	}
+
+	static Color32 Ink(int x, int y)
+	{
+		if (x >= 20 && x < 236 && y >= 30 && y < 50)
+			return new Color32(0, 0, 0, 255);
+		if ((x - 70) * (x - 70) + (y - 150) * (y - 150) < 25 * 25)
+			return new Color32(0, 0, 255, 255);
+		if ((x - 140) * (x - 140) / 900f + (y - 110) * (y - 110) / 225f < 1)
+			return new Color32(0, 200, 0, 255);
+		if ((x - 200) * (x - 200) / 225f + (y - 190) * (y - 190) / 600f < 1)
+			return new Color32(255, 0, 0, 255);
+		return new Color32(255, 255, 255, 255);
+	}
+
+	/// <summary>
+	/// The scene's cropper handles lie on the corners of the picture's frame (scenes are not in the
+	/// repository; blank handles all sit in the middle, which crops the picture to one pixel).
+	/// </summary>
+	static void HandlesOnCorners()
+	{
+		StateBuildCropper cropper = (StateBuildCropper)Process.stateProcess;
+		Rect frame = new Rect(cropper.rawImage_sheet.rectTransform.offsetMin, cropper.rawImage_sheet.rectTransform.sizeDelta);
+		cropper.dots[0].anchoredPosition = new Vector2(frame.xMin, frame.yMax);
+		cropper.dots[2].anchoredPosition = new Vector2(frame.xMax, frame.yMax);
+		cropper.dots[4].anchoredPosition = new Vector2(frame.xMax, frame.yMin);
+		cropper.dots[6].anchoredPosition = new Vector2(frame.xMin, frame.yMin);
+	}
+
+	/// <summary>
+	/// The scene's page (Game.ecran): tagged "page", with a collider of the page's size and its
+	/// close and edit buttons in two corners, which the editor's touches find.
+	/// </summary>
+	static void ScenePage()
+	{
+		GameObject page = Game.instance.ecran;
+		page.tag = "page";
+		page.AddComponent<BoxCollider>().size = new Vector3(PW_Page.PAGE_SIZE, PW_Page.PAGE_SIZE, 1);
+		foreach (string name in new[] { "close", "edit" })
+		{
+			GameObject button = new GameObject(name);
+			button.transform.SetParent(page.transform, false);
+			button.transform.localPosition = new Vector3(85, name == "close" ? 85 : -85, -1);
+			button.AddComponent<BoxCollider>().size = new Vector3(10, 10, 1);
+		}
+	}
+
+	/// <summary>The typed touch on the screen point where the main camera shows a world point.</summary>
+	static string Touch(Vector3 world)
+	{
+		Vector3 p = Camera.main.WorldToScreenPoint(world);
+		return "touch " + p.x.ToString(CultureInfo.InvariantCulture) + " " + p.y.ToString(CultureInfo.InvariantCulture);
+	}
+
+	/// <summary>A new player, signed in, named, asks to build: through the slides (or the list) to the sources.</summary>
+	static void ToSources(Session s)
+	{
+		Assert.True(s.Until(() => AuthenticateInterface.status == AuthenticateInterface.STATUS.AUTHENTICATED));
+		Assert.True(s.OnScreen<StateMainMenu>());
+		s.Do("wait 1", "click OnClickSkipTutorial", "click OnClickBuild", "input inputField_Login Ada", "click OnClickChangePseudo", "click OnClickBuild");
+		for (int i = 0; i < 20 && Process.stateProcess is StateBuildSlides; i++)
+			s.Do("click OnClickNext");
+		if (Process.stateProcess is StateListLevelsLocal)
+			s.Do("click OnClickAddLevel", "click OnClickOK");
+		Assert.IsType<StateBuildSelectSource>(Process.stateProcess);
+	}
+
+	/// <summary>From the sources: the gallery hands back the picture, the cropper's OK computes it.</summary>
+	static void FromGallery(Session s, string picture)
+	{
+		s.Do("click OnClickGalery", "pick " + picture, "wait 1");
+		HandlesOnCorners();
+		s.Do("click OnClickCrop");
+	}
+
+	static PW_ListLevels Local()
+	{
+		return Data.instance.FindListLevels(LIST_LEVEL_TYPE.LOCAL);
+	}
+
+	static IEnumerable<PW_Shape.SHAPE_TYPE> Types(PW_Page page)
+	{
+		return page.pageData.shapes.Select(x => x.type).OrderBy(t => t);
+	}
+
+	/// <summary>A level of the player's on the server, published from another of their devices.</summary>
+	static void PublishedOnServer(Server server, string owner)
+	{
+		server.server.Stop();
+		string file = Path.Combine(server.dataPath, "db.json");
+		GameServer.Db db = JsonConvert.DeserializeObject<GameServer.Db>(File.ReadAllText(file));
+		string now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+		GameServer.Level level = new GameServer.Level { _id = "srv0000001", owner = owner, name = "Harbour", createdAt = now, updatedAt = now };
+		level.pages.Add(new GameServer.Page { x = 104, y = 78 });
+		db.levels.Add(level);
+		File.WriteAllText(file, JsonConvert.SerializeObject(db));
+		server.server.Start(server.port, server.dataPath);
+	}
+
+	static string ServerStatus(Server server, string id)
+	{
+		GameServer.Db db = JsonConvert.DeserializeObject<GameServer.Db>(File.ReadAllText(Path.Combine(server.dataPath, "db.json")));
+		return db.levels.First(l => l._id == id).status;
+	}
+
+	static int IndexOf(string name)
+	{
+		for (int i = 0; i < Local().GetNumberOfLevels(); i++)
+			if (Local().GetLevel(i).name == name)
+				return i;
+		return -1;
+	}
+
+	/// <summary>The picture turned into a page of a new level, a step a frame as StateBuildCompute runs it.</summary>
+	static PW_Level Processed(Session s, string picture)
+	{
+		Assert.True(s.OnScreen<StateMainMenu>());
+		PW_Level level = new PW_Level(LIST_LEVEL_TYPE.LOCAL);
+		PW_LevelProcessing processing = new PW_LevelProcessing(level, level.NewPage(), picture);
+		processing.Start();
+		Assert.True(s.Until(() =>
+		{
+			processing.Compute();
+			if (processing.step == PW_LevelProcessing.STEP.PARSE_COLOR_DONE)
+				processing.step = PW_LevelProcessing.STEP.COMPUTE_MESHES;
+			return processing.step == PW_LevelProcessing.STEP.DONE || processing.step == PW_LevelProcessing.STEP.ERROR;
+		}, 30));
+		Assert.Equal(PW_LevelProcessing.STEP.DONE, processing.step);
+		return level;
+	}
+
+	// ---------------------------------------------------------------- the jobs
+
+	[Fact]
+	public void MyLevelsListsSyncsSharesUnpublishesAndPlays()
+	{
+		using (Server server = new Server())
+		{
+			PublishedOnServer(server, "device-of-ada");
+			using (Session s = new Session(server, "device-of-ada"))
+			{
+				ToSources(s);
+				FromGallery(s, Picture(s.dataPath));
+				Assert.True(s.OnScreen<StateBuildSetup>(30));
+				s.Do("click OnClickClose", "wait 1");
+
+				string screen = s.Do("screen");
+				Assert.Contains("screen: StateListLevelsLocal", screen);
+				Assert.Contains("text: World Ada #1", screen);
+				Assert.Contains("text: Harbour", screen);
+				Assert.Equal(PW_Level.STATUS.PUBLISHED, Local().GetLevel(IndexOf("Harbour")).status);
+
+				s.Do("click OnClickShareLevel " + IndexOf("Harbour"));
+				Assert.Contains(AndroidDevice.calls, c => c.StartsWith("share(dyg://srv0000001/"));
+
+				Assert.Contains("text: Unpublish?", s.Do("click OnClickUnpublishOrDeleteLevel " + IndexOf("Harbour"), "screen"));
+				s.Do("click DeleteLevel", "wait 1");
+				Assert.Equal("DELETED", ServerStatus(server, "srv0000001"));
+				Assert.Equal(PW_Level.STATUS.LOCAL, Local().GetLevel(IndexOf("Harbour")).status);
+
+				s.Do("click OnClickPlayLevel " + IndexOf("World Ada #1"));
+				Assert.True(s.OnScreen<StatePlayLevel>(10));
+			}
+		}
+	}
+
+	[Fact]
+	public void NewLevelsFromTheGalleryAndTheInGameCameraOpenTheEditorWithThePicturesShapes()
+	{
+		using (Session s = new Session())
+		{
+			string picture = Picture(s.dataPath);
+			ToSources(s);
+			FromGallery(s, picture);
+			Assert.True(s.OnScreen<StateBuildSetup>(30));
+			PW_Level level = Local().GetLevel(0);
+			Assert.Equal(OneOfEachColour.OrderBy(t => t), Types(level.pages[0]));
+			Assert.All(level.pages[0].pageData.shapes, x => Assert.NotNull(x.gameObject));
+			Assert.Equal(level._id, PW_ListLevels.LoadFile(LIST_LEVEL_TYPE.LOCAL).GetLevel(0)._id);
+
+			Environment.SetEnvironmentVariable("UNITY_WEBCAM_IMAGE", picture);
+			try
+			{
+				s.Do("click OnClickClose", "click OnClickAddLevel", "click OnClickOK", "click OnClickPhotoUnity");
+				Assert.IsType<StateBuildTakePicture>(Process.stateProcess);
+				s.Do("click OnClickPhoto");
+				HandlesOnCorners();
+				s.Do("click OnClickCrop");
+				Assert.True(s.OnScreen<StateBuildSetup>(30));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("UNITY_WEBCAM_IMAGE", null);
+			}
+			Assert.Equal(2, Local().GetNumberOfLevels());
+			PW_Level second = Local().FindLevelByName("World Ada #2");
+			Assert.Equal(OneOfEachColour.OrderBy(t => t), Types(second.pages[0]));
+			lock (s.log)
+				Assert.DoesNotContain(s.log, line => line.StartsWith("Exception"));
+		}
+	}
+
+	[Fact]
+	public void TheEditorChangesPagesStartZoomModeActionsBackgroundColourAndNameThenTestPlaysAndSaves()
+	{
+		using (Session s = new Session())
+		{
+			ScenePage();
+			foreach (FLOW flow in new[] { FLOW.TRANSLATE, FLOW.COLOR, FLOW.BS_PAPER })
+				GameFlowService.instance.Unlock(flow, -1);
+			string picture = Picture(s.dataPath);
+			ToSources(s);
+			FromGallery(s, picture);
+			Assert.True(s.OnScreen<StateBuildSetup>(30));
+			StateBuildSetup editor = (StateBuildSetup)Process.stateProcess;
+			PW_Level level = Local().GetLevel(0);
+
+			s.Do("wait 2", "input inputFieldTitle Red Sea", "click OnClickNextMode", "click OnModeDestroy");
+			editor.sliderZoom.value = 1.5f;
+			s.Do("click OnSliderChange", "click OnClickColorPicker true");
+			editor.colorPickerSliderR.value = 1;
+			editor.colorPickerSliderG.value = 0.5f;
+			editor.colorPickerSliderB.value = 0;
+			s.Do("click OnSliderColorChange", "click OnClickOverlayClose");
+
+			Vector3 start = GameObject.Find("MoveButton").transform.position;
+			s.Do(Touch(start), Touch(start + new Vector3(30, 10, 0)), "release");
+
+			PW_Shape blue = level.pages[0].pageData.shapes.First(x => x.type == PW_Shape.SHAPE_TYPE.BLUE);
+			Vector3 rest = blue.gameObject.transform.position;
+			s.Do(Touch(rest), "release", "click OnClickSetAction_Translate", "wait 1");
+			Assert.NotEqual(rest, blue.gameObject.transform.position);
+			s.Do("click OnClickSetAction_Close");
+			Assert.Equal(rest, blue.gameObject.transform.position);
+			s.Do("click OnClickBacksreen", "click selectorList[3]", "click OnClickOverlayClose");
+
+			s.Do("click OnClickAddPage");
+			FromGallery(s, picture);
+			Assert.True(s.OnScreen<StateBuildSetup>(30));
+			Assert.Equal(2, level.GetNumberOfPages());
+			s.Do("wait 2");
+			Vector3 page = level.pages[1].gameObject.transform.position;
+			s.Do(Touch(page + new Vector3(-80, 80, 0)), Touch(page + new Vector3(-40, 80, 0)), "release");
+			Assert.Equal(page.x + 40, level.pages[1].position.x, 1);
+			s.Do(Touch(level.pages[1].gameObject.transform.Find("close").position), "release", "click OnClickYes");
+			Assert.Equal(1, level.GetNumberOfPages());
+
+			s.Do("click OnClickPlay");
+			Assert.True(s.OnScreen<StatePlayLevel>(5));
+			s.Do("click OnClickClose");
+			Assert.True(s.OnScreen<StateBuildSetup>(10));
+			s.Do("click OnClickClose");
+			Assert.True(s.OnScreen<StateListLevelsLocal>(5));
+
+			PW_Level saved = Data.instance.LoadListLevels(LIST_LEVEL_TYPE.LOCAL, true).FindLevel(level._id);
+			Assert.Equal("Red Sea", saved.name);
+			Assert.Equal(LEVEL_MODE.MARIO_KILL_ALL_BLUE, saved.config.mode);
+			Assert.Equal(330, saved.startPosition.x, 0);
+			Assert.True(saved.zoom > 1.2f);
+			Assert.Equal(new Color(1, 0.5f, 0), saved.color.GetColor());
+			Assert.Equal(1, saved.GetNumberOfPages());
+			Assert.Equal(PW_Page.BACKSCREEN_TYPE.PAPER, saved.pages[0].backscreenType);
+			Assert.True(saved.LoadData());
+			Assert.Equal(PW_Shape.SHAPE_ACTION.TRANSLATE, saved.pages[0].pageData.shapes.First(x => x.type == PW_Shape.SHAPE_TYPE.BLUE).action);
+		}
+	}
+
+	[Fact]
+	public void DrawingWithBrushesUndoZoomAndSaveComputesIntoTheEditor()
+	{
+		using (Session s = new Session())
+		{
+			GameFlowService.instance.Unlock(FLOW.DRAW, -1);
+			ToSources(s);
+			s.Do("click OnClickDraw");
+			StateDraw draw = (StateDraw)Process.stateProcess;
+			draw.sizeSlider.value = 10;
+			// Blank toolbar buttons cover the sheet, so each stroke starts just right of it.
+			s.Do("click OnSliderChangeStrokeSize 10", "touch 60 -30", "touch -45 -30", "release");
+			s.Do("click OnClickColorBlue", "touch 60 30", "touch 10 30", "release");
+			s.Do("click OnClickColorRed", "touch 60 0", "touch 0 0", "release", "click OnClickUndo");
+			s.Do("click OnClickMove", "click OnClickZoomIn");
+			Assert.True(draw.sheet.transform.localScale.x > 1);
+			s.Do("click OnClickZoomOut", "click OnClickSave", "click OnClickSaveYES");
+			Assert.IsType<StateBuildSelectSource>(Process.stateProcess);
+			// the saved drawing comes back on the sheet
+			s.Do("click OnClickDraw", "click OnClickCompute", "click OnClickComputeYES");
+			Assert.True(s.OnScreen<StateBuildSetup>(30));
+			Assert.Equal(new[] { PW_Shape.SHAPE_TYPE.BLUE, PW_Shape.SHAPE_TYPE.BLACK }, Types(Local().GetLevel(0).pages[0]));
+		}
+	}
+
+	[Fact]
+	public void TheDebugBatchTurnsEveryPngOfTheDataFolderIntoPages()
+	{
+		using (Session s = new Session())
+		{
+			Assert.True(s.OnScreen<StateMainMenu>());
+			Picture(Game.instance.path, "first.png");
+			Picture(Game.instance.path, "second.png");
+			// What the scene's debug button calls; the screen's own buttons are on-screen GUI buttons.
+			Process.instance.SetNextState("StateDebug");
+			Rect button = Game.MyRect(0, 80, 200, 40);
+			s.Do("touch " + (int)(button.x + button.width / 2) + " " + (int)(Screen.height - button.y - button.height / 2), "release");
+
+			FieldInfo processing = typeof(StateDebug).GetField("levelProcessing", BindingFlags.NonPublic | BindingFlags.Instance);
+			Func<PW_LevelProcessing> current = () => (PW_LevelProcessing)processing.GetValue(Process.stateProcess);
+			Assert.True(s.Until(() => current() != null && current().progress > 0.3f && current().progress < 1));
+			Assert.True(s.Until(() => current() == null, 30));
+			PW_Level level = (PW_Level)typeof(StateDebug).GetField("level", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Process.stateProcess);
+			Assert.Equal(2, level.GetNumberOfPages());
+			Assert.All(level.pages, page => Assert.Equal(OneOfEachColour.OrderBy(t => t), Types(page)));
+		}
+	}
+
+	// ---------------------------------------------------------------- the rules they rest on
+
+	[Fact]
+	public void APictureBecomesOneShapeOfEachColourThatTheLevelsFilesKeep()
+	{
+		using (Session s = new Session())
+		{
+			string picture = Picture(s.dataPath);
+			PW_Level level = Processed(s, picture);
+			List<PW_Shape> shapes = level.pages[0].pageData.shapes;
+			Assert.Equal(OneOfEachColour.OrderBy(t => t), Types(level.pages[0]));
+			Assert.All(shapes, x =>
+			{
+				Assert.True(x.surfacePt.Count > 11);
+				Assert.True(x.triangles.Length >= 3 && x.triangles.Length % 3 == 0);
+				Assert.NotNull(x.gameObject);
+			});
+
+			level.ClearMeshes();
+			level.createdAt = level.updatedAt = DateTime.Now;
+			level.SaveAll();
+			Data.instance.AddNewLevel(level, LIST_LEVEL_TYPE.LOCAL);
+			Data.instance.Save(LIST_LEVEL_TYPE.LOCAL);
+
+			PW_Level loaded = Data.instance.LoadListLevels(LIST_LEVEL_TYPE.LOCAL, true).FindLevel(level._id);
+			Assert.NotSame(level, loaded);
+			Assert.True(loaded.LoadData());
+			Assert.True(loaded.GenerateMeshes());
+			List<PW_Shape> again = loaded.pages[0].pageData.shapes;
+			Assert.Equal(shapes.Select(x => x.type), again.Select(x => x.type));
+			Assert.Equal(shapes.Select(x => x.surfacePt.Count), again.Select(x => x.surfacePt.Count));
+			Assert.Equal(shapes.Select(x => x.triangles.Length), again.Select(x => x.triangles.Length));
+			Assert.All(again, x => Assert.NotNull(x.gameObject));
+			Texture2D original = new Texture2D(2, 2);
+			original.LoadImage(File.ReadAllBytes(picture));
+			Assert.Equal(original.GetPixels32(), loaded.pages[0].pageData.textureBackground.GetPixels32());
+		}
+	}
+
+	[Fact]
+	public void ShapeActionsMoveAShapeTheWayChosenAndResetPutsItBack()
+	{
+		using (Session s = new Session())
+		{
+			PW_Shape shape = Processed(s, Picture(s.dataPath)).pages[0].pageData.shapes.First(x => x.type == PW_Shape.SHAPE_TYPE.GREEN);
+			Transform t = shape.gameObject.transform;
+			Vector3 rest = t.localPosition;
+			Quaternion restRotation = t.localRotation;
+			Func<bool> act = () => { shape.DoAction(); return false; };
+
+			shape.SetAction(PW_Shape.SHAPE_ACTION.TRANSLATE, true);
+			s.Until(act, 0.5f);
+			Assert.NotEqual(rest.x, t.localPosition.x, 1);
+			Assert.Equal(rest.y, t.localPosition.y, 3);
+
+			shape.SetAction(PW_Shape.SHAPE_ACTION.TRANSLATE, true);
+			Assert.Equal(rest, t.localPosition);
+			Assert.True(shape.value1 < 0);
+			s.Until(act, 0.5f);
+			Assert.Equal(rest.x, t.localPosition.x, 3);
+			Assert.NotEqual(rest.y, t.localPosition.y, 1);
+
+			shape.SetAction(PW_Shape.SHAPE_ACTION.ROTATE, true);
+			s.Until(act, 0.5f);
+			Assert.NotEqual(restRotation, t.localRotation);
+			shape.ResetAction();
+			Assert.Equal(restRotation, t.localRotation);
+
+			shape.SetAction(PW_Shape.SHAPE_ACTION.VIBRATE, true);
+			s.Until(act, 0.1f);
+			Assert.NotEqual(rest, t.localPosition);
+			shape.ResetAction();
+			Assert.Equal(rest, t.localPosition);
+		}
+	}
+
+	[Fact]
+	public void FullCreateSlotsStopANewLevelUntilOneIsDeletedWithItsFiles()
+	{
+		using (Server server = new Server())
+		{
+			PublishedOnServer(server, "device-of-bo");
+			using (Session s = new Session(server, "device-of-bo"))
+			{
+				ToSources(s);
+				FromGallery(s, Picture(s.dataPath));
+				Assert.True(s.OnScreen<StateBuildSetup>(30));
+				s.Do("click OnClickClose", "wait 1");
+				StateListLevelsLocal list = (StateListLevelsLocal)Process.stateProcess;
+				Assert.Equal(GameFlowService.CREATE_SLOT_DEFAULT, Local().GetNumberOfLevels());
+				Assert.True(list.image_Locked.activeSelf);
+				s.Do("click OnClickAddLevel");
+				Assert.True(GameFlowService.instance.unlock_dialog.activeSelf);
+				Assert.IsType<StateListLevelsLocal>(Process.stateProcess);
+				s.Do("click OnClickCloseUnlockDialog");
+
+				string id = Local().GetLevel(IndexOf("World Ada #1"))._id;
+				string folder = Path.Combine(s.dataPath, "LOCAL");
+				Assert.Equal(3, Directory.GetFiles(folder, id + "*").Length);
+				Assert.Contains("text: Delete Level?", s.Do("click OnClickUnpublishOrDeleteLevel " + IndexOf("World Ada #1"), "screen"));
+				s.Do("click DeleteLevel");
+				Assert.Empty(Directory.GetFiles(folder, id + "*"));
+				Assert.Null(PW_ListLevels.LoadFile(LIST_LEVEL_TYPE.LOCAL).FindLevel(id));
+				Assert.False(list.image_Locked.activeSelf);
+				s.Do("click OnClickAddLevel");
+				Assert.IsType<StateBuildTutorial>(Process.stateProcess);
+			}
+		}
+	}
+
+	[Fact]
+	public void APictureWithNothingDrawnIsRefusedAndTheLevelKeepsItsPages()
+	{
+		using (Session s = new Session())
+		{
+			GameFlowService.instance.Unlock(FLOW.DRAW, -1);
+			ToSources(s);
+			FromGallery(s, Picture(s.dataPath));
+			Assert.True(s.OnScreen<StateBuildSetup>(30));
+			PW_Level level = Local().GetLevel(0);
+
+			// a photo of a blank sheet
+			s.Do("click OnClickAddPage");
+			FromGallery(s, Picture(s.dataPath, "blank.png", false));
+			Assert.True(s.Until(() => s.Do("screen").Contains("text: Cannot compute this picture"), 10));
+			Assert.True(s.OnScreen<StateBuildSelectSource>(5));
+			Assert.Equal(1, level.GetNumberOfPages());
+
+			// a drawing wiped clean
+			s.Do("click OnClickDraw", "touch 60 -30", "touch -45 -30", "release", "click OnClickClear", "click OnClickClearYES");
+			s.Do("click OnClickCompute", "click OnClickComputeYES");
+			Assert.True(s.Until(() => s.Do("screen").Contains("text: Cannot compute this picture"), 10));
+			Assert.True(s.OnScreen<StateBuildSelectSource>(5));
+			Assert.Equal(1, level.GetNumberOfPages());
+
+			s.Do("click OnClickClose");
+			Assert.True(s.OnScreen<StateBuildSetup>(5));
+			Assert.Equal(1, Local().GetNumberOfLevels());
+			Assert.Equal(1, Data.instance.LoadListLevels(LIST_LEVEL_TYPE.LOCAL, true).GetLevel(0).GetNumberOfPages());
+		}
+	}
+}

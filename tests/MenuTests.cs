@@ -1,0 +1,242 @@
+// Jobs 2, 14-17 and 19 through the player: sign-in, settings, credits and progress, unlocks and
+// diamonds, store and ads, and the calls that reach the device and the servers.
+using System;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using Xunit;
+
+public class MenuTests
+{
+	static readonly JsonSerializerSettings raw = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
+
+	/// <summary>The server's stored data, as it wrote it after its last change.</summary>
+	static GameServer.Db Stored(Server server)
+	{
+		return JsonConvert.DeserializeObject<GameServer.Db>(File.ReadAllText(Path.Combine(server.dataPath, "db.json")), raw);
+	}
+
+	/// <summary>Changes what the server has stored (its settings, a user's role) and starts it again.</summary>
+	static void Restart(Server server, Action<GameServer.Db> change)
+	{
+		server.server.Stop();
+		GameServer.Db db = Stored(server);
+		change(db);
+		File.WriteAllText(Path.Combine(server.dataPath, "db.json"), JsonConvert.SerializeObject(db));
+		server.server.Start(server.port, server.dataPath);
+	}
+
+	static bool SignedIn(Session s)
+	{
+		return s.Until(() => AuthenticateInterface.status == AuthenticateInterface.STATUS.AUTHENTICATED) && s.OnScreen<StateMainMenu>();
+	}
+
+	[Fact]
+	public void SignInAppliesTheServerSettingsAndBringsBackProfileAndWallet()
+	{
+		using (Server server = new Server())
+		{
+			Restart(server, db =>
+			{
+				db.settings.minVersionAndroid = "9.0";
+				db.settings.globalMessage = "Maintenance<br>tonight";
+				db.settings.videoDelay = 42;
+				db.settings.cacheLifetime = 12;
+			});
+			using (Session s = new Session(server, "device-of-ada"))
+			{
+				Assert.True(SignedIn(s));
+				s.Do("wait 0.5");
+				Assert.True(Game.instance.dialog_UpdateRequired.activeSelf);
+				Assert.True(Game.instance.dialog_GlobalMessage.activeSelf);
+				Assert.Equal("Maintenance\ntonight", Game.instance.text_GlobalMessage.text);
+				Assert.Equal(42, UnityAdsInterface.videoDelay);
+				Assert.Equal(12, GoogleCloudInterface.cacheTime);
+
+				s.Do("wait 2", "click OnClickUser", "input inputField_Login Ada", "click OnClickClose", "wait 1");
+				// Progress as a campaign win gives it (StateVictory), then a diamond pack's worth.
+				GameFlowService.instance.SetProgress(2, 3);
+				GameFlowService.instance.AddDiamonds(5);
+				s.Do("wait 1");
+			}
+			// The same device id on a fresh install: the server's profile and wallet are ahead.
+			using (Session s = new Session(server, "device-of-ada"))
+			{
+				Assert.True(SignedIn(s));
+				s.Do("wait 1");
+				string screen = s.Do("screen");
+				Assert.Contains("text: LOGGED AS Ada", screen);
+				Assert.Contains("diamonds: 5", screen);
+				Assert.Contains("season: 2 episode: 3", screen);
+			}
+		}
+	}
+
+	[Fact]
+	public void SettingsSaveTheProfileToTheServer()
+	{
+		using (Session s = new Session())
+		{
+			Assert.True(SignedIn(s));
+			s.Do("wait 2", "click OnClickUser");
+			Assert.True(s.OnScreen<StateConfig>(1));
+			// Refresh (after a video size) shows the stored profile again, so the choices come first.
+			s.Do("click OnClickVideoSize 720", "click OnClickAudio", "click OnClickPush", "click OnClick_ClearCache",
+				"input inputField_Login Grace", "input inputField_Mail grace@example.org", "input inputField_Year 1990",
+				"click OnClickPays", "click OnClickOnePays FR", "click OnClickClose", "wait 1");
+
+			Assert.True(s.OnScreen<StateMainMenu>(1));
+			GameServer.User user = Stored(s.server).users.Values.Single();
+			Assert.Equal(new object[] { "Grace", "grace@example.org", 1990, "FR" }, new object[] { user.fullname, user.email, user.year, user.country });
+			Assert.Equal(0, PlayerPrefs.GetInt("audioEnable", 1));
+			Assert.Equal(0, PushInterface.instance.pushEnableRequest);
+			Assert.Equal(720, PlayerPrefs.GetInt("videoSize"));
+			Assert.False(File.Exists(Path.Combine(s.dataPath, "CAMPAIGN", "CAMPAIGN.llv")));
+			Assert.Contains("LOGGED AS Grace", s.Do("screen"));
+		}
+	}
+
+	[Fact]
+	public void CreditsShowTermsMailAndTheHiddenDebugSwitchAndProgressShowsRank()
+	{
+		using (Session s = new Session())
+		{
+			Assert.True(SignedIn(s));
+			s.Do("wait 2", "click OnClickScore");
+			Assert.True(s.OnScreen<StateGameFlow>(1));
+			Assert.Equal("Season 1", GameFlowService.instance.textRankSeason.text);
+			Assert.Equal("0", GameFlowService.instance.textDiamonds.text);
+			s.Do("key Escape", "click OnClickCredits");
+			Assert.True(s.OnScreen<StateCredits>(1));
+			StateCredits credits = (StateCredits)Process.stateProcess;
+			Assert.StartsWith("Version 1.0", credits.textVersion.text);
+			s.Do("click OnClickTOS");
+			Assert.True(credits.TOS.activeSelf);
+			s.Do("key Escape", "click OnClickMail");
+			Assert.False(credits.TOS.activeSelf);
+			Assert.Contains(AndroidDevice.calls, c => c.StartsWith("OpenURL(mailto:") && c.Contains(Game.instance.gameData.user.ID));
+
+			// The hidden switch: the studio's logo and the title, one after the other, six times.
+			for (int i = 0; i < 6; i++)
+				s.Do("click OnClickLandador", "click OnClickTitle");
+			Assert.True(Game.IsDebugMode);
+			Assert.Contains("toast(Debug Mode)", AndroidDevice.calls);
+			s.Do("key Escape", "wait 2", "click OnClickUser");
+			Assert.True(s.OnScreen<StateConfig>(1));
+			Assert.True((bool)typeof(StateConfig).GetField("showPanel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Process.stateProcess));
+		}
+	}
+
+	[Fact]
+	public void DiamondsFromRewardedVideosBuyACreateSlotAndTheNextSeasonUnlocksCreate()
+	{
+		using (Session s = new Session())
+		{
+			Assert.True(SignedIn(s));
+			s.Do("wait 2", "click OnClickBuild");
+			Assert.True(GameFlowService.instance.unlockAuto_dialog.activeSelf);
+			Assert.Equal("UNLOCK AT SEASON 2", GameFlowService.instance.unlockAuto_title.text);
+
+			// Too few diamonds opens the store; its video, watched to the end, gives one.
+			s.Do("click OpenUnlockDialog CREATE_SLOT");
+			Advertisement.testResult = ShowResult.Finished;
+			try
+			{
+				for (int i = 0; i < 3; i++)
+				{
+					s.Do("click BuyDialog_OK");
+					Assert.True(IAPInterface.instance.gameObject_Video.activeInHierarchy);
+					s.Do("click OnClick_Purchase video");
+				}
+			}
+			finally
+			{
+				Advertisement.testResult = ShowResult.Skipped;
+			}
+			Assert.Equal(3, GameFlowService.instance.GetDiamonds());
+			s.Do("click BuyDialog_OK");
+			Assert.Equal(3, GameFlowService.instance.GetUnlockedCreateSlot());
+			Assert.Equal(0, GameFlowService.instance.GetDiamonds());
+
+			// The next season, without waiting: free while the player has fewer diamonds than its price.
+			s.Do("click OpenUnlockDialog SEASON", "click BuyDialog_OK", "wait 1");
+			Assert.Equal(2, GameFlowService.instance.GetUnlockedSeason());
+			Assert.Contains("removeAlarm(0)", AndroidDevice.calls);
+			Assert.True(GameFlowService.instance.IsUnlocked(FLOW.CREATE));
+			Assert.Same(GameFlowService.instance.icon_createSlot, GameFlowService.instance.image_NotifIcon.sprite);
+			Assert.False(((StateMainMenu)Process.stateProcess).flowBuildLock.activeSelf);
+
+			string wallet = GameFlowService.instance.ToString();
+			Assert.Contains("CREATE:True", wallet);
+			Assert.Equal(wallet, PlayerPrefs.GetString("save"));
+			Assert.Equal(wallet, Stored(s.server).users.Values.Single().wallet);
+		}
+	}
+
+	[Fact]
+	public void TheStoreListsItsProductsAndAWinOffersTheInterstitial()
+	{
+		using (Server server = new Server())
+		{
+			Restart(server, db => db.settings.videoDelay = 0);
+			using (Session s = new Session(server))
+			{
+				Assert.True(SignedIn(s));
+				s.Do("wait 2", "click ShowPurchasePage");
+				IAPInterface iap = IAPInterface.instance;
+				Assert.True(iap.gameObject_PurchaseDialog.activeSelf);
+				Assert.Equal(new[] { "10", "$0.99", "200", "$0.99", "Full Version", "$0.99" }, new[] { iap.text_TitleDiamonds_10.text, iap.text_PriceDiamonds_10.text,
+					iap.text_TitleDiamonds_200.text, iap.text_PriceDiamonds_200.text, iap.text_TitleFullVersion.text, iap.text_PriceFullVersion.text });
+
+				// A won online level (as StatePlayLevel hands it on): the ad is offered in place of the buttons.
+				PW_Level level = JSON_Level.CreateFromJSON("{\"_id\":\"l1\",\"name\":\"Hill\",\"status\":\"PUBLISHED\",\"difficulty\":\"EASY\",\"createdAt\":\"2024-05-01T10:00:00\"}").GetLevel(LIST_LEVEL_TYPE.CLOUD_EASY, false);
+				Process.SetState(typeof(StateVictory), level, 12.5f);
+				StateVictory victory = (StateVictory)Process.stateProcess;
+				Assert.True(victory.gameObject_showAdvert.activeSelf);
+				Assert.False(victory.gameObject_backButton.activeSelf);
+				s.Do("click OnClickShowAdvert");
+				Assert.Contains("Advertisement.Show video -> Skipped", s.log);
+				Assert.False(victory.waitingAdvert);
+				Assert.Equal(UnityAdsInterface.STATUS.READY, UnityAdsInterface.status);
+			}
+		}
+	}
+
+	[Fact]
+	public void AlarmsAnalyticsShareAndTheHelpVideoReachTheDeviceAndTheServer()
+	{
+		using (Session s = new Session())
+		{
+			Assert.True(SignedIn(s));
+			Assert.Contains("setAlarm(1, New levels are waiting for you, Click to play, 604800)", AndroidDevice.calls);
+
+			// A level whose description names its help video, opened from a list.
+			PW_Level level = JSON_Level.CreateFromJSON("{\"_id\":\"l1\",\"name\":\"Hill\",\"description\":\"youtube=abc123\",\"status\":\"PUBLISHED\",\"difficulty\":\"EASY\",\"createdAt\":\"2024-05-01T10:00:00\"}").GetLevel(LIST_LEVEL_TYPE.CLOUD_EASY, false);
+			Process.SetState(typeof(StateDetailLevel), level);
+			s.Do("click OnClickShare", "click OnClickHelp");
+			Assert.Contains(AndroidDevice.calls, c => c.StartsWith("share(dyg://l1/"));
+			Assert.Equal("UNLOCK HELP", YoutubeInterface.instance.Text_title.text);
+			Advertisement.testResult = ShowResult.Finished;
+			try
+			{
+				s.Do("click OnClick_Unlock", "wait 1");
+			}
+			finally
+			{
+				Advertisement.testResult = ShowResult.Skipped;
+			}
+			Assert.Contains("PlayFullScreenMovie(https://youtube.com/watch?v=abc123)", AndroidDevice.calls);
+
+			s.Do("wait 2");
+			string[] hits;
+			lock (s.server.server.hits)
+				hits = s.server.server.hits.ToArray();
+			Assert.Contains(hits, h => h.Contains("t=appview") && h.Contains("cd=StateDetailLevel"));
+			Assert.Contains(hits, h => h.Contains("ec=Invites&ea=Send"));
+			Assert.Contains(hits, h => h.Contains("ec=Pub&ea=VideoAds+completed"));
+			Assert.Contains(hits, h => h.Contains("ec=Video&ea=abc123"));
+		}
+	}
+}

@@ -1,0 +1,503 @@
+// Jobs 7, 8, 13 and 18 through the player: browse online levels, rate untested levels, publish, the
+// invitation link; issue 6 on the server's side through GoogleCloudInterface; and the rules they rest on.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using UnityEngine.UI;
+using Xunit;
+
+public class OnlineTests
+{
+	// ---------------------------------------------------------------- helpers
+
+	/// <summary>White paper, a black floor bar under the page's middle (the start) and a blue square up left.</summary>
+	static string Picture(string folder)
+	{
+		Texture2D picture = new Texture2D(200, 200);
+		Color32[] pixels = new Color32[200 * 200];
+		for (int x = 0; x < 200; x++)
+			for (int y = 0; y < 200; y++)
+				pixels[x + y * 200] = y >= 80 && y < 90 && x >= 20 && x < 180 ? new Color32(0, 0, 0, 255)
+					: x >= 20 && x < 40 && y >= 160 && y < 180 ? new Color32(0, 0, 255, 255) : new Color32(255, 255, 255, 255);
+		picture.SetPixels32(pixels);
+		picture.Apply();
+		string file = Path.Combine(folder, "page.png");
+		File.WriteAllBytes(file, picture.EncodeToPNG());
+		return file;
+	}
+
+	static readonly JsonSerializerSettings raw = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
+
+	/// <summary>The server's stored data, as it wrote it after its last change.</summary>
+	static GameServer.Db Stored(Server server)
+	{
+		return JsonConvert.DeserializeObject<GameServer.Db>(File.ReadAllText(Path.Combine(server.dataPath, "db.json")), raw);
+	}
+
+	static bool SignedIn(Session s)
+	{
+		return s.Until(() => AuthenticateInterface.status == AuthenticateInterface.STATUS.AUTHENTICATED) && s.OnScreen<StateMainMenu>();
+	}
+
+	/// <summary>The catalogue opens at season 3: a new player gets there through the season dialog (free while short of diamonds).</summary>
+	static void ReachSeason3(Session s)
+	{
+		s.Do("wait 2", "click OpenUnlockDialog SEASON", "click BuyDialog_OK", "click OpenUnlockDialog SEASON", "click BuyDialog_OK", "wait 1");
+	}
+
+	/// <summary>Hears the replies GoogleCloudInterface sends, as Process hands them to its children.</summary>
+	class Replies : MonoBehaviour
+	{
+		public readonly List<PWEvent> heard = new List<PWEvent>();
+		void GetRandomLevelUnratedResult(PWEvent e) { heard.Add(e); }
+		void GetListLevelsSearchResult(PWEvent e) { heard.Add(e); }
+		void GetLevelSearchResult(PWEvent e) { heard.Add(e); }
+		void GetRandomLevelResult(PWEvent e) { heard.Add(e); }
+		void SetVoteResult(PWEvent e) { heard.Add(e); }
+		void OnSaveLikeResult(PWEvent e) { heard.Add(e); }
+		void OnSaveLevelOnParseResult(PWEvent e) { heard.Add(e); }
+		void OnGetListLevelsCloudResult(PWEvent e) { heard.Add(e); }
+	}
+
+	/// <summary>Runs one of GoogleCloudInterface's calls to its end; gives the reply it sent (null: none awaited).</summary>
+	static PWEvent Call(Session s, IEnumerator call, string reply = null)
+	{
+		Replies replies = Process.instance.GetComponentInChildren<Replies>();
+		if (replies == null)
+		{
+			GameObject go = new GameObject("replies");
+			go.transform.SetParent(Process.instance.transform, false);
+			replies = go.AddComponent<Replies>();
+		}
+		replies.heard.Clear();
+		bool done = false;
+		Game.instance.StartCoroutine(Run(call, () => done = true));
+		Assert.True(s.Until(() => done));
+		if (reply == null)
+			return null;
+		Assert.True(s.Until(() => replies.heard.Any(e => e.method == reply), 1));
+		return replies.heard.Last(e => e.method == reply);
+	}
+
+	static IEnumerator Run(IEnumerator routine, Action done)
+	{
+		yield return routine;
+		done();
+	}
+
+	/// <summary>
+	/// A player makes levels from the picture (the editor's compute, as BuildTests covers) and
+	/// publishes them; unless the vote is UNTESTED the same player then votes, likes and runs each
+	/// once through the game's calls. Returns the ids.
+	/// </summary>
+	static string[] Published(Server server, Level.DIFFICULTY vote, params string[] names)
+	{
+		using (Session maker = new Session(server))
+		{
+			Assert.True(SignedIn(maker));
+			string picture = Picture(maker.dataPath);
+			List<string> ids = new List<string>();
+			foreach (string name in names)
+			{
+				Process.SetState(typeof(StateBuildCompute), new Scenario { filename = picture });
+				Assert.True(maker.OnScreen<StateBuildSetup>());
+				PW_ListLevels local = Data.instance.FindListLevels(LIST_LEVEL_TYPE.LOCAL);
+				PW_Level level = local.GetLevel(local.GetNumberOfLevels() - 1);
+				level.name = name;
+				Assert.True(Call(maker, GoogleCloudInterface.instance.PublishLevel(level, true), "OnSaveLevelOnParseResult").success);
+				ids.Add(level._id);
+			}
+			if (vote != Level.DIFFICULTY.UNTESTED)
+			{
+				Call(maker, GoogleCloudInterface.instance.GetListLevelsTop(LIST_LEVEL_TYPE.CLOUD_TOP, GoogleCloudInterface.BEST_OF_DELAY.ALL_TIME, true), "OnGetListLevelsCloudResult");
+				PW_ListLevels all = Data.instance.FindListLevels(LIST_LEVEL_TYPE.CLOUD_TOP);
+				for (int i = 0; i < all.GetNumberOfLevels(); i++)
+				{
+					PW_Level level = all.GetLevel(i);
+					Call(maker, GoogleCloudInterface.instance.SetVote(level, vote), "SetVoteResult");
+					Call(maker, GoogleCloudInterface.instance.SetLike(level, true), "OnSaveLikeResult");
+					Call(maker, GoogleCloudInterface.instance.IncrementRunOnLevel(level));
+				}
+			}
+			return ids.ToArray();
+		}
+	}
+
+	/// <summary>
+	/// The scene's cropper handles lie on the corners of the picture's frame (as BuildTests places
+	/// them: blank handles all sit in the middle, which crops the picture to one pixel).
+	/// </summary>
+	static void HandlesOnCorners()
+	{
+		StateBuildCropper cropper = (StateBuildCropper)Process.stateProcess;
+		Rect frame = new Rect(cropper.rawImage_sheet.rectTransform.offsetMin, cropper.rawImage_sheet.rectTransform.sizeDelta);
+		cropper.dots[0].anchoredPosition = new Vector2(frame.xMin, frame.yMax);
+		cropper.dots[2].anchoredPosition = new Vector2(frame.xMax, frame.yMax);
+		cropper.dots[4].anchoredPosition = new Vector2(frame.xMax, frame.yMin);
+		cropper.dots[6].anchoredPosition = new Vector2(frame.xMin, frame.yMin);
+	}
+
+	/// <summary>The text of a list cell's child (a path below the cell), or null when it is not shown.</summary>
+	static string CellText(StateListLevelsCloud list, int box, string path)
+	{
+		Transform t = list.levelBox[box].transform.Find(path);
+		return list.levelBox[box].activeInHierarchy && t != null && t.gameObject.activeInHierarchy ? t.GetComponentInChildren<Text>().text : null;
+	}
+
+	// ---------------------------------------------------------------- jobs
+
+	[Fact]
+	public void PublishTakesATestRunAndFourDiamondsThenTheLevelIsUntestedOnTheServer()
+	{
+		using (Session s = new Session())
+		{
+			Assert.True(SignedIn(s));
+			// A new player: the editor (its tutorial skipped), a name, then a picture from the gallery.
+			s.Do("wait 1", "click OnClickSkipTutorial", "click OnClickBuild", "input inputField_Login Ada", "click OnClickChangePseudo", "wait 1");
+			for (int i = 0; i < 20 && Process.stateProcess is StateBuildSlides; i++)
+				s.Do("click OnClickNext");
+			s.Do("pick " + Picture(s.dataPath), "click OnClickGalery", "wait 1");
+			HandlesOnCorners();
+			s.Do("click OnClickCrop");
+			Assert.True(s.OnScreen<StateBuildSetup>());
+
+			s.Do("input inputFieldTitle Kites", "click OnClickPublish", "click OnClickPublish");
+			Assert.True(s.OnScreen<StatePlayLevel>(1));
+			s.Do("touch 280 90", "wait 3", "release");
+			Assert.True(s.OnScreen<StateBuildPublish>(1));
+			s.Do("click OnClickPublish", "click OnClickPublishYES");
+			Assert.True(GameFlowService.instance.unlock_dialog.activeSelf);
+			Assert.Equal("4", GameFlowService.instance.unlock_price.text);
+
+			// No diamonds: the store opens; each rewarded video watched to the end gives one.
+			Advertisement.testResult = ShowResult.Finished;
+			try
+			{
+				for (int i = 0; i < 4; i++)
+					s.Do("click BuyDialog_OK", "click OnClick_Purchase video", "wait 1");
+			}
+			finally
+			{
+				Advertisement.testResult = ShowResult.Skipped;
+			}
+			s.Do("click BuyDialog_OK", "wait 3");
+			StateBuildPublish publish = (StateBuildPublish)Process.stateProcess;
+			Assert.Equal(StateBuildPublish.State.PUBLISH_OK, publish.uploadingLevel);
+			Assert.True(publish.gameObject_shareDialog.activeSelf);
+			Assert.Equal(0, GameFlowService.instance.GetDiamonds());
+
+			PW_Level level = Data.instance.FindListLevels(LIST_LEVEL_TYPE.LOCAL).GetLevel(0);
+			Assert.Equal(PW_Level.STATUS.UNTESTED, level.status);
+			GameServer.Db db = Stored(s.server);
+			GameServer.Level stored = db.levels.Single();
+			Assert.Equal(new[] { level._id, "Kites", "PUBLISHED", "UNTESTED" }, new[] { stored._id, stored.name, stored.status, stored.difficulty });
+			Assert.True(File.Exists(Path.Combine(s.server.dataPath, "files", stored._id, "0.dat")));
+			Assert.Contains("consumedDiamonds:4", db.users.Values.Single().wallet);
+
+			s.Do("click OnClickShareOK");
+			Assert.Contains(AndroidDevice.calls, c => c.StartsWith("share(dyg://" + level._id + "/Ada"));
+			Assert.True(s.OnScreen<StateListLevelsLocal>(1));
+		}
+	}
+
+	[Fact]
+	public void AnotherPlayerPlaysAnUntestedLevelAndVotesItsDifficulty()
+	{
+		using (Server server = new Server())
+		{
+			string id = Published(server, Level.DIFFICULTY.UNTESTED, "Kites")[0];
+			using (Session s = new Session(server))
+			{
+				Assert.True(SignedIn(s));
+				ReachSeason3(s);
+				s.Do("click OnClickPlay", "click OnClickPlayCatalog", "click OnClickUnrated", "wait 2");
+				Assert.True(s.OnScreen<StateUnratedLevel>(1));
+				StateUnratedLevel unrated = (StateUnratedLevel)Process.stateProcess;
+				Assert.Equal("Kites", unrated.text_Title.text);
+
+				s.Do("click OnClickFirstDialogOK", "click OnClickPlay", "wait 1", "touch 280 90", "wait 3", "release");
+				Assert.True(s.OnScreen<StateUnratedLevel>(1));
+				unrated = (StateUnratedLevel)Process.stateProcess;
+				Assert.True(unrated.gameObject_dialogSelectDifficulty.activeSelf);
+				s.Do("click OnClickSetDifficultyHard", "wait 2");
+
+				GameServer.Level stored = Stored(server).levels.Single();
+				Assert.Equal(new[] { "PUBLISHED", "HARD" }, new[] { stored.status, stored.difficulty });
+				Assert.Equal(1, stored.runs);
+				// Nothing else to test: the screen says so.
+				Assert.True(unrated.gameObject_dialogNoLevelToTest.activeSelf);
+			}
+		}
+	}
+
+	[Fact]
+	public void OnlineLevelsAreListedNewestBestOfTopSearchedLikedAndPlayedAtRandom()
+	{
+		using (Server server = new Server())
+		{
+			string[] ids = Published(server, Level.DIFFICULTY.EASY, "Kites 1", "Kites 2", "Kites 3", "Kites 4", "Kites 5", "Kites 6");
+			using (Session s = new Session(server, "device-of-bob"))
+			{
+				Assert.True(SignedIn(s));
+				ReachSeason3(s);
+				s.Do("click OnClickPlay", "click OnClickPlayCatalog", "click OnClickEasy", "wait 2");
+				StateListLevelsCloud list = (StateListLevelsCloud)Process.stateProcess;
+				// Page 1: the Random cell, then the five newest; boxes 6 to 11 are the page shown.
+				Assert.Equal("EASY 1", list.textPager.text);
+				Assert.Equal("Random", CellText(list, 6, "mask/title"));
+				List<string> titles = Enumerable.Range(7, 5).Select(n => CellText(list, n, "mask/title")).ToList();
+				Assert.Equal(new[] { "1", "1" }, new[] { CellText(list, 7, "mask/Runs"), CellText(list, 7, "mask/Likes") });
+				Texture2D thumb = new Texture2D(1, 1);
+				thumb.LoadImage(File.ReadAllBytes(Path.Combine(server.dataPath, "files", ids[0], "thumb.png")));
+				Assert.Equal(new[] { thumb.width, thumb.height }, new[] { list.levelBox[7].GetComponentInChildren<RawImage>().texture.width, list.levelBox[7].GetComponentInChildren<RawImage>().texture.height });
+				s.Do("click OnClickNext", "wait 1");
+				Assert.Equal("EASY 2", list.textPager.text);
+				titles.Add(CellText(list, 6, "mask/title"));
+				Assert.Null(CellText(list, 7, "mask/title"));
+				Assert.Equal(new[] { "Kites 1", "Kites 2", "Kites 3", "Kites 4", "Kites 5", "Kites 6" }, titles.OrderBy(t => t));
+
+				s.Do("click OnClickSelectBest", "click OnClickBestOfDelay 1", "wait 2");
+				Assert.Equal("♥ EASY 1", list.textPager.text);
+				Assert.Equal(6, Enumerable.Range(6, 6).Count(n => CellText(list, n, "mask/title") != null));
+				s.Do("click OnClickClose", "click OnClickTop", "wait 2");
+				list = (StateListLevelsCloud)Process.stateProcess;
+				Assert.Equal("TOP 1", list.textPager.text);
+				Assert.StartsWith("Kites", CellText(list, 6, "mask/title"));
+
+				s.Do("click OnClickClose", "click OnClickOpenSearch", "input input_levelName kites 4", "click OnClickSearch", "wait 2");
+				list = (StateListLevelsCloud)Process.stateProcess;
+				Assert.Equal("Kites 4", CellText(list, 6, "mask/title"));
+				Assert.Null(CellText(list, 7, "mask/title"));
+				s.Do("click OnClickLevel 0");
+				Assert.True(s.OnScreen<StateDetailLevel>(1));
+				s.Do("click OnClickLike", "wait 1");
+				Assert.Equal(new[] { ids[3] }, Stored(server).users["device-of-bob"].favorites);
+
+				// The Random cell plays one of the level list's difficulty; a win marks its cell.
+				s.Do("click OnClickClose", "click OnClickClose", "click OnClickEasy", "wait 1", "click OnClickLevel 0");
+				Assert.True(s.OnScreen<StatePlayLevel>(5));
+				s.Do("wait 1", "touch 280 90", "wait 3", "release");
+				Assert.True(s.OnScreen<StateVictory>(1));
+				s.Do("click OnClickClose", "wait 2");
+				list = (StateListLevelsCloud)Process.stateProcess;
+				Assert.Equal(1, Enumerable.Range(7, 6).Count(n => list.levelBox[n].transform.Find("check").gameObject.activeSelf));
+
+				s.Do("click OnClickClose", "click OnClickClose", "click OnClickFavorites", "wait 2");
+				list = (StateListLevelsCloud)Process.stateProcess;
+				Assert.Equal("FAVORITES 1", list.textPager.text);
+				Assert.Equal("Kites 4", CellText(list, 6, "mask/title"));
+				Assert.Equal("2", CellText(list, 6, "mask/Likes"));
+			}
+		}
+	}
+
+	[Fact]
+	public void AnInvitationLinkFindsTheLevelLikesItAndPlaysIt()
+	{
+		using (Server server = new Server())
+		{
+			string id = Published(server, Level.DIFFICULTY.UNTESTED, "Kites")[0];
+			using (Session s = new Session(server, "device-of-bob"))
+			{
+				s.Do("link dyg://" + id + "/Ada");
+				Assert.True(SignedIn(s));
+				s.Do("wait 2");
+				Assert.Contains("text: Accept invitation of Ada?", s.Do("screen"));
+				Assert.Equal(new[] { id }, Stored(server).users["device-of-bob"].favorites);
+
+				s.Do("click PlayInvite");
+				Assert.True(s.OnScreen<StatePlayLevel>(5));
+				s.Do("wait 1", "touch 280 90", "wait 3", "release");
+				Assert.True(s.OnScreen<StateVictory>(1));
+				Assert.Equal(1, Stored(server).levels.Single().runs);
+			}
+		}
+	}
+
+	// ---------------------------------------------------------------- issue 6: the server's side
+
+	[Fact]
+	public void SignInStoresAFreeAccountAndKeepsItsToken()
+	{
+		using (Session s = new Session(null, "device-of-ada"))
+		{
+			Assert.True(SignedIn(s));
+			s.Do("wait 1");
+			GameServer.User user = Stored(s.server).users["device-of-ada"];
+			Assert.Equal("USER_FREE", user.role);
+			Assert.Equal(USER_ROLE.USER_FREE, Game.instance.gameData.user.role);
+			Assert.Equal(user.token, GoogleCloudInterface.accessToken);
+			Assert.Equal(user.token, PlayerPrefs.GetString("tk"));
+			Assert.Equal(user.tokenExpires, PlayerPrefs.GetString("tkdate"));
+		}
+	}
+
+	[Fact]
+	public void APublishedLevelIsListedSearchedFetchedAndItsFilesDownloaded()
+	{
+		using (Server server = new Server())
+		{
+			string id = Published(server, Level.DIFFICULTY.NORMAL, "Kites")[0];
+			using (Session s = new Session(server))
+			{
+				Assert.True(SignedIn(s));
+				s.Do("click OnClickCredits");
+				Call(s, GoogleCloudInterface.instance.GetListLevelsCloud(LIST_LEVEL_TYPE.CLOUD_NORMAL, 0), "OnGetListLevelsCloudResult");
+				Assert.Equal(id, Data.instance.FindListLevels(LIST_LEVEL_TYPE.CLOUD_NORMAL).GetLevel(0)._id);
+				Call(s, GoogleCloudInterface.instance.GetListLevelsCloud(LIST_LEVEL_TYPE.CLOUD_EASY, 0), "OnGetListLevelsCloudResult");
+				Assert.Equal(0, Data.instance.FindListLevels(LIST_LEVEL_TYPE.CLOUD_EASY).GetNumberOfLevels());
+
+				PW_ListLevels found = (PW_ListLevels)Call(s, GoogleCloudInterface.instance.GetListLevelsSearch("KIT"), "GetListLevelsSearchResult").param1;
+				Assert.Equal(new[] { "Kites" }, Enumerable.Range(0, found.GetNumberOfLevels()).Select(i => found.GetLevel(i).name));
+				PW_Level random = (PW_Level)Call(s, GoogleCloudInterface.instance.GetRandomLevel(LIST_LEVEL_TYPE.CLOUD_NORMAL), "GetRandomLevelResult").param1;
+				Assert.Equal(id, random._id);
+
+				PW_Level level = (PW_Level)Call(s, GoogleCloudInterface.instance.GetLevelSearch(id), "GetLevelSearchResult").param1;
+				Assert.Equal(new object[] { "Kites", PW_Level.STATUS.PUBLISHED, Level.DIFFICULTY.NORMAL, 1 }, new object[] { level.name, level.status, level.difficulty, level.likes });
+				level.LoadLevelDataFromGoogle();
+				Assert.True(s.Until(() => level.progress >= 1, 10));
+				string files = Path.Combine(server.dataPath, "files", id);
+				Assert.Equal(File.ReadAllBytes(Path.Combine(files, "0.dat")), File.ReadAllBytes(level.GetFileName(PW_Level.FILETYPE.PAGE_DATA, 0)));
+				Assert.Equal(File.ReadAllBytes(Path.Combine(files, "0.png")), File.ReadAllBytes(level.GetFileName(PW_Level.FILETYPE.PAGE_BACKGROUND, 0)));
+				Assert.True(level.LoadData());
+				Assert.True(level.GetNumberOfShape(PW_Shape.SHAPE_TYPE.ALL) > 0);
+			}
+		}
+	}
+
+	[Fact]
+	public void LikesVotesAndTheWalletAreStoredOnTheServer()
+	{
+		using (Server server = new Server())
+		{
+			string id = Published(server, Level.DIFFICULTY.UNTESTED, "Kites")[0];
+			using (Session s = new Session(server, "device-of-bob"))
+			{
+				Assert.True(SignedIn(s));
+				s.Do("click OnClickCredits");
+				PW_Level level = (PW_Level)Call(s, GoogleCloudInterface.instance.GetRandomLevelUnrated(), "GetRandomLevelUnratedResult").param1;
+				Assert.True(Call(s, GoogleCloudInterface.instance.SetVote(level, Level.DIFFICULTY.EASY), "SetVoteResult").success);
+				Assert.True(Call(s, GoogleCloudInterface.instance.SetLike(level, true), "OnSaveLikeResult").success);
+				Assert.Equal(1, level.likes);
+				// A second like of a favourite is refused by the game itself.
+				Assert.False(Call(s, GoogleCloudInterface.instance.SetLike(level, true), "OnSaveLikeResult").success);
+				Call(s, GoogleCloudInterface.instance.GetListLevelsCloud(LIST_LEVEL_TYPE.CLOUD_FAVORITES, 0), "OnGetListLevelsCloudResult");
+				Assert.Equal(id, Data.instance.FindListLevels(LIST_LEVEL_TYPE.CLOUD_FAVORITES).GetLevel(0)._id);
+
+				GameFlowService.instance.SetProgress(2, 5);
+				Call(s, GoogleCloudInterface.instance.SaveUserWallet());
+				GameServer.Db db = Stored(server);
+				Assert.Equal("EASY", db.levels.Single().difficulty);
+				Assert.Equal("EASY", db.levels.Single().votes["device-of-bob"].vote);
+				Assert.Equal(new[] { id }, db.users["device-of-bob"].favorites);
+				Assert.Equal(GameFlowService.instance.ToString(), db.users["device-of-bob"].wallet);
+				Assert.Contains("season:2,episode:5", db.users["device-of-bob"].wallet);
+
+				Assert.True(Call(s, GoogleCloudInterface.instance.SetLike(level, false), "OnSaveLikeResult").success);
+				Assert.Empty(Stored(server).users["device-of-bob"].favorites);
+			}
+		}
+	}
+
+	// ---------------------------------------------------------------- rules
+
+	[Fact]
+	public void PublishingIsRefusedWithoutAWonRunOrWithTooFewDiamonds()
+	{
+		using (Session s = new Session())
+		{
+			Assert.True(SignedIn(s));
+			Process.SetState(typeof(StateBuildCompute), new Scenario { filename = Picture(s.dataPath) });
+			Assert.True(s.OnScreen<StateBuildSetup>());
+			s.Do("click OnClickPublish", "wait 1");
+			StateBuildPublish publish = (StateBuildPublish)Process.stateProcess;
+			Assert.True(publish.tips_needFinished.activeSelf);
+
+			// A test run left before the end does not count: the publish button asks for one again.
+			s.Do("click OnClickPublish");
+			Assert.True(s.OnScreen<StatePlayLevel>(1));
+			s.Do("click OnClickClose");
+			Assert.True(s.OnScreen<StateBuildPublish>(1));
+			s.Do("click OnClickPublish");
+			Assert.True(s.OnScreen<StatePlayLevel>(1));
+			s.Do("touch 280 90", "wait 3", "release");
+			Assert.True(s.OnScreen<StateBuildPublish>(1));
+			publish = (StateBuildPublish)Process.stateProcess;
+			Assert.False(publish.tips_needFinished.activeSelf);
+
+			// Won, but without the full version or 4 diamonds: the store opens and nothing is sent.
+			s.Do("click OnClickPublish", "click OnClickPublishYES", "click BuyDialog_OK", "wait 2");
+			Assert.True(IAPInterface.instance.gameObject_PurchaseDialog.activeSelf);
+			Assert.Equal(StateBuildPublish.State.READY_TO_PUBLISH, publish.uploadingLevel);
+			Assert.Empty(Stored(s.server).levels);
+		}
+	}
+
+	[Fact]
+	public void APlayersRejectionCarriesNoReasonAModeratorsGivesOne()
+	{
+		using (Server server = new Server())
+		{
+			Published(server, Level.DIFFICULTY.UNTESTED, "Kites", "Clouds");
+			using (Session s = new Session(server, "device-of-mod"))
+			{
+				Assert.True(SignedIn(s));
+				ReachSeason3(s);
+				s.Do("click OnClickPlay", "click OnClickPlayCatalog", "click OnClickUnrated", "wait 2", "click OnClickFirstDialogOK", "click OnClickRefuse", "wait 2");
+			}
+			GameServer.Level first = Stored(server).levels.Single(l => l.status == "REJECTED");
+			Assert.Equal("REJECTED", first.votes["device-of-mod"].vote);
+			Assert.Null(first.votes["device-of-mod"].reason);
+
+			server.server.Stop();
+			GameServer.Db db = Stored(server);
+			db.users["device-of-mod"].role = "MODERATOR";
+			File.WriteAllText(Path.Combine(server.dataPath, "db.json"), JsonConvert.SerializeObject(db));
+			server.server.Start(server.port, server.dataPath);
+
+			// Signed in again: the stored role, and the season reached with the stored wallet.
+			using (Session s = new Session(server, "device-of-mod"))
+			{
+				Assert.True(SignedIn(s));
+				s.Do("wait 2", "click OnClickPlay", "click OnClickPlayCatalog", "click OnClickUnrated", "wait 2", "click OnClickFirstDialogOK", "click OnClickRefuse");
+				StateUnratedLevel unrated = (StateUnratedLevel)Process.stateProcess;
+				Assert.True(unrated.gameObject_dialogSelectRejectReason.activeSelf);
+				s.Do("click reasonList[2]", "wait 2");
+				GameServer.Level second = Stored(server).levels.Single(l => l._id != first._id);
+				Assert.Equal(new[] { "REJECTED", "COPYRIGHTED_CONTENT", "COPYRIGHTED_CONTENT" }, new[] { second.status, second.votes["device-of-mod"].reason, second.description });
+				// The screen goes on to the next level: none is left.
+				Assert.True(unrated.gameObject_dialogNoLevelToTest.activeSelf);
+			}
+		}
+	}
+
+	[Fact]
+	public void ASearchThatFindsNothingAndALinkToAMissingLevelLeaveThePlayerWhereTheyAre()
+	{
+		using (Server server = new Server())
+		{
+			Published(server, Level.DIFFICULTY.EASY, "Kites");
+			using (Session s = new Session(server))
+			{
+				s.Do("link dyg://0123456789ab/Ada");
+				Assert.True(SignedIn(s));
+				s.Do("wait 2", "click PlayInvite", "wait 1");
+				Assert.True(s.OnScreen<StateMainMenu>(1));
+				Assert.All(Stored(server).users.Values, u => Assert.DoesNotContain("0123456789ab", u.favorites));
+
+				ReachSeason3(s);
+				s.Do("click OnClickPlay", "click OnClickPlayCatalog", "click OnClickOpenSearch", "input input_levelName ki", "click OnClickSearch");
+				Assert.True(s.OnScreen<StatePlayCatalog>(1));
+				s.Do("input input_levelName dragons", "click OnClickSearch", "wait 2");
+				StateListLevelsCloud list = (StateListLevelsCloud)Process.stateProcess;
+				Assert.True(list.levelBox.All(box => !box.activeSelf));
+				Assert.Equal("PAGE 1", list.textPager.text);
+			}
+		}
+	}
+}
