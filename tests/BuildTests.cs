@@ -6,30 +6,19 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
 public class BuildTests
 {
-	// ---------------------------------------------------------------- test data and scene
+	// ---------------------------------------------------------------- test data and helpers
 
 	static readonly PW_Shape.SHAPE_TYPE[] OneOfEachColour = { PW_Shape.SHAPE_TYPE.BLUE, PW_Shape.SHAPE_TYPE.RED, PW_Shape.SHAPE_TYPE.GREEN, PW_Shape.SHAPE_TYPE.BLACK };
 
 	/// <summary>White paper with a black bar, a blue disc, a green blob and a red blob (or nothing).</summary>
 	static string Picture(string folder, string name = "page.png", bool drawn = true)
 	{
-		const int size = 256;
-		Color32[] pixels = new Color32[size * size];
-		for (int x = 0; x < size; x++)
-			for (int y = 0; y < size; y++)
-				pixels[x + y * size] = drawn ? Ink(x, y) : new Color32(255, 255, 255, 255);
-		Texture2D texture = new Texture2D(size, size);
-		texture.SetPixels32(pixels);
-		texture.Apply();
-		string file = Path.Combine(folder, name);
-		File.WriteAllBytes(file, texture.EncodeToPNG());
-		return file;
+		return Pictures.Save(drawn ? Pictures.Picture(256, Ink) : Pictures.Picture(256), folder, name);
 	}
 
 	static Color32 Ink(int x, int y)
@@ -45,38 +34,6 @@ public class BuildTests
 		return new Color32(255, 255, 255, 255);
 	}
 
-	/// <summary>
-	/// The scene's cropper handles lie on the corners of the picture's frame (scenes are not in the
-	/// repository; blank handles all sit in the middle, which crops the picture to one pixel).
-	/// </summary>
-	static void HandlesOnCorners()
-	{
-		StateBuildCropper cropper = (StateBuildCropper)Process.stateProcess;
-		Rect frame = new Rect(cropper.rawImage_sheet.rectTransform.offsetMin, cropper.rawImage_sheet.rectTransform.sizeDelta);
-		cropper.dots[0].anchoredPosition = new Vector2(frame.xMin, frame.yMax);
-		cropper.dots[2].anchoredPosition = new Vector2(frame.xMax, frame.yMax);
-		cropper.dots[4].anchoredPosition = new Vector2(frame.xMax, frame.yMin);
-		cropper.dots[6].anchoredPosition = new Vector2(frame.xMin, frame.yMin);
-	}
-
-	/// <summary>
-	/// The scene's page (Game.ecran): tagged "page", with a collider of the page's size and its
-	/// close and edit buttons in two corners, which the editor's touches find.
-	/// </summary>
-	static void ScenePage()
-	{
-		GameObject page = Game.instance.ecran;
-		page.tag = "page";
-		page.AddComponent<BoxCollider>().size = new Vector3(PW_Page.PAGE_SIZE, PW_Page.PAGE_SIZE, 1);
-		foreach (string name in new[] { "close", "edit" })
-		{
-			GameObject button = new GameObject(name);
-			button.transform.SetParent(page.transform, false);
-			button.transform.localPosition = new Vector3(85, name == "close" ? 85 : -85, -1);
-			button.AddComponent<BoxCollider>().size = new Vector3(10, 10, 1);
-		}
-	}
-
 	/// <summary>The typed touch on the screen point where the main camera shows a world point.</summary>
 	static string Touch(Vector3 world)
 	{
@@ -87,8 +44,7 @@ public class BuildTests
 	/// <summary>A new player, signed in, named, asks to build: through the slides (or the list) to the sources.</summary>
 	static void ToSources(Session s)
 	{
-		Assert.True(s.Until(() => AuthenticateInterface.status == AuthenticateInterface.STATUS.AUTHENTICATED));
-		Assert.True(s.OnScreen<StateMainMenu>());
+		Assert.True(s.SignedIn());
 		s.Do("wait 1", "click OnClickSkipTutorial", "click OnClickBuild", "input inputField_Login Ada", "click OnClickChangePseudo", "click OnClickBuild");
 		for (int i = 0; i < 20 && Process.stateProcess is StateBuildSlides; i++)
 			s.Do("click OnClickNext");
@@ -101,7 +57,7 @@ public class BuildTests
 	static void FromGallery(Session s, string picture)
 	{
 		s.Do("click OnClickGalery", "pick " + picture, "wait 1");
-		HandlesOnCorners();
+		s.HandlesOnCorners();
 		s.Do("click OnClickCrop");
 	}
 
@@ -118,21 +74,10 @@ public class BuildTests
 	/// <summary>A level of the player's on the server, published from another of their devices.</summary>
 	static void PublishedOnServer(Server server, string owner)
 	{
-		server.server.Stop();
-		string file = Path.Combine(server.dataPath, "db.json");
-		GameServer.Db db = JsonConvert.DeserializeObject<GameServer.Db>(File.ReadAllText(file));
 		string now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
 		GameServer.Level level = new GameServer.Level { _id = "srv0000001", owner = owner, name = "Harbour", createdAt = now, updatedAt = now };
 		level.pages.Add(new GameServer.Page { x = 104, y = 78 });
-		db.levels.Add(level);
-		File.WriteAllText(file, JsonConvert.SerializeObject(db));
-		server.server.Start(server.port, server.dataPath);
-	}
-
-	static string ServerStatus(Server server, string id)
-	{
-		GameServer.Db db = JsonConvert.DeserializeObject<GameServer.Db>(File.ReadAllText(Path.Combine(server.dataPath, "db.json")));
-		return db.levels.First(l => l._id == id).status;
+		server.Restart(db => db.levels.Add(level));
 	}
 
 	static int IndexOf(string name)
@@ -187,7 +132,7 @@ public class BuildTests
 
 				Assert.Contains("text: Unpublish?", s.Do("click OnClickUnpublishOrDeleteLevel " + IndexOf("Harbour"), "screen"));
 				s.Do("click DeleteLevel", "wait 1");
-				Assert.Equal("DELETED", ServerStatus(server, "srv0000001"));
+				Assert.Equal("DELETED", server.Stored("srv0000001").status);
 				Assert.Equal(PW_Level.STATUS.LOCAL, Local().GetLevel(IndexOf("Harbour")).status);
 
 				s.Do("click OnClickPlayLevel " + IndexOf("World Ada #1"));
@@ -216,7 +161,7 @@ public class BuildTests
 				s.Do("click OnClickClose", "click OnClickAddLevel", "click OnClickOK", "click OnClickPhotoUnity");
 				Assert.IsType<StateBuildTakePicture>(Process.stateProcess);
 				s.Do("click OnClickPhoto");
-				HandlesOnCorners();
+				s.HandlesOnCorners();
 				s.Do("click OnClickCrop");
 				Assert.True(s.OnScreen<StateBuildSetup>(30));
 			}
@@ -237,7 +182,6 @@ public class BuildTests
 	{
 		using (Session s = new Session())
 		{
-			ScenePage();
 			foreach (FLOW flow in new[] { FLOW.TRANSLATE, FLOW.COLOR, FLOW.BS_PAPER })
 				GameFlowService.instance.Unlock(flow, -1);
 			string picture = Picture(s.dataPath);

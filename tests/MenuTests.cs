@@ -1,44 +1,19 @@
 // Jobs 2, 14-17 and 19 through the player: sign-in, settings, credits and progress, unlocks and
 // diamonds, store and ads, and the calls that reach the device and the servers.
-using System;
 using System.IO;
 using System.Linq;
-using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using Xunit;
 
 public class MenuTests
 {
-	static readonly JsonSerializerSettings raw = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
-
-	/// <summary>The server's stored data, as it wrote it after its last change.</summary>
-	static GameServer.Db Stored(Server server)
-	{
-		return JsonConvert.DeserializeObject<GameServer.Db>(File.ReadAllText(Path.Combine(server.dataPath, "db.json")), raw);
-	}
-
-	/// <summary>Changes what the server has stored (its settings, a user's role) and starts it again.</summary>
-	static void Restart(Server server, Action<GameServer.Db> change)
-	{
-		server.server.Stop();
-		GameServer.Db db = Stored(server);
-		change(db);
-		File.WriteAllText(Path.Combine(server.dataPath, "db.json"), JsonConvert.SerializeObject(db));
-		server.server.Start(server.port, server.dataPath);
-	}
-
-	static bool SignedIn(Session s)
-	{
-		return s.Until(() => AuthenticateInterface.status == AuthenticateInterface.STATUS.AUTHENTICATED) && s.OnScreen<StateMainMenu>();
-	}
-
 	[Fact]
 	public void SignInAppliesTheServerSettingsAndBringsBackProfileAndWallet()
 	{
 		using (Server server = new Server())
 		{
-			Restart(server, db =>
+			server.Restart(db =>
 			{
 				db.settings.minVersionAndroid = "9.0";
 				db.settings.globalMessage = "Maintenance<br>tonight";
@@ -47,7 +22,7 @@ public class MenuTests
 			});
 			using (Session s = new Session(server, "device-of-ada"))
 			{
-				Assert.True(SignedIn(s));
+				Assert.True(s.SignedIn());
 				s.Do("wait 0.5");
 				Assert.True(Game.instance.dialog_UpdateRequired.activeSelf);
 				Assert.True(Game.instance.dialog_GlobalMessage.activeSelf);
@@ -64,7 +39,7 @@ public class MenuTests
 			// The same device id on a fresh install: the server's profile and wallet are ahead.
 			using (Session s = new Session(server, "device-of-ada"))
 			{
-				Assert.True(SignedIn(s));
+				Assert.True(s.SignedIn());
 				s.Do("wait 1");
 				string screen = s.Do("screen");
 				Assert.Contains("text: LOGGED AS Ada", screen);
@@ -79,7 +54,7 @@ public class MenuTests
 	{
 		using (Session s = new Session())
 		{
-			Assert.True(SignedIn(s));
+			Assert.True(s.SignedIn());
 			s.Do("wait 2", "click OnClickUser");
 			Assert.True(s.OnScreen<StateConfig>(1));
 			// Refresh (after a video size) shows the stored profile again, so the choices come first.
@@ -88,7 +63,7 @@ public class MenuTests
 				"click OnClickPays", "click OnClickOnePays FR", "click OnClickClose", "wait 1");
 
 			Assert.True(s.OnScreen<StateMainMenu>(1));
-			GameServer.User user = Stored(s.server).users.Values.Single();
+			GameServer.User user = s.server.Stored().users.Values.Single();
 			Assert.Equal(new object[] { "Grace", "grace@example.org", 1990, "FR" }, new object[] { user.fullname, user.email, user.year, user.country });
 			Assert.Equal(0, PlayerPrefs.GetInt("audioEnable", 1));
 			Assert.Equal(0, PushInterface.instance.pushEnableRequest);
@@ -103,7 +78,7 @@ public class MenuTests
 	{
 		using (Session s = new Session())
 		{
-			Assert.True(SignedIn(s));
+			Assert.True(s.SignedIn());
 			s.Do("wait 2", "click OnClickScore");
 			Assert.True(s.OnScreen<StateGameFlow>(1));
 			Assert.Equal("Season 1", GameFlowService.instance.textRankSeason.text);
@@ -134,7 +109,7 @@ public class MenuTests
 	{
 		using (Session s = new Session())
 		{
-			Assert.True(SignedIn(s));
+			Assert.True(s.SignedIn());
 			s.Do("wait 2", "click OnClickBuild");
 			Assert.True(GameFlowService.instance.unlockAuto_dialog.activeSelf);
 			Assert.Equal("UNLOCK AT SEASON 2", GameFlowService.instance.unlockAuto_title.text);
@@ -171,7 +146,7 @@ public class MenuTests
 			string wallet = GameFlowService.instance.ToString();
 			Assert.Contains("CREATE:True", wallet);
 			Assert.Equal(wallet, PlayerPrefs.GetString("save"));
-			Assert.Equal(wallet, Stored(s.server).users.Values.Single().wallet);
+			Assert.Equal(wallet, s.server.Stored().users.Values.Single().wallet);
 		}
 	}
 
@@ -180,10 +155,10 @@ public class MenuTests
 	{
 		using (Server server = new Server())
 		{
-			Restart(server, db => db.settings.videoDelay = 0);
+			server.Restart(db => db.settings.videoDelay = 0);
 			using (Session s = new Session(server))
 			{
-				Assert.True(SignedIn(s));
+				Assert.True(s.SignedIn());
 				s.Do("wait 2", "click ShowPurchasePage");
 				IAPInterface iap = IAPInterface.instance;
 				Assert.True(iap.gameObject_PurchaseDialog.activeSelf);
@@ -209,7 +184,7 @@ public class MenuTests
 	{
 		using (Session s = new Session())
 		{
-			Assert.True(SignedIn(s));
+			Assert.True(s.SignedIn());
 			Assert.Contains("setAlarm(1, New levels are waiting for you, Click to play, 604800)", AndroidDevice.calls);
 
 			// A level whose description names its help video, opened from a list.

@@ -1,11 +1,9 @@
 // Jobs 7, 8, 13 and 18 through the player: browse online levels, rate untested levels, publish, the
 // invitation link; issue 6 on the server's side through GoogleCloudInterface; and the rules they rest on.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using UnityEngine.UI;
@@ -18,30 +16,7 @@ public class OnlineTests
 	/// <summary>White paper, a black floor bar under the page's middle (the start) and a blue square up left.</summary>
 	static string Picture(string folder)
 	{
-		Texture2D picture = new Texture2D(200, 200);
-		Color32[] pixels = new Color32[200 * 200];
-		for (int x = 0; x < 200; x++)
-			for (int y = 0; y < 200; y++)
-				pixels[x + y * 200] = y >= 80 && y < 90 && x >= 20 && x < 180 ? new Color32(0, 0, 0, 255)
-					: x >= 20 && x < 40 && y >= 160 && y < 180 ? new Color32(0, 0, 255, 255) : new Color32(255, 255, 255, 255);
-		picture.SetPixels32(pixels);
-		picture.Apply();
-		string file = Path.Combine(folder, "page.png");
-		File.WriteAllBytes(file, picture.EncodeToPNG());
-		return file;
-	}
-
-	static readonly JsonSerializerSettings raw = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
-
-	/// <summary>The server's stored data, as it wrote it after its last change.</summary>
-	static GameServer.Db Stored(Server server)
-	{
-		return JsonConvert.DeserializeObject<GameServer.Db>(File.ReadAllText(Path.Combine(server.dataPath, "db.json")), raw);
-	}
-
-	static bool SignedIn(Session s)
-	{
-		return s.Until(() => AuthenticateInterface.status == AuthenticateInterface.STATUS.AUTHENTICATED) && s.OnScreen<StateMainMenu>();
+		return Pictures.Save(Pictures.Picture(200, (Pictures.Black, 20, 80, 160, 10), (Pictures.Blue, 20, 160, 20, 20)), folder, "page.png");
 	}
 
 	/// <summary>The catalogue opens at season 3: a new player gets there through the season dialog (free while short of diamonds).</summary>
@@ -75,19 +50,11 @@ public class OnlineTests
 			replies = go.AddComponent<Replies>();
 		}
 		replies.heard.Clear();
-		bool done = false;
-		Game.instance.StartCoroutine(Run(call, () => done = true));
-		Assert.True(s.Until(() => done));
+		Assert.True(s.Run(call));
 		if (reply == null)
 			return null;
 		Assert.True(s.Until(() => replies.heard.Any(e => e.method == reply), 1));
 		return replies.heard.Last(e => e.method == reply);
-	}
-
-	static IEnumerator Run(IEnumerator routine, Action done)
-	{
-		yield return routine;
-		done();
 	}
 
 	/// <summary>
@@ -99,7 +66,7 @@ public class OnlineTests
 	{
 		using (Session maker = new Session(server))
 		{
-			Assert.True(SignedIn(maker));
+			Assert.True(maker.SignedIn());
 			string picture = Picture(maker.dataPath);
 			List<string> ids = new List<string>();
 			foreach (string name in names)
@@ -128,20 +95,6 @@ public class OnlineTests
 		}
 	}
 
-	/// <summary>
-	/// The scene's cropper handles lie on the corners of the picture's frame (as BuildTests places
-	/// them: blank handles all sit in the middle, which crops the picture to one pixel).
-	/// </summary>
-	static void HandlesOnCorners()
-	{
-		StateBuildCropper cropper = (StateBuildCropper)Process.stateProcess;
-		Rect frame = new Rect(cropper.rawImage_sheet.rectTransform.offsetMin, cropper.rawImage_sheet.rectTransform.sizeDelta);
-		cropper.dots[0].anchoredPosition = new Vector2(frame.xMin, frame.yMax);
-		cropper.dots[2].anchoredPosition = new Vector2(frame.xMax, frame.yMax);
-		cropper.dots[4].anchoredPosition = new Vector2(frame.xMax, frame.yMin);
-		cropper.dots[6].anchoredPosition = new Vector2(frame.xMin, frame.yMin);
-	}
-
 	/// <summary>The text of a list cell's child (a path below the cell), or null when it is not shown.</summary>
 	static string CellText(StateListLevelsCloud list, int box, string path)
 	{
@@ -156,13 +109,13 @@ public class OnlineTests
 	{
 		using (Session s = new Session())
 		{
-			Assert.True(SignedIn(s));
+			Assert.True(s.SignedIn());
 			// A new player: the editor (its tutorial skipped), a name, then a picture from the gallery.
 			s.Do("wait 1", "click OnClickSkipTutorial", "click OnClickBuild", "input inputField_Login Ada", "click OnClickChangePseudo", "wait 1");
 			for (int i = 0; i < 20 && Process.stateProcess is StateBuildSlides; i++)
 				s.Do("click OnClickNext");
 			s.Do("pick " + Picture(s.dataPath), "click OnClickGalery", "wait 1");
-			HandlesOnCorners();
+			s.HandlesOnCorners();
 			s.Do("click OnClickCrop");
 			Assert.True(s.OnScreen<StateBuildSetup>());
 
@@ -193,7 +146,7 @@ public class OnlineTests
 
 			PW_Level level = Data.instance.FindListLevels(LIST_LEVEL_TYPE.LOCAL).GetLevel(0);
 			Assert.Equal(PW_Level.STATUS.UNTESTED, level.status);
-			GameServer.Db db = Stored(s.server);
+			GameServer.Db db = s.server.Stored();
 			GameServer.Level stored = db.levels.Single();
 			Assert.Equal(new[] { level._id, "Kites", "PUBLISHED", "UNTESTED" }, new[] { stored._id, stored.name, stored.status, stored.difficulty });
 			Assert.True(File.Exists(Path.Combine(s.server.dataPath, "files", stored._id, "0.dat")));
@@ -213,7 +166,7 @@ public class OnlineTests
 			string id = Published(server, Level.DIFFICULTY.UNTESTED, "Kites")[0];
 			using (Session s = new Session(server))
 			{
-				Assert.True(SignedIn(s));
+				Assert.True(s.SignedIn());
 				ReachSeason3(s);
 				s.Do("click OnClickPlay", "click OnClickPlayCatalog", "click OnClickUnrated", "wait 2");
 				Assert.True(s.OnScreen<StateUnratedLevel>(1));
@@ -226,7 +179,7 @@ public class OnlineTests
 				Assert.True(unrated.gameObject_dialogSelectDifficulty.activeSelf);
 				s.Do("click OnClickSetDifficultyHard", "wait 2");
 
-				GameServer.Level stored = Stored(server).levels.Single();
+				GameServer.Level stored = server.Stored().levels.Single();
 				Assert.Equal(new[] { "PUBLISHED", "HARD" }, new[] { stored.status, stored.difficulty });
 				Assert.Equal(1, stored.runs);
 				// Nothing else to test: the screen says so.
@@ -243,7 +196,7 @@ public class OnlineTests
 			string[] ids = Published(server, Level.DIFFICULTY.EASY, "Kites 1", "Kites 2", "Kites 3", "Kites 4", "Kites 5", "Kites 6");
 			using (Session s = new Session(server, "device-of-bob"))
 			{
-				Assert.True(SignedIn(s));
+				Assert.True(s.SignedIn());
 				ReachSeason3(s);
 				s.Do("click OnClickPlay", "click OnClickPlayCatalog", "click OnClickEasy", "wait 2");
 				StateListLevelsCloud list = (StateListLevelsCloud)Process.stateProcess;
@@ -276,7 +229,7 @@ public class OnlineTests
 				s.Do("click OnClickLevel 0");
 				Assert.True(s.OnScreen<StateDetailLevel>(1));
 				s.Do("click OnClickLike", "wait 1");
-				Assert.Equal(new[] { ids[3] }, Stored(server).users["device-of-bob"].favorites);
+				Assert.Equal(new[] { ids[3] }, server.Stored().users["device-of-bob"].favorites);
 
 				// The Random cell plays one of the level list's difficulty; a win marks its cell.
 				s.Do("click OnClickClose", "click OnClickClose", "click OnClickEasy", "wait 1", "click OnClickLevel 0");
@@ -305,16 +258,16 @@ public class OnlineTests
 			using (Session s = new Session(server, "device-of-bob"))
 			{
 				s.Do("link dyg://" + id + "/Ada");
-				Assert.True(SignedIn(s));
+				Assert.True(s.SignedIn());
 				s.Do("wait 2");
 				Assert.Contains("text: Accept invitation of Ada?", s.Do("screen"));
-				Assert.Equal(new[] { id }, Stored(server).users["device-of-bob"].favorites);
+				Assert.Equal(new[] { id }, server.Stored().users["device-of-bob"].favorites);
 
 				s.Do("click PlayInvite");
 				Assert.True(s.OnScreen<StatePlayLevel>(5));
 				s.Do("wait 1", "touch 280 90", "wait 3", "release");
 				Assert.True(s.OnScreen<StateVictory>(1));
-				Assert.Equal(1, Stored(server).levels.Single().runs);
+				Assert.Equal(1, server.Stored().levels.Single().runs);
 			}
 		}
 	}
@@ -326,9 +279,9 @@ public class OnlineTests
 	{
 		using (Session s = new Session(null, "device-of-ada"))
 		{
-			Assert.True(SignedIn(s));
+			Assert.True(s.SignedIn());
 			s.Do("wait 1");
-			GameServer.User user = Stored(s.server).users["device-of-ada"];
+			GameServer.User user = s.server.Stored().users["device-of-ada"];
 			Assert.Equal("USER_FREE", user.role);
 			Assert.Equal(USER_ROLE.USER_FREE, Game.instance.gameData.user.role);
 			Assert.Equal(user.token, GoogleCloudInterface.accessToken);
@@ -345,7 +298,7 @@ public class OnlineTests
 			string id = Published(server, Level.DIFFICULTY.NORMAL, "Kites")[0];
 			using (Session s = new Session(server))
 			{
-				Assert.True(SignedIn(s));
+				Assert.True(s.SignedIn());
 				s.Do("click OnClickCredits");
 				Call(s, GoogleCloudInterface.instance.GetListLevelsCloud(LIST_LEVEL_TYPE.CLOUD_NORMAL, 0), "OnGetListLevelsCloudResult");
 				Assert.Equal(id, Data.instance.FindListLevels(LIST_LEVEL_TYPE.CLOUD_NORMAL).GetLevel(0)._id);
@@ -378,7 +331,7 @@ public class OnlineTests
 			string id = Published(server, Level.DIFFICULTY.UNTESTED, "Kites")[0];
 			using (Session s = new Session(server, "device-of-bob"))
 			{
-				Assert.True(SignedIn(s));
+				Assert.True(s.SignedIn());
 				s.Do("click OnClickCredits");
 				PW_Level level = (PW_Level)Call(s, GoogleCloudInterface.instance.GetRandomLevelUnrated(), "GetRandomLevelUnratedResult").param1;
 				Assert.True(Call(s, GoogleCloudInterface.instance.SetVote(level, Level.DIFFICULTY.EASY), "SetVoteResult").success);
@@ -391,7 +344,7 @@ public class OnlineTests
 
 				GameFlowService.instance.SetProgress(2, 5);
 				Call(s, GoogleCloudInterface.instance.SaveUserWallet());
-				GameServer.Db db = Stored(server);
+				GameServer.Db db = server.Stored();
 				Assert.Equal("EASY", db.levels.Single().difficulty);
 				Assert.Equal("EASY", db.levels.Single().votes["device-of-bob"].vote);
 				Assert.Equal(new[] { id }, db.users["device-of-bob"].favorites);
@@ -399,7 +352,7 @@ public class OnlineTests
 				Assert.Contains("season:2,episode:5", db.users["device-of-bob"].wallet);
 
 				Assert.True(Call(s, GoogleCloudInterface.instance.SetLike(level, false), "OnSaveLikeResult").success);
-				Assert.Empty(Stored(server).users["device-of-bob"].favorites);
+				Assert.Empty(server.Stored().users["device-of-bob"].favorites);
 			}
 		}
 	}
@@ -411,7 +364,7 @@ public class OnlineTests
 	{
 		using (Session s = new Session())
 		{
-			Assert.True(SignedIn(s));
+			Assert.True(s.SignedIn());
 			Process.SetState(typeof(StateBuildCompute), new Scenario { filename = Picture(s.dataPath) });
 			Assert.True(s.OnScreen<StateBuildSetup>());
 			s.Do("click OnClickPublish", "wait 1");
@@ -434,7 +387,7 @@ public class OnlineTests
 			s.Do("click OnClickPublish", "click OnClickPublishYES", "click BuyDialog_OK", "wait 2");
 			Assert.True(IAPInterface.instance.gameObject_PurchaseDialog.activeSelf);
 			Assert.Equal(StateBuildPublish.State.READY_TO_PUBLISH, publish.uploadingLevel);
-			Assert.Empty(Stored(s.server).levels);
+			Assert.Empty(s.server.Stored().levels);
 		}
 	}
 
@@ -446,29 +399,25 @@ public class OnlineTests
 			Published(server, Level.DIFFICULTY.UNTESTED, "Kites", "Clouds");
 			using (Session s = new Session(server, "device-of-mod"))
 			{
-				Assert.True(SignedIn(s));
+				Assert.True(s.SignedIn());
 				ReachSeason3(s);
 				s.Do("click OnClickPlay", "click OnClickPlayCatalog", "click OnClickUnrated", "wait 2", "click OnClickFirstDialogOK", "click OnClickRefuse", "wait 2");
 			}
-			GameServer.Level first = Stored(server).levels.Single(l => l.status == "REJECTED");
+			GameServer.Level first = server.Stored().levels.Single(l => l.status == "REJECTED");
 			Assert.Equal("REJECTED", first.votes["device-of-mod"].vote);
 			Assert.Null(first.votes["device-of-mod"].reason);
 
-			server.server.Stop();
-			GameServer.Db db = Stored(server);
-			db.users["device-of-mod"].role = "MODERATOR";
-			File.WriteAllText(Path.Combine(server.dataPath, "db.json"), JsonConvert.SerializeObject(db));
-			server.server.Start(server.port, server.dataPath);
+			server.Restart(db => db.users["device-of-mod"].role = "MODERATOR");
 
 			// Signed in again: the stored role, and the season reached with the stored wallet.
 			using (Session s = new Session(server, "device-of-mod"))
 			{
-				Assert.True(SignedIn(s));
+				Assert.True(s.SignedIn());
 				s.Do("wait 2", "click OnClickPlay", "click OnClickPlayCatalog", "click OnClickUnrated", "wait 2", "click OnClickFirstDialogOK", "click OnClickRefuse");
 				StateUnratedLevel unrated = (StateUnratedLevel)Process.stateProcess;
 				Assert.True(unrated.gameObject_dialogSelectRejectReason.activeSelf);
 				s.Do("click reasonList[2]", "wait 2");
-				GameServer.Level second = Stored(server).levels.Single(l => l._id != first._id);
+				GameServer.Level second = server.Stored().levels.Single(l => l._id != first._id);
 				Assert.Equal(new[] { "REJECTED", "COPYRIGHTED_CONTENT", "COPYRIGHTED_CONTENT" }, new[] { second.status, second.votes["device-of-mod"].reason, second.description });
 				// The screen goes on to the next level: none is left.
 				Assert.True(unrated.gameObject_dialogNoLevelToTest.activeSelf);
@@ -485,10 +434,10 @@ public class OnlineTests
 			using (Session s = new Session(server))
 			{
 				s.Do("link dyg://0123456789ab/Ada");
-				Assert.True(SignedIn(s));
+				Assert.True(s.SignedIn());
 				s.Do("wait 2", "click PlayInvite", "wait 1");
 				Assert.True(s.OnScreen<StateMainMenu>(1));
-				Assert.All(Stored(server).users.Values, u => Assert.DoesNotContain("0123456789ab", u.favorites));
+				Assert.All(server.Stored().users.Values, u => Assert.DoesNotContain("0123456789ab", u.favorites));
 
 				ReachSeason3(s);
 				s.Do("click OnClickPlay", "click OnClickPlayCatalog", "click OnClickOpenSearch", "input input_levelName ki", "click OnClickSearch");

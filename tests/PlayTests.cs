@@ -3,10 +3,8 @@
 // published; the server's keeper then files some of them in the campaign (db.json edited while
 // the server is stopped, as test data).
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -18,37 +16,23 @@ public class PlayTests
 	// Touch zones of the play controls (screen pixels, y up).
 	const string Left = "touch 90 90", Right = "touch 280 90";
 
-	static readonly Color32 Black = new Color32(0, 0, 0, 255), Blue = new Color32(0, 0, 255, 255), Red = new Color32(255, 0, 0, 255);
-
-	/// <summary>A page drawn on white paper: rectangles (picture pixels, y = 0 the bottom row). The
-	/// start point is the page's middle, (100, 100); the page is 195 units for 200 pixels.</summary>
-	static Texture2D Picture(params (Color32 color, int x, int y, int w, int h)[] rects)
-	{
-		Color32[] pixels = Enumerable.Repeat(new Color32(255, 255, 255, 255), 200 * 200).ToArray();
-		foreach (var r in rects)
-			for (int x = r.x; x < r.x + r.w; x++)
-				for (int y = r.y; y < r.y + r.h; y++)
-					pixels[x + y * 200] = r.color;
-		Texture2D picture = new Texture2D(200, 200);
-		picture.SetPixels32(pixels);
-		picture.Apply();
-		return picture;
-	}
+	// The pictures: rectangles on white paper (picture pixels, y = 0 the bottom row). The start
+	// point is the page's middle, (100, 100); the page is 195 units for 200 pixels.
 
 	/// <summary>A black floor under the start point; the character runs off either end.</summary>
-	static Texture2D Floor() { return Picture((Black, 20, 70, 160, 10)); }
+	static Texture2D Floor() { return Pictures.Picture(200, (Pictures.Black, 20, 70, 160, 10)); }
 
 	/// <summary>Nothing under the start point (a black and a blue mark in the bottom corners): the character falls off the sheet.</summary>
-	static Texture2D Fall() { return Picture((Black, 0, 0, 20, 10), (Blue, 180, 0, 20, 10)); }
+	static Texture2D Fall() { return Pictures.Picture(200, (Pictures.Black, 0, 0, 20, 10), (Pictures.Blue, 180, 0, 20, 10)); }
 
 	/// <summary>A red bar under the start point.</summary>
-	static Texture2D RedFloor() { return Picture((Red, 20, 70, 160, 10)); }
+	static Texture2D RedFloor() { return Pictures.Picture(200, (Pictures.Red, 20, 70, 160, 10)); }
 
 	/// <summary>The floor, with a red block standing on its right end.</summary>
-	static Texture2D RedWall() { return Picture((Black, 20, 70, 160, 10), (Red, 165, 80, 15, 20)); }
+	static Texture2D RedWall() { return Pictures.Picture(200, (Pictures.Black, 20, 70, 160, 10), (Pictures.Red, 165, 80, 15, 20)); }
 
 	/// <summary>The floor ends under a blue block that hangs in the air at the character's height.</summary>
-	static Texture2D BlueAhead() { return Picture((Black, 20, 70, 130, 10), (Blue, 152, 82, 18, 18)); }
+	static Texture2D BlueAhead() { return Pictures.Picture(200, (Pictures.Black, 20, 70, 130, 10), (Pictures.Blue, 152, 82, 18, 18)); }
 
 	// ---------------------------------------------------------------- levels on the server
 
@@ -71,50 +55,30 @@ public class PlayTests
 			Assert.True(maker.Until(() => AuthenticateInterface.status == AuthenticateInterface.STATUS.AUTHENTICATED));
 			foreach (Made made in levels)
 			{
-				string file = Path.Combine(maker.dataPath, made.id + ".png");
-				File.WriteAllBytes(file, made.page().EncodeToPNG());
+				string file = Pictures.Save(made.page(), maker.dataPath, made.id + ".png");
 				Scenario scenario = new Scenario { filename = file };
 				Process.SetState(typeof(StateBuildCompute), scenario);
 				Assert.True(maker.Until(() => Process.stateProcess is StateBuildSetup && scenario.level != null));
 				scenario.level._id = made.id;
 				scenario.level.name = made.stage ?? made.id;
 				scenario.level.mode = made.mode == "KILL_BLUE" ? PW_Level.MODE.KILL_BLUE : PW_Level.MODE.ESCAPE;
-				bool done = false;
-				Game.instance.StartCoroutine(Then(GoogleCloudInterface.instance.PublishLevel(scenario.level, true), () => done = true));
-				Assert.True(maker.Until(() => done));
+				Assert.True(maker.Run(GoogleCloudInterface.instance.PublishLevel(scenario.level, true)));
 				Assert.Equal(made.id, scenario.level._id);
 			}
 		}
-		server.server.Stop();
-		JObject db = Db(server);
-		foreach (Made made in levels)
+		server.Restart(db =>
 		{
-			JObject stored = (JObject)db["levels"].First(l => (string)l["_id"] == made.id);
-			stored["status"] = made.stage != null ? "CAMPAIGN" : "PUBLISHED";
-			stored["campaign"] = made.stage ?? "";
-			stored["bestScore"] = made.bestScore;
-			stored["difficulty"] = "EASY";
-			stored["description"] = made.description;
-		}
-		db["settings"]["videoDelay"] = adDelay;
-		File.WriteAllText(Path.Combine(server.dataPath, "db.json"), db.ToString());
-		server.server.Start(server.port, server.dataPath);
-	}
-
-	static IEnumerator Then(IEnumerator routine, Action done)
-	{
-		yield return routine;
-		done();
-	}
-
-	static JObject Db(Server server)
-	{
-		return JObject.Parse(File.ReadAllText(Path.Combine(server.dataPath, "db.json")));
-	}
-
-	static JObject Stored(Server server, string id)
-	{
-		return (JObject)Db(server)["levels"].First(l => (string)l["_id"] == id);
+			foreach (Made made in levels)
+			{
+				GameServer.Level stored = db.levels.First(l => l._id == made.id);
+				stored.status = made.stage != null ? "CAMPAIGN" : "PUBLISHED";
+				stored.campaign = made.stage ?? "";
+				stored.bestScore = made.bestScore;
+				stored.difficulty = "EASY";
+				stored.description = made.description;
+			}
+			db.settings.videoDelay = adDelay;
+		});
 	}
 
 	// ---------------------------------------------------------------- the player's ways
@@ -242,10 +206,10 @@ public class PlayTests
 				Assert.Equal("1", heart.text);
 				s.Do("click OnClickLike");
 				Assert.True(s.Until(() => heart.text == "0"));
-				Assert.All(Db(server)["users"].Values(), user => Assert.Empty(user["favorites"]));
+				Assert.All(server.Stored().users.Values, user => Assert.Empty(user.favorites));
 				s.Do("click OnClickLike");
 				Assert.True(s.Until(() => heart.text == "1"));
-				Assert.Single(Db(server)["users"].Values(), user => user["favorites"].Any());
+				Assert.Single(server.Stored().users.Values, user => user.favorites.Any());
 
 				s.Do("click OnClickShare");
 				Assert.Contains(AndroidDevice.calls, c => c.Contains("dyg://invited/"));
@@ -308,7 +272,7 @@ public class PlayTests
 
 				// Out by the left end: a win, and one run counted on the server.
 				Assert.True(HoldUntil<StateVictory>(s, Left));
-				Assert.True(s.Until(() => (int)Stored(server, "wall")["runs"] == 1));
+				Assert.True(s.Until(() => server.Stored("wall").runs == 1));
 			}
 		}
 	}

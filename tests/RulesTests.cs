@@ -104,11 +104,6 @@ public class RulesTests
 		}
 	}
 
-	static bool SignedIn(Session s)
-	{
-		return s.Until(() => AuthenticateInterface.status == AuthenticateInterface.STATUS.AUTHENTICATED) && s.OnScreen<StateMainMenu>();
-	}
-
 	[Fact]
 	public void ALoginWithTheServerDownShowsFailedAndATapRetriesIt()
 	{
@@ -126,7 +121,7 @@ public class RulesTests
 				server.server.Start(server.port, server.dataPath);
 				s.Do("click OnClickUser");
 				Assert.Contains("toast(Retry Login)", AndroidDevice.calls);
-				Assert.True(SignedIn(s));
+				Assert.True(s.SignedIn());
 				Assert.Contains("text: LOGGED", s.Do("wait 1", "screen"));
 			}
 		}
@@ -137,7 +132,7 @@ public class RulesTests
 	{
 		using (Session s = new Session())
 		{
-			Assert.True(SignedIn(s));
+			Assert.True(s.SignedIn());
 			s.Do("wait 2", "click OnClickUser", "input inputField_Login Al", "click OnClickClose", "wait 1");
 			Assert.Equal(string.Empty, Game.instance.gameData.user.name);
 
@@ -161,7 +156,7 @@ public class RulesTests
 	{
 		using (Session s = new Session())
 		{
-			Assert.True(SignedIn(s));
+			Assert.True(s.SignedIn());
 			// Season 4 with 5 diamonds: the next season costs 20, colours 10.
 			Assert.True(GameFlowService.instance.Load(new GameFlow { season = 4, diamonds = 5 }.ToString()));
 			s.Do("wait 2", "click OpenUnlockDialog SEASON", "click BuyDialog_OK");
@@ -180,7 +175,7 @@ public class RulesTests
 	{
 		using (Session s = new Session())
 		{
-			Assert.True(SignedIn(s));
+			Assert.True(s.SignedIn());
 			// The store's video, skipped (the ad stand-in's answer unless a test sets it), gives no diamond.
 			s.Do("wait 2", "click ShowPurchasePage", "click OnClick_Purchase video", "wait 0.5");
 			Assert.Contains("Advertisement.Show rewardedVideo -> Skipped", s.log);

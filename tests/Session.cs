@@ -1,11 +1,13 @@
 // The game as the README starts it: the game's server stand-in on a port of this machine, and the
 // player's scene in this process with a device folder of its own, driven by the player's typed commands.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityPlayer;
 
@@ -16,6 +18,8 @@ public sealed class Server : IDisposable
 	public readonly GameServer server = new GameServer();
 	public readonly string dataPath = Temp("server");
 	public readonly int port;
+
+	static readonly JsonSerializerSettings raw = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
 
 	public Server()
 	{
@@ -31,6 +35,28 @@ public sealed class Server : IDisposable
 		string path = Path.Combine(Path.GetTempPath(), "pw-" + what + "-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(path);
 		return path;
+	}
+
+	/// <summary>The server's stored data, as it wrote it after its last change.</summary>
+	public GameServer.Db Stored()
+	{
+		return JsonConvert.DeserializeObject<GameServer.Db>(File.ReadAllText(Path.Combine(dataPath, "db.json")), raw);
+	}
+
+	/// <summary>The stored level of that id.</summary>
+	public GameServer.Level Stored(string id)
+	{
+		return Stored().levels.First(l => l._id == id);
+	}
+
+	/// <summary>Changes what the server has stored (its settings, a user's role, its levels) and starts it again.</summary>
+	public void Restart(Action<GameServer.Db> change)
+	{
+		server.Stop();
+		GameServer.Db db = Stored();
+		change(db);
+		File.WriteAllText(Path.Combine(dataPath, "db.json"), JsonConvert.SerializeObject(db));
+		server.Start(port, dataPath);
 	}
 
 	public void Dispose()
@@ -86,6 +112,40 @@ public sealed class Session : IDisposable
 		return Until(() => Process.stateProcess is T, seconds);
 	}
 
+	/// <summary>Runs frames until the sign-in is done and the main menu shows.</summary>
+	public bool SignedIn()
+	{
+		return Until(() => AuthenticateInterface.status == AuthenticateInterface.STATUS.AUTHENTICATED) && OnScreen<StateMainMenu>();
+	}
+
+	/// <summary>Runs one of GoogleCloudInterface's calls (a coroutine, on Game) to its end.</summary>
+	public bool Run(IEnumerator routine)
+	{
+		bool done = false;
+		Game.instance.StartCoroutine(Then(routine, () => done = true));
+		return Until(() => done);
+	}
+
+	static IEnumerator Then(IEnumerator routine, Action done)
+	{
+		yield return routine;
+		done();
+	}
+
+	/// <summary>
+	/// The scene's cropper handles lie on the corners of the picture's frame (scenes are not in the
+	/// repository; blank handles all sit in the middle, which crops the picture to one pixel).
+	/// </summary>
+	public void HandlesOnCorners()
+	{
+		StateBuildCropper cropper = (StateBuildCropper)Process.stateProcess;
+		Rect frame = new Rect(cropper.rawImage_sheet.rectTransform.offsetMin, cropper.rawImage_sheet.rectTransform.sizeDelta);
+		cropper.dots[0].anchoredPosition = new Vector2(frame.xMin, frame.yMax);
+		cropper.dots[2].anchoredPosition = new Vector2(frame.xMax, frame.yMax);
+		cropper.dots[4].anchoredPosition = new Vector2(frame.xMax, frame.yMin);
+		cropper.dots[6].anchoredPosition = new Vector2(frame.xMin, frame.yMin);
+	}
+
 	public void Dispose()
 	{
 		EngineLoop.Reset();
@@ -93,5 +153,45 @@ public sealed class Session : IDisposable
 		if (ownServer)
 			server.Dispose();
 		Directory.Delete(dataPath, true);
+	}
+}
+
+/// <summary>Test pictures as the camera or the gallery gives them: white paper drawn on, made here.</summary>
+public static class Pictures
+{
+	public static readonly Color32 White = new Color32(255, 255, 255, 255), Black = new Color32(0, 0, 0, 255), Blue = new Color32(0, 0, 255, 255), Red = new Color32(255, 0, 0, 255);
+
+	/// <summary>A square picture, size pixels a side, each pixel in the colour ink gives it (x, y = 0 the bottom row).</summary>
+	public static Texture2D Picture(int size, Func<int, int, Color32> ink)
+	{
+		Color32[] pixels = new Color32[size * size];
+		for (int x = 0; x < size; x++)
+			for (int y = 0; y < size; y++)
+				pixels[x + y * size] = ink(x, y);
+		Texture2D picture = new Texture2D(size, size);
+		picture.SetPixels32(pixels);
+		picture.Apply();
+		return picture;
+	}
+
+	/// <summary>Rectangles (picture pixels, y = 0 the bottom row) on white paper, a later one over an earlier.</summary>
+	public static Texture2D Picture(int size, params (Color32 color, int x, int y, int w, int h)[] rects)
+	{
+		return Picture(size, (x, y) =>
+		{
+			Color32 ink = White;
+			foreach (var r in rects)
+				if (x >= r.x && x < r.x + r.w && y >= r.y && y < r.y + r.h)
+					ink = r.color;
+			return ink;
+		});
+	}
+
+	/// <summary>The picture as a PNG file in the folder; gives the file's path.</summary>
+	public static string Save(Texture2D picture, string folder, string name)
+	{
+		string file = Path.Combine(folder, name);
+		File.WriteAllBytes(file, picture.EncodeToPNG());
+		return file;
 	}
 }

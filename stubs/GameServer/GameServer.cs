@@ -103,6 +103,7 @@ public class GameServer
 	Db db;
 	TcpListener listener;
 	Thread thread;
+	readonly List<Thread> serving = new List<Thread>();
 	readonly object dbLock = new object();
 	readonly Random random = new Random();
 	/// <summary>The analytics hits received (their query strings), in order; lock it to read.</summary>
@@ -123,10 +124,14 @@ public class GameServer
 		thread.Start();
 	}
 
+	/// <summary>Stops taking connections and waits for the requests under way, so that the data folder is left whole.</summary>
 	public void Stop()
 	{
 		listener.Stop();
 		thread.Join();
+		lock (serving)
+			foreach (Thread t in serving)
+				t.Join();
 	}
 
 	void AcceptLoop()
@@ -144,7 +149,13 @@ public class GameServer
 				return;
 			}
 			// A thread of its own, not the pool, so that a game run in the same process cannot starve it.
-			new Thread(() => Serve(client)) { IsBackground = true }.Start();
+			Thread t = new Thread(() => Serve(client)) { IsBackground = true };
+			lock (serving)
+			{
+				serving.RemoveAll(done => !done.IsAlive);
+				serving.Add(t);
+			}
+			t.Start();
 		}
 	}
 

@@ -154,7 +154,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// What the two UnityWebRequest classes share: method, url, body, headers and the job once sent.
+	/// What a UnityWebRequest holds: method, url, body, headers and the job once sent.
 	/// </summary>
 	internal class WebRequestSetup
 	{
@@ -167,24 +167,6 @@ namespace UnityEngine
 		public WebRequestSetup(string method, string url) {
 			this.method = method;
 			this.url = url;
-		}
-
-		/// <summary>
-		/// Unity 5.3: Post(uri, string) sends the string URL-encoded as a form body.
-		/// </summary>
-		public static WebRequestSetup Post(string uri, string postData) {
-			WebRequestSetup r = new WebRequestSetup("POST", uri);
-			r.body = Encoding.UTF8.GetBytes(WWW.EscapeURL(postData));
-			r.headers["Content-Type"] = "application/x-www-form-urlencoded";
-			return r;
-		}
-
-		public static WebRequestSetup Post(string uri, WWWForm formData) {
-			WebRequestSetup r = new WebRequestSetup("POST", uri);
-			r.body = formData.data;
-			foreach (KeyValuePair<string, string> header in formData.headers)
-				r.headers[header.Key] = header.Value;
-			return r;
 		}
 
 		public static WebRequestSetup Put(string uri, byte[] bodyData) {
@@ -200,7 +182,7 @@ namespace UnityEngine
 			return new WebRequestAsyncOperation(job);
 		}
 
-		public bool isDone { get { return job != null && job.done; } }
+		bool isDone { get { return job != null && job.done; } }
 
 		public string error { get { return isDone ? job.error : null; } }
 
@@ -364,64 +346,10 @@ namespace UnityEngine
 
 namespace UnityEngine.Networking
 {
-	public class DownloadHandler
+	// The scripts name this namespace in a `using` line only (StateBuildPublish); their requests go
+	// through UnityEngine.Experimental.Networking.
+	static class NamespacePlaceholder
 	{
-		internal UnityEngine.WebRequestSetup request;
-
-		public byte[] data { get { return request.downloadedData; } }
-
-		public string text {
-			get {
-				byte[] d = data;
-				return d == null ? string.Empty : Encoding.UTF8.GetString(d);
-			}
-		}
-	}
-
-	public class UnityWebRequest
-	{
-		UnityEngine.WebRequestSetup r;
-
-		public DownloadHandler downloadHandler;
-
-		UnityWebRequest(UnityEngine.WebRequestSetup r) {
-			this.r = r;
-			downloadHandler = new DownloadHandler { request = r };
-		}
-
-		public UnityWebRequest(string url, string method) : this(new UnityEngine.WebRequestSetup(method, url)) {
-		}
-
-		public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET"); }
-
-		public static UnityWebRequest Post(string uri, string postData) { return new UnityWebRequest(UnityEngine.WebRequestSetup.Post(uri, postData)); }
-
-		public static UnityWebRequest Post(string uri, WWWForm formData) { return new UnityWebRequest(UnityEngine.WebRequestSetup.Post(uri, formData)); }
-
-		public static UnityWebRequest Put(string uri, string bodyData) { return Put(uri, Encoding.UTF8.GetBytes(bodyData)); }
-
-		public static UnityWebRequest Put(string uri, byte[] bodyData) { return new UnityWebRequest(UnityEngine.WebRequestSetup.Put(uri, bodyData)); }
-
-		public static UnityWebRequest Delete(string uri) { return new UnityWebRequest(uri, "DELETE"); }
-
-		public string url { get { return r.url; } }
-
-		public string method { get { return r.method; } }
-
-		public void SetRequestHeader(string name, string value) { r.headers[name] = value; }
-
-		public AsyncOperation Send() { return r.Send(); }
-
-		public bool isDone { get { return r.isDone; } }
-
-		/// <summary>
-		/// A transport error only; an HTTP error status is in responseCode (as Unity).
-		/// </summary>
-		public string error { get { return r.error; } }
-
-		public bool isError { get { return r.error != null; } }
-
-		public long responseCode { get { return r.responseCode; } }
 	}
 }
 
@@ -452,37 +380,18 @@ namespace UnityEngine.Experimental.Networking
 			downloadHandler = new DownloadHandler { request = r };
 		}
 
-		public UnityWebRequest(string url, string method) : this(new UnityEngine.WebRequestSetup(method, url)) {
-		}
-
-		public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET"); }
-
-		public static UnityWebRequest Post(string uri, string postData) { return new UnityWebRequest(UnityEngine.WebRequestSetup.Post(uri, postData)); }
-
-		public static UnityWebRequest Post(string uri, WWWForm formData) { return new UnityWebRequest(UnityEngine.WebRequestSetup.Post(uri, formData)); }
-
 		public static UnityWebRequest Put(string uri, string bodyData) { return Put(uri, Encoding.UTF8.GetBytes(bodyData)); }
 
 		public static UnityWebRequest Put(string uri, byte[] bodyData) { return new UnityWebRequest(UnityEngine.WebRequestSetup.Put(uri, bodyData)); }
-
-		public static UnityWebRequest Delete(string uri) { return new UnityWebRequest(uri, "DELETE"); }
-
-		public string url { get { return r.url; } }
-
-		public string method { get { return r.method; } }
 
 		public void SetRequestHeader(string name, string value) { r.headers[name] = value; }
 
 		public AsyncOperation Send() { return r.Send(); }
 
-		public bool isDone { get { return r.isDone; } }
-
 		/// <summary>
 		/// A transport error only; an HTTP error status is in responseCode (as Unity).
 		/// </summary>
 		public string error { get { return r.error; } }
-
-		public bool isError { get { return r.error != null; } }
 
 		public long responseCode { get { return r.responseCode; } }
 	}
