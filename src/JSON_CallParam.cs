@@ -21,13 +21,8 @@ public class JSON_CallParam {
     }
 
     public void AddFilter(string field, string value) {
-        int index = filterFields.IndexOf(field);
-        if (index >= 0) {
-            filterValues[index] = value;
-        } else {
-            filterFields.Add(field);
-            filterValues.Add(value);
-        }
+        filterFields.Add(field);
+        filterValues.Add(value);
     }
 
     public void SetSortAscending(string field) {

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// The token part of the login reply: the access token, when it expires, and the user.
 /// </summary>
@@ -8,8 +6,4 @@ public class JSON_Token {
     public string accessToken;
     public string expires;
     public JSON_User user;
-
-    public static JSON_Token CreateFromJSON(string jsonString) {
-        return JsonUtility.FromJson<JSON_Token>(jsonString);
-    }
 }

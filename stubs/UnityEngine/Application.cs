@@ -30,11 +30,7 @@ namespace UnityEngine
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 
-		public static bool isEditor { get { return false; } }
-
 		public static string bundleIdentifier { get { return "com.example.game"; } }
-
-		public static string version { get { return "1.0"; } }
 
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 

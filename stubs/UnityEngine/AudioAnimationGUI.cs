@@ -57,7 +57,6 @@ namespace UnityEngine
 	{
 		public AudioClip clip;
 		public float volume = 1f;
-		public bool mute;
 
 		public void Play()
 		{
@@ -119,20 +118,6 @@ namespace UnityEngine
 
 		public GUIStyle()
 		{
-		}
-	}
-
-	public sealed class GUIContent
-	{
-		public string text = string.Empty;
-
-		public GUIContent()
-		{
-		}
-
-		public GUIContent(string text)
-		{
-			this.text = text;
 		}
 	}
 

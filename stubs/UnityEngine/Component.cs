@@ -138,11 +138,6 @@ namespace UnityEngine
 		// OnEnable was sent and OnDisable not yet.
 		internal bool enabledSent;
 
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
-
 		/// <summary>Runs the routine until its first yield now, then once a frame after Update.</summary>
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
@@ -194,11 +189,6 @@ namespace UnityEngine
 		public void StopCoroutine(string methodName)
 		{
 			EngineLoop.StopCoroutines(this, c => c.methodName == methodName);
-		}
-
-		public void StopAllCoroutines()
-		{
-			EngineLoop.StopCoroutines(this, c => true);
 		}
 	}
 }

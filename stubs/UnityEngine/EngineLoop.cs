@@ -461,10 +461,6 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class WaitForEndOfFrame : YieldInstruction
-	{
-	}
-
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
@@ -513,7 +509,6 @@ namespace UnityEngine
 	public sealed class Time
 	{
 		static double m_Time;
-		static double m_UnscaledTime;
 		static float m_DeltaTime;
 		static float m_TimeScale = 1f;
 
@@ -526,21 +521,17 @@ namespace UnityEngine
 		{
 			m_DeltaTime = step * m_TimeScale;
 			m_Time += m_DeltaTime;
-			m_UnscaledTime += step;
 		}
 
 		internal static void Reset()
 		{
 			m_Time = 0;
-			m_UnscaledTime = 0;
 			m_DeltaTime = 0f;
 			m_TimeScale = 1f;
 		}
 
 		public static float time { get { return (float)m_Time; } }
 		public static float deltaTime { get { return m_DeltaTime; } }
-		public static float fixedDeltaTime { get { return EngineLoop.FixedStep; } }
-		public static float realtimeSinceStartup { get { return (float)m_UnscaledTime; } }
 		public static int frameCount { get { return EngineLoop.frameCount; } }
 
 		public static float timeScale

@@ -39,14 +39,6 @@ namespace UnityEngine
 			EngineLoop.RegisterObject(this);
 		}
 
-		/// <summary>A blank root object (placeholder for scene content that is not in the repository).</summary>
-		public static GameObject CreateBlank(string name)
-		{
-			GameObject go = new GameObject(name);
-			go.isBlank = true;
-			return go;
-		}
-
 		/// <summary>A prefab asset: its components get no Awake/Start/Update and Find does not see it;
 		/// Instantiate of it makes a scene object whose components then Awake.</summary>
 		public static GameObject CreateAsset(string name)
@@ -368,11 +360,6 @@ namespace UnityEngine
 					return go;
 			}
 			return null;
-		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectWithTag(tag);
 		}
 
 		public static GameObject FindGameObjectWithTag(string tag)

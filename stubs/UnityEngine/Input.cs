@@ -26,8 +26,6 @@ namespace UnityEngine
 	{
 		static bool touching;
 		static Touch touch;
-		static bool buttonDown;
-		static bool buttonUp;
 		static Vector3 mouse = Vector3.zero;
 		static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 
@@ -41,10 +39,6 @@ namespace UnityEngine
 		public static void SimulateTouch(Vector2 screenPos, TouchPhase phase)
 		{
 			Vector2 delta = touching ? screenPos - touch.position : Vector2.zero;
-			if (!touching || phase == TouchPhase.Began)
-				buttonDown = true;
-			if (phase == TouchPhase.Ended || phase == TouchPhase.Canceled)
-				buttonUp = true;
 			touching = true;
 			touch = new Touch();
 			touch.fingerId = 0;
@@ -63,7 +57,6 @@ namespace UnityEngine
 			t.phase = TouchPhase.Ended;
 			t.deltaPosition = Vector2.zero;
 			touch = t;
-			buttonUp = true;
 		}
 
 		/// <summary>GetKeyDown(key) is true during the next frame only.</summary>
@@ -86,8 +79,6 @@ namespace UnityEngine
 					touch = t;
 				}
 			}
-			buttonDown = false;
-			buttonUp = false;
 			keysDown.Clear();
 		}
 
@@ -95,8 +86,6 @@ namespace UnityEngine
 		{
 			touching = false;
 			touch = new Touch();
-			buttonDown = false;
-			buttonUp = false;
 			mouse = Vector3.zero;
 			keysDown.Clear();
 		}
@@ -126,22 +115,7 @@ namespace UnityEngine
 			return button == 0 && touching && touch.phase != TouchPhase.Ended && touch.phase != TouchPhase.Canceled;
 		}
 
-		public static bool GetMouseButtonDown(int button)
-		{
-			return button == 0 && buttonDown;
-		}
-
-		public static bool GetMouseButtonUp(int button)
-		{
-			return button == 0 && buttonUp;
-		}
-
 		public static bool GetKeyDown(KeyCode key)
-		{
-			return keysDown.Contains(key);
-		}
-
-		public static bool GetKey(KeyCode key)
 		{
 			return keysDown.Contains(key);
 		}

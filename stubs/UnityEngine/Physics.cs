@@ -69,8 +69,6 @@ namespace UnityEngine
 		public CollisionDetectionMode2D collisionDetectionMode;
 
 		Vector2 m_Force;
-		bool m_HasMoveTarget;
-		Vector2 m_MoveTarget;
 
 		internal override void OnAdded()
 		{
@@ -113,12 +111,6 @@ namespace UnityEngine
 				m_Force += force;
 		}
 
-		public void MovePosition(Vector2 position)
-		{
-			m_HasMoveTarget = true;
-			m_MoveTarget = position;
-		}
-
 		internal void Step(float dt)
 		{
 			if (!isKinematic)
@@ -131,13 +123,7 @@ namespace UnityEngine
 				velocity.x = 0f;
 			if ((constraints & RigidbodyConstraints2D.FreezePositionY) != 0)
 				velocity.y = 0f;
-			if (m_HasMoveTarget)
-			{
-				m_HasMoveTarget = false;
-				position = m_MoveTarget;
-			}
-			else
-				transform.position += (Vector3)(velocity * dt);
+			transform.position += (Vector3)(velocity * dt);
 			if ((constraints & RigidbodyConstraints2D.FreezeRotation) == 0 && angularVelocity != 0f)
 				transform.rotation = Quaternion.Euler(0f, 0f, angularVelocity * dt) * transform.rotation;
 		}
@@ -221,21 +207,6 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class CircleCollider2D : Collider2D
-	{
-		public float radius = 0.5f;
-
-		public override Bounds bounds
-		{
-			get
-			{
-				Vector3 scale = transform.lossyScale;
-				float r = radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Abs(scale.y));
-				return new Bounds(transform.TransformPoint(offset), new Vector3(2f * r, 2f * r, 0f));
-			}
-		}
-	}
-
 	public sealed class PolygonCollider2D : Collider2D
 	{
 		List<Vector2[]> paths = new List<Vector2[]>
@@ -252,30 +223,6 @@ namespace UnityEngine
 				paths.Clear();
 				paths.Add(value == null ? new Vector2[0] : (Vector2[])value.Clone());
 			}
-		}
-
-		public int pathCount
-		{
-			get { return paths.Count; }
-			set
-			{
-				while (paths.Count > value)
-					paths.RemoveAt(paths.Count - 1);
-				while (paths.Count < value)
-					paths.Add(new Vector2[0]);
-			}
-		}
-
-		public Vector2[] GetPath(int index)
-		{
-			return (Vector2[])paths[index].Clone();
-		}
-
-		public void SetPath(int index, Vector2[] points)
-		{
-			if (index >= paths.Count)
-				pathCount = index + 1;
-			paths[index] = (Vector2[])points.Clone();
 		}
 
 		public override Bounds bounds

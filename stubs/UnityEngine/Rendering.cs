@@ -199,7 +199,6 @@ namespace UnityEngine
 		[NonSerialized]
 		bool m_Instanced;
 
-		public int sortingOrder;
 		public bool enabled
 		{
 			get { return m_Enabled; }
@@ -265,7 +264,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite;
 		public Color color = Color.white;
-		public bool flipX;
 		public override Bounds bounds
 		{
 			get
@@ -367,11 +365,6 @@ namespace UnityEngine
 				ny = local.y / (local.z * TanHalfFov);
 			}
 			return new Vector3((nx + 1f) * 0.5f * pixelWidth, (ny + 1f) * 0.5f * pixelHeight, local.z);
-		}
-
-		public Vector3 ViewportToWorldPoint(Vector3 position)
-		{
-			return ScreenToWorldPoint(new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z));
 		}
 
 		/// <summary>From the near plane, along the view (orthographic) or away from the camera (perspective).</summary>

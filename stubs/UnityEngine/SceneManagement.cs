@@ -1,15 +1,7 @@
-// Stands in for UnityEngine.SceneManagement: one scene, the one the player loads.
+// Stands in for UnityEngine.SceneManagement: the scripts only name the namespace, which a type must hold.
 namespace UnityEngine.SceneManagement
 {
-	public struct Scene
-	{
-		public string name { get { return "Main"; } }
-	}
-
 	public static class SceneManager
 	{
-		public static Scene GetActiveScene() {
-			return new Scene();
-		}
 	}
 }

@@ -4,39 +4,10 @@ using System.IO;
 
 namespace UnityEngine
 {
-	public enum TextureFormat
-	{
-		Alpha8 = 1,
-		ARGB4444 = 2,
-		RGB24 = 3,
-		RGBA32 = 4,
-		ARGB32 = 5,
-		RGB565 = 7,
-		DXT1 = 10,
-		DXT5 = 12,
-		RGBA4444 = 13,
-		BGRA32 = 14
-	}
-
-	public enum FilterMode
-	{
-		Point = 0,
-		Bilinear = 1,
-		Trilinear = 2
-	}
-
-	public enum TextureWrapMode
-	{
-		Repeat = 0,
-		Clamp = 1
-	}
-
 	public class Texture : Object
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
-		public FilterMode filterMode = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
 	}
 
 	/// <summary>Pixels are kept as RGBA32, index x + y * width, y = 0 the bottom row (as Unity).</summary>
@@ -45,17 +16,11 @@ namespace UnityEngine
 		int m_Width;
 		int m_Height;
 		Color32[] m_Pixels;
-		TextureFormat m_Format;
 
-		public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, true)
-		{
-		}
-
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
+		public Texture2D(int width, int height)
 		{
 			m_Width = width;
 			m_Height = height;
-			m_Format = format;
 			m_Pixels = new Color32[width * height];
 		}
 
@@ -69,31 +34,11 @@ namespace UnityEngine
 			get { return m_Height; }
 		}
 
-		public TextureFormat format
-		{
-			get { return m_Format; }
-		}
-
 		internal override Object CloneAsset()
 		{
 			Texture2D copy = (Texture2D)base.CloneAsset();
 			copy.m_Pixels = (Color32[])m_Pixels.Clone();
 			return copy;
-		}
-
-		int Wrap(int v, int size)
-		{
-			if (wrapMode == TextureWrapMode.Clamp)
-				return v < 0 ? 0 : v >= size ? size - 1 : v;
-			v %= size;
-			return v < 0 ? v + size : v;
-		}
-
-		public Color GetPixel(int x, int y)
-		{
-			if (m_Width == 0 || m_Height == 0)
-				return Color.clear;
-			return m_Pixels[Wrap(x, m_Width) + Wrap(y, m_Height) * m_Width];
 		}
 
 		/// <summary>Out-of-range pixels are left alone.</summary>
@@ -102,14 +47,6 @@ namespace UnityEngine
 			if (x < 0 || y < 0 || x >= m_Width || y >= m_Height)
 				return;
 			m_Pixels[x + y * m_Width] = color;
-		}
-
-		public Color[] GetPixels()
-		{
-			Color[] colors = new Color[m_Pixels.Length];
-			for (int i = 0; i < colors.Length; i++)
-				colors[i] = m_Pixels[i];
-			return colors;
 		}
 
 		public void SetPixels(Color[] colors)
@@ -161,7 +98,6 @@ namespace UnityEngine
 				return false;
 			m_Width = image.Width;
 			m_Height = image.Height;
-			m_Format = TextureFormat.ARGB32;
 			m_Pixels = new Color32[m_Width * m_Height];
 			byte[] d = image.Data;
 			for (int y = 0; y < m_Height; y++)
