@@ -1,6 +1,6 @@
 // Stands in for the game's server (the host GoogleCloudInterface names) and for the two other hosts
 // the game calls: the analytics hits (/collect) and UploadFile's photo upload (/upload/upload.php).
-// A plain HTTP/1.1 server on 127.0.0.1 (TcpListener, one request per connection).
+// ASP.NET Core (Kestrel) on 127.0.0.1, without log output; paths match with doubled slashes made one.
 // It keeps users, wallets, levels, likes and votes in DIR/db.json (read at start, written on each
 // change) and uploaded files under DIR/files/, served at PublicUrl + "/files/...": the game's
 // UNITY_HOSTS setting maps that host to this server.
@@ -16,10 +16,14 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -76,34 +80,17 @@ public class GameServer
 		public long voteCount;
 	}
 
-	class Request
+	// No console lifetime: Ctrl+C and signals stay with the program (or the test) that started the server.
+	class Lifetime : IHostLifetime
 	{
-		public string method, path, query;
-		public Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-		public byte[] body = new byte[0];
-		public string Text { get { return Encoding.UTF8.GetString(body); } }
-	}
-
-	class Reply
-	{
-		public int code = 200;
-		public string type = "application/json";
-		public byte[] body = new byte[0];
-	}
-
-	class Part
-	{
-		public string filename;
-		public byte[] data;
-		public string Text { get { return Encoding.UTF8.GetString(data); } }
+		public Task WaitForStartAsync(CancellationToken token) { return Task.CompletedTask; }
+		public Task StopAsync(CancellationToken token) { return Task.CompletedTask; }
 	}
 
 	string dataDir;
 	string filesDir;
 	Db db;
-	TcpListener listener;
-	Thread thread;
-	readonly List<Thread> serving = new List<Thread>();
+	WebApplication app;
 	readonly object dbLock = new object();
 	readonly Random random = new Random();
 	/// <summary>The analytics hits received (their query strings), in order; lock it to read.</summary>
@@ -118,45 +105,19 @@ public class GameServer
 		db = File.Exists(dbPath) ? JsonConvert.DeserializeObject<Db>(File.ReadAllText(dbPath), jsonSettings) : new Db();
 		Save();
 
-		listener = new TcpListener(IPAddress.Loopback, port);
-		listener.Start();
-		thread = new Thread(AcceptLoop) { IsBackground = true, Name = "GameServer" };
-		thread.Start();
+		WebApplicationBuilder builder = WebApplication.CreateEmptyBuilder(new WebApplicationOptions());
+		builder.Services.AddSingleton<IHostLifetime, Lifetime>();
+		builder.WebHost.UseKestrelCore().ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port));
+		app = builder.Build();
+		app.Run(Serve);
+		app.StartAsync().Wait();
 	}
 
 	/// <summary>Stops taking connections and waits for the requests under way, so that the data folder is left whole.</summary>
 	public void Stop()
 	{
-		listener.Stop();
-		thread.Join();
-		lock (serving)
-			foreach (Thread t in serving)
-				t.Join();
-	}
-
-	void AcceptLoop()
-	{
-		while (true)
-		{
-			TcpClient client;
-			try
-			{
-				client = listener.AcceptTcpClient();
-			}
-			catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
-			{
-				// Stop() closed the listener.
-				return;
-			}
-			// A thread of its own, not the pool, so that a game run in the same process cannot starve it.
-			Thread t = new Thread(() => Serve(client)) { IsBackground = true };
-			lock (serving)
-			{
-				serving.RemoveAll(done => !done.IsAlive);
-				serving.Add(t);
-			}
-			t.Start();
-		}
+		app.StopAsync().Wait();
+		app.DisposeAsync().AsTask().Wait();
 	}
 
 	void Save()
@@ -168,131 +129,26 @@ public class GameServer
 
 	// ---------------------------------------------------------------- HTTP
 
-	void Serve(TcpClient client)
+	async Task Serve(HttpContext context)
 	{
-		using (client)
-		using (NetworkStream stream = client.GetStream())
-		{
-			Reply reply;
-			Request request = null;
-			try
-			{
-				request = ReadRequest(stream);
-				if (request == null)
-					return;
-				lock (dbLock)
-					reply = Handle(request);
-			}
-			catch (Exception e)
-			{
-				Console.Error.WriteLine(e);
-				reply = Error(500, "UNKNOWN");
-			}
-			Console.WriteLine(request?.method + " " + request?.path + " -> " + reply.code);
-			string head = "HTTP/1.1 " + reply.code + " " + Reason(reply.code) + "\r\n"
-				+ "Content-Type: " + reply.type + "\r\n"
-				+ "Content-Length: " + reply.body.Length + "\r\n"
-				+ "Connection: close\r\n\r\n";
-			try
-			{
-				byte[] headBytes = Encoding.ASCII.GetBytes(head);
-				stream.Write(headBytes, 0, headBytes.Length);
-				stream.Write(reply.body, 0, reply.body.Length);
-			}
-			catch (IOException)
-			{
-			}
-		}
+		// The body is read before the lock: the form (Request.Form then holds it) or the JSON.
+		JObject body = new JObject();
+		if (context.Request.HasFormContentType)
+			await context.Request.ReadFormAsync();
+		else
+			body = ParseJson(await new StreamReader(context.Request.Body).ReadToEndAsync());
+		IResult reply;
+		lock (dbLock)
+			reply = Handle(context.Request, body);
+		await reply.ExecuteAsync(context);
 	}
 
-	static string Reason(int code)
+	static IResult Json(object value, int code = 200)
 	{
-		switch (code)
-		{
-			case 200: return "OK";
-			case 400: return "Bad Request";
-			case 403: return "Forbidden";
-			case 404: return "Not Found";
-			case 409: return "Conflict";
-			default: return "Internal Server Error";
-		}
+		return Results.Content(JsonConvert.SerializeObject(value), "application/json", null, code);
 	}
 
-	static Request ReadRequest(Stream stream)
-	{
-		string requestLine = ReadLine(stream);
-		if (string.IsNullOrEmpty(requestLine))
-			return null;
-		string[] words = requestLine.Split(' ');
-		Request request = new Request();
-		request.method = words[0].ToUpperInvariant();
-		string target = words.Length > 1 ? words[1] : "/";
-		int q = target.IndexOf('?');
-		request.query = q >= 0 ? target.Substring(q + 1) : "";
-		request.path = Regex.Replace(q >= 0 ? target.Substring(0, q) : target, "/+", "/");
-
-		string line;
-		while (!string.IsNullOrEmpty(line = ReadLine(stream)))
-		{
-			int colon = line.IndexOf(':');
-			if (colon > 0)
-				request.headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
-		}
-
-		string value;
-		MemoryStream body = new MemoryStream();
-		if (request.headers.TryGetValue("Transfer-Encoding", out value) && value.ToLowerInvariant().Contains("chunked"))
-		{
-			int size;
-			while ((size = int.Parse(ReadLine(stream).Split(';')[0].Trim(), NumberStyles.HexNumber)) > 0)
-			{
-				body.Write(ReadBytes(stream, size));
-				ReadLine(stream);
-			}
-			while (!string.IsNullOrEmpty(ReadLine(stream)))
-			{
-			}
-		}
-		else if (request.headers.TryGetValue("Content-Length", out value))
-		{
-			body.Write(ReadBytes(stream, int.Parse(value)));
-		}
-		request.body = body.ToArray();
-		return request;
-	}
-
-	static string ReadLine(Stream stream)
-	{
-		StringBuilder line = new StringBuilder();
-		int b;
-		while ((b = stream.ReadByte()) >= 0 && b != '\n')
-		{
-			if (b != '\r')
-				line.Append((char)b);
-		}
-		return (b < 0 && line.Length == 0) ? null : line.ToString();
-	}
-
-	static byte[] ReadBytes(Stream stream, int count)
-	{
-		byte[] bytes = new byte[count];
-		int read = 0;
-		while (read < count)
-		{
-			int n = stream.Read(bytes, read, count - read);
-			if (n <= 0)
-				throw new IOException("body cut short");
-			read += n;
-		}
-		return bytes;
-	}
-
-	static Reply Json(object value, int code = 200)
-	{
-		return new Reply { code = code, body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value)) };
-	}
-
-	static Reply Error(int code, string errorCode)
+	static IResult Error(int code, string errorCode)
 	{
 		return Json(new JObject { ["error_code"] = errorCode }, code);
 	}
@@ -302,95 +158,27 @@ public class GameServer
 		return string.IsNullOrWhiteSpace(text) ? new JObject() : JsonConvert.DeserializeObject<JObject>(text, jsonSettings);
 	}
 
-	// Multipart form (WWWForm with files) or urlencoded form (WWWForm with fields only).
-	static Dictionary<string, Part> ParseForm(Request request)
-	{
-		Dictionary<string, Part> parts = new Dictionary<string, Part>();
-		string type;
-		request.headers.TryGetValue("Content-Type", out type);
-		Match boundary = Regex.Match(type ?? "", "boundary=\"?([^\";]+)\"?");
-		if (!boundary.Success)
-		{
-			foreach (string pair in request.Text.Split('&'))
-			{
-				string[] kv = pair.Split(new[] { '=' }, 2);
-				if (kv.Length == 2)
-					parts[Unescape(kv[0])] = new Part { data = Encoding.UTF8.GetBytes(Unescape(kv[1])) };
-			}
-			return parts;
-		}
-
-		byte[] body = request.body;
-		byte[] delimiter = Encoding.ASCII.GetBytes("--" + boundary.Groups[1].Value);
-		byte[] blankLine = Encoding.ASCII.GetBytes("\r\n\r\n");
-		int pos = IndexOf(body, delimiter, 0);
-		while (pos >= 0)
-		{
-			int start = pos + delimiter.Length;
-			if (start + 1 >= body.Length || (body[start] == '-' && body[start + 1] == '-'))
-				break;
-			start += 2;
-			int next = IndexOf(body, delimiter, start);
-			int headerEnd = IndexOf(body, blankLine, start);
-			if (next < 0 || headerEnd < 0 || headerEnd > next)
-				break;
-			string headers = Encoding.UTF8.GetString(body, start, headerEnd - start);
-			Match name = Regex.Match(headers, "(?<![a-z])name=\"([^\"]*)\"");
-			Match filename = Regex.Match(headers, "filename=\"([^\"]*)\"");
-			int dataStart = headerEnd + 4;
-			int dataEnd = next - 2;
-			if (name.Success)
-			{
-				parts[name.Groups[1].Value] = new Part
-				{
-					filename = filename.Success ? filename.Groups[1].Value : null,
-					data = body.Skip(dataStart).Take(Math.Max(0, dataEnd - dataStart)).ToArray()
-				};
-			}
-			pos = next;
-		}
-		return parts;
-	}
-
-	static string Unescape(string text)
-	{
-		return Uri.UnescapeDataString(text.Replace('+', ' '));
-	}
-
-	static int IndexOf(byte[] data, byte[] pattern, int from)
-	{
-		for (int i = from; i <= data.Length - pattern.Length; i++)
-		{
-			int j = 0;
-			while (j < pattern.Length && data[i + j] == pattern[j])
-				j++;
-			if (j == pattern.Length)
-				return i;
-		}
-		return -1;
-	}
-
 	// ---------------------------------------------------------------- routes
 
-	Reply Handle(Request request)
+	IResult Handle(HttpRequest request, JObject body)
 	{
-		string path = request.path;
+		string path = Regex.Replace(request.Path.Value, "/+", "/");
 		string route = path.TrimEnd('/') + "/";
 
 		if (path == "/collect" || path.EndsWith("/collect"))
 		{
 			lock (hits)
-				hits.Add(request.query);
-			return new Reply { type = "text/plain" };
+				hits.Add(request.QueryString.Value.TrimStart('?'));
+			return Results.Text("");
 		}
 		if (path == "/upload/upload.php")
-			return UploadPhoto(request);
+			return UploadPhoto(request.Form);
 		if (path.StartsWith("/files/"))
 			return ServeFile(path.Substring("/files/".Length));
 		if (route == "/oauth/token/")
-			return Login(request);
+			return Login(body);
 		if (route == "/rest/users/")
-			return CreateUser(request);
+			return CreateUser(body);
 		// The campaign is the same for everyone: the game may ask for it before it has signed in.
 		if (route == "/rest/campaigns/")
 			return LevelList(db.levels.Where(l => l.status == "CAMPAIGN").OrderBy(l => l.campaign, StringComparer.Ordinal));
@@ -404,18 +192,18 @@ public class GameServer
 		if (route == "/rest/favorites/")
 			return LevelList(db.levels.Where(l => user.favorites.Contains(l._id)));
 		if (route == "/rest/levels/filters/")
-			return Filter(ParseJson(request.Text));
-		if (route == "/rest/levels/" && request.method == "GET")
+			return Filter(body);
+		if (route == "/rest/levels/" && request.Method == "GET")
 			return LevelList(db.levels.Where(l => l.owner == user.username));
 		if (route == "/rest/levels/")
-			return Publish(user, request);
+			return Publish(user, request.Form);
 		if (route.StartsWith("/rest/levels/random/"))
 			return RandomLevel(route.Substring("/rest/levels/random/".Length).TrimEnd('/'));
 		if (route == "/rest/account/")
-			return SaveAccount(user, ParseJson(request.Text));
+			return SaveAccount(user, body);
 		if (route == "/rest/wallet/")
 		{
-			user.wallet = (string)ParseJson(request.Text)["wallet"] ?? "";
+			user.wallet = (string)body["wallet"] ?? "";
 			Save();
 			return Json(UserJson(user));
 		}
@@ -426,7 +214,6 @@ public class GameServer
 			Level level = db.levels.FirstOrDefault(l => l._id == action.Groups[2].Value);
 			if (level == null)
 				return Error(404, "NOT_FOUND");
-			JObject body = ParseJson(request.Text);
 			switch (action.Groups[1].Value)
 			{
 				case "unpublish":
@@ -457,10 +244,10 @@ public class GameServer
 		return Error(404, "NOT_FOUND");
 	}
 
-	User Authenticated(Request request)
+	User Authenticated(HttpRequest request)
 	{
-		string authorization;
-		if (!request.headers.TryGetValue("Authorization", out authorization) || !authorization.StartsWith("Bearer "))
+		string authorization = request.Headers.Authorization;
+		if (authorization == null || !authorization.StartsWith("Bearer "))
 			return null;
 		string token = authorization.Substring("Bearer ".Length).Trim();
 		return db.users.Values.FirstOrDefault(u => token.Length > 0 && u.token == token
@@ -469,9 +256,8 @@ public class GameServer
 
 	// ---------------------------------------------------------------- users
 
-	Reply Login(Request request)
+	IResult Login(JObject body)
 	{
-		JObject body = ParseJson(request.Text);
 		User user;
 		if (!db.users.TryGetValue((string)body["username"] ?? "", out user))
 			return Error(404, "NOT_FOUND");
@@ -493,9 +279,8 @@ public class GameServer
 		});
 	}
 
-	Reply CreateUser(Request request)
+	IResult CreateUser(JObject body)
 	{
-		JObject body = ParseJson(request.Text);
 		string username = (string)body["username"];
 		string password = (string)body["password"];
 		if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password))
@@ -516,7 +301,7 @@ public class GameServer
 		return Json(UserJson(user));
 	}
 
-	Reply SaveAccount(User user, JObject body)
+	IResult SaveAccount(User user, JObject body)
 	{
 		// The role is the server's to give: what the game sends back of it is not taken.
 		user.fullname = (string)body["fullname"] ?? user.fullname;
@@ -562,14 +347,14 @@ public class GameServer
 		return json;
 	}
 
-	Reply LevelList(IEnumerable<Level> levels)
+	IResult LevelList(IEnumerable<Level> levels)
 	{
 		return Json(new JObject { ["levels"] = new JArray(levels.Select(LevelJson)) });
 	}
 
 	// {"page":1,"size":18,"filters":{"status":"PUBLISHED","createdAt":{"$lte":"..."}},"sort":{"createdAt":-1}}
 	// A string filter matches equal values, except name: any name that contains it (any case).
-	Reply Filter(JObject param)
+	IResult Filter(JObject param)
 	{
 		IEnumerable<JObject> levels = db.levels.Select(LevelJson).ToList();
 		foreach (JProperty filter in (param["filters"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
@@ -603,17 +388,10 @@ public class GameServer
 		return Json(new JObject { ["levels"] = new JArray(levels.Skip((page - 1) * size).Take(size)) });
 	}
 
+	// The game sends $lte and $gte.
 	static bool Matches(int comparison, string op)
 	{
-		switch (op)
-		{
-			case "$lt": return comparison < 0;
-			case "$lte": return comparison <= 0;
-			case "$gt": return comparison > 0;
-			case "$gte": return comparison >= 0;
-			case "$ne": return comparison != 0;
-			default: return comparison == 0;
-		}
+		return op == "$lte" ? comparison <= 0 : comparison >= 0;
 	}
 
 	// Numbers as numbers, dates ("s" format) as dates, anything else as text.
@@ -633,7 +411,7 @@ public class GameServer
 		return string.CompareOrdinal(textA, textB);
 	}
 
-	Reply RandomLevel(string difficulty)
+	IResult RandomLevel(string difficulty)
 	{
 		List<Level> levels = db.levels.Where(l => l.status == "PUBLISHED" && l.difficulty == difficulty).ToList();
 		if (levels.Count == 0)
@@ -644,13 +422,11 @@ public class GameServer
 	// The form field "level" is the level's JSON (JSON_Level); files: thumbnail, data_N,
 	// background_N, backscreen_N. A level id the user already published is updated; an id that is
 	// free is kept; an id of someone else's level gets a new one.
-	Reply Publish(User user, Request request)
+	IResult Publish(User user, IFormCollection form)
 	{
-		Dictionary<string, Part> form = ParseForm(request);
-		Part levelPart;
-		if (!form.TryGetValue("level", out levelPart))
+		if (!form.ContainsKey("level"))
 			return Error(409, "BAD_PARAMETER");
-		JObject sent = ParseJson(levelPart.Text);
+		JObject sent = ParseJson(form["level"]);
 
 		string id = (string)sent["_id"];
 		Level level = db.levels.FirstOrDefault(l => l._id == id);
@@ -658,7 +434,7 @@ public class GameServer
 			level = null;
 		if (level == null)
 		{
-			if (string.IsNullOrEmpty(id) || db.levels.Any(l => l._id == id) || !Regex.IsMatch(id, "^[A-Za-z0-9_-]+$"))
+			if (string.IsNullOrEmpty(id) || db.levels.Any(l => l._id == id))
 				id = Guid.NewGuid().ToString("N").Substring(0, 24);
 			level = new Level { _id = id, owner = user.username, createdAt = Now() };
 			db.levels.Add(level);
@@ -699,13 +475,14 @@ public class GameServer
 		return Json(LevelJson(level));
 	}
 
-	string StoreFile(Dictionary<string, Part> form, string field, string folder, string name)
+	string StoreFile(IFormCollection form, string field, string folder, string name)
 	{
-		Part part;
-		if (!form.TryGetValue(field, out part) || part.data.Length == 0)
+		IFormFile file = form.Files[field];
+		if (file == null || file.Length == 0)
 			return null;
 		Directory.CreateDirectory(Path.Combine(filesDir, folder));
-		File.WriteAllBytes(Path.Combine(filesDir, folder, name), part.data);
+		using (FileStream stream = File.Create(Path.Combine(filesDir, folder, name)))
+			file.CopyTo(stream);
 		return PublicUrl + "/files/" + folder + "/" + name;
 	}
 
@@ -725,23 +502,23 @@ public class GameServer
 
 	// ---------------------------------------------------------------- files
 
-	Reply UploadPhoto(Request request)
+	IResult UploadPhoto(IFormCollection form)
 	{
-		Part file;
-		if (!ParseForm(request).TryGetValue("theFile", out file))
-			return new Reply { code = 409, type = "text/plain", body = Encoding.UTF8.GetBytes("no file") };
-		string name = Path.GetFileName(file.filename ?? "") is string n && n.Length > 0 ? n : Guid.NewGuid().ToString("N") + ".png";
+		IFormFile file = form.Files["theFile"];
+		if (file == null)
+			return Results.Text("no file", statusCode: 409);
 		Directory.CreateDirectory(Path.Combine(filesDir, "uploads"));
-		File.WriteAllBytes(Path.Combine(filesDir, "uploads", name), file.data);
-		return new Reply { type = "text/plain", body = Encoding.UTF8.GetBytes("OK") };
+		using (FileStream stream = File.Create(Path.Combine(filesDir, "uploads", Path.GetFileName(file.FileName))))
+			file.CopyTo(stream);
+		return Results.Text("OK");
 	}
 
-	Reply ServeFile(string relative)
+	IResult ServeFile(string relative)
 	{
-		string path = Path.GetFullPath(Path.Combine(filesDir, Uri.UnescapeDataString(relative)));
-		if (!path.StartsWith(filesDir + Path.DirectorySeparatorChar) || !File.Exists(path))
+		string path = Path.Combine(filesDir, relative);
+		if (!File.Exists(path))
 			return Error(404, "NOT_FOUND");
-		return new Reply { type = path.EndsWith(".png") ? "image/png" : "application/octet-stream", body = File.ReadAllBytes(path) };
+		return Results.File(path, path.EndsWith(".png") ? "image/png" : "application/octet-stream");
 	}
 
 	static string Now()
