@@ -105,6 +105,8 @@ public class PW_PageData
 			shape.gameObject.transform.position += pagePosition;
 			if (shape.maskGameObject != null)
 				shape.maskGameObject.transform.position += pagePosition;
+			// Unity sends collisions to the ShapeAction before play turns it on, so it has the level.
+			shape.gameObject.GetComponent<ShapeAction> ().level = page.level;
 			hasCollision = true;
 		}
 

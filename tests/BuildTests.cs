@@ -238,6 +238,7 @@ public class BuildTests
 			Assert.Equal(PW_Page.BACKSCREEN_TYPE.PAPER, saved.pages[0].backscreenType);
 			Assert.True(saved.LoadData());
 			Assert.Equal(PW_Shape.SHAPE_ACTION.TRANSLATE, saved.pages[0].pageData.shapes.First(x => x.type == PW_Shape.SHAPE_TYPE.BLUE).action);
+			Assert.DoesNotContain(s.log, l => l.StartsWith("Exception: "));
 		}
 	}
 

@@ -273,6 +273,7 @@ public class PlayTests
 				// Out by the left end: a win, and one run counted on the server.
 				Assert.True(HoldUntil<StateVictory>(s, Left));
 				Assert.True(s.Until(() => server.Stored("wall").runs == 1));
+				Assert.DoesNotContain(s.log, l => l.StartsWith("Exception: "));
 			}
 		}
 	}
@@ -317,6 +318,7 @@ public class PlayTests
 				Assert.False(victory.buttonRedo.activeSelf);
 				s.Do("click OnClickShowAdvert", "wait 1");
 				Assert.Contains("Advertisement.Show video -> Skipped", s.log);
+				Assert.DoesNotContain(s.log, l => l.StartsWith("Exception: "));
 			}
 		}
 	}

@@ -6,14 +6,18 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	/// <summary>Runs frames: Start, FixedUpdate, physics, Update, coroutines, LateUpdate, OnGUI, then
-	/// the pending Destroys. Time is virtual: each frame is FixedStep long, so runs repeat exactly.</summary>
+	/// <summary>Runs frames: FixedUpdate, physics, Update, input events, coroutines, LateUpdate, OnGUI
+	/// (each after the Start of what has not started), then the pending Destroys. Time is virtual:
+	/// each frame is FixedStep long, so runs repeat exactly.</summary>
 	public static class EngineLoop
 	{
 		public const float FixedStep = 1f / 30f;
 
 		/// <summary>Set by Application.Quit.</summary>
 		public static bool quitRequested;
+
+		/// <summary>Input events (a typed click) for the next frame's Update phase.</summary>
+		public static List<Action> inputEvents = new List<Action>();
 
 		/// <summary>Where Debug.Log/LogWarning/LogError lines go.</summary>
 		public static Action<string> logSink = Console.WriteLine;
@@ -49,18 +53,13 @@ namespace UnityEngine
 			WebRequestJob.WaitPending();
 			Time.Advance(FixedStep);
 
-			List<MonoBehaviour> list = new List<MonoBehaviour>(behaviours);
-			foreach (MonoBehaviour mb in list)
-			{
-				if (IsRunning(mb))
-					EnsureStarted(mb);
-			}
-			CallAll(list, "FixedUpdate");
+			CallAll("FixedUpdate");
 			Physics2D.Step(Time.deltaTime);
-			CallAll(list, "Update");
+			CallAll("Update");
+			RunInputEvents();
 			PumpCoroutines();
-			CallAll(list, "LateUpdate");
-			CallAll(list, "OnGUI");
+			CallAll("LateUpdate");
+			CallAll("OnGUI");
 
 			ProcessDestroys();
 			behaviours.RemoveAll(b => b.destroyed);
@@ -81,6 +80,7 @@ namespace UnityEngine
 			behaviours.Clear();
 			coroutines.Clear();
 			pendingDestroys.Clear();
+			inputEvents.Clear();
 			Physics2D.Reset();
 			Physics.Reset();
 			Camera.allCamerasList.Clear();
@@ -171,16 +171,39 @@ namespace UnityEngine
 			CallMessage(mb, name, null, true);
 		}
 
-		static void CallAll(List<MonoBehaviour> list, string name)
+		// Those running when the loop begins, as Unity's: the ones not started yet start first; one
+		// enabled or made during the loop waits for the next.
+		static void CallAll(string name)
 		{
+			List<MonoBehaviour> list = behaviours.FindAll(IsRunning);
 			foreach (MonoBehaviour mb in list)
 			{
-				if (!IsRunning(mb))
-					continue;
-				EnsureStarted(mb);
+				if (IsRunning(mb))
+					EnsureStarted(mb);
+			}
+			foreach (MonoBehaviour mb in list)
+			{
 				if (IsRunning(mb))
 					Call(mb, name);
 			}
+		}
+
+		// A button's click, run in the Update phase as the EventSystem does; an exception in a
+		// handler is logged and the game goes on.
+		static void RunInputEvents()
+		{
+			foreach (Action action in inputEvents.ToArray())
+			{
+				try
+				{
+					action();
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e is TargetInvocationException && e.InnerException != null ? e.InnerException : e);
+				}
+			}
+			inputEvents.Clear();
 		}
 
 		static void EnsureStarted(MonoBehaviour mb)
