@@ -512,8 +512,9 @@ public class GoogleCloudInterface {
                 TokenExpired();
             }
 
+            // A rejected level is deleted once unpublished; the others go back to local.
+            Process.SendEvent(level.status == PW_Level.STATUS.REJECTED ? "UnpublishLevelThenDeleteResult" : "UnpublishLevelResult", true, level);
             level.status = PW_Level.STATUS.LOCAL;
-            Process.SendEvent("UnpublishLevelResult", true, level);
         }
     }
 
@@ -1042,7 +1043,7 @@ public class GoogleCloudInterface {
 
     public IEnumerator IncrementRunOnLevel(PW_Level level)
     {
-        if (level.status == PW_Level.STATUS.PUBLISHED || level.status == PW_Level.STATUS.CAMPAIGN)
+        if (level.status == PW_Level.STATUS.PUBLISHED || level.status == PW_Level.STATUS.UNTESTED || level.status == PW_Level.STATUS.CAMPAIGN)
         {
             if (debug)
                 Debug.Log(">>> IncrementRunOnLevel(" + level.name + ")");
@@ -1058,7 +1059,7 @@ public class GoogleCloudInterface {
     
     public IEnumerator SetLike(PW_Level level, bool like)
     {
-        if (level.status == PW_Level.STATUS.PUBLISHED)
+        if (level.status == PW_Level.STATUS.PUBLISHED || level.status == PW_Level.STATUS.UNTESTED)
         {
             if (debug)
                 Debug.Log(">>> SetLike(" + level.name + ", " + like + ")");
@@ -1139,7 +1140,7 @@ public class GoogleCloudInterface {
     
     public IEnumerator SetVote(PW_Level level, Level.DIFFICULTY difficulty)
     {        
-        if (level.status == PW_Level.STATUS.PUBLISHED)
+        if (level.status == PW_Level.STATUS.PUBLISHED || level.status == PW_Level.STATUS.UNTESTED)
         {
             if (debug)
                 Debug.Log(">>> SetVote(" + level.name + ") = {\"vote\":\"" + difficulty + "\"}");

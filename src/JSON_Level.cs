@@ -92,6 +92,9 @@ public class JSON_Level {
         level.author = author;
         level.status = PW_Level.GetStatus(status);
         level.difficulty = PW_Level.GetDifficulty(difficulty);
+        // The server keeps a level awaiting votes as PUBLISHED with the difficulty UNTESTED.
+        if (level.status == PW_Level.STATUS.PUBLISHED && level.difficulty == Level.DIFFICULTY.UNTESTED)
+            level.status = PW_Level.STATUS.UNTESTED;
         level.mode = PW_Level.GetMode(mode);
         level.color = new PW_Color(color);
         level.campaign = string.IsNullOrEmpty(campaign) ? null : campaign;

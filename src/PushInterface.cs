@@ -74,7 +74,14 @@ public class PushInterface : MonoBehaviour {
     } // method
 
     void FixedUpdate() {
-
+        if (pushEnableRequest == -1)
+            return;
+        pushEnable = (pushEnableRequest == 1);
+        pushEnableRequest = -1;
+        if (pushEnable)
+            RegisterPush();
+        else
+            UnregisterPush();
     } // method
 
     /// <summary>

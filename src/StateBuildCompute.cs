@@ -63,14 +63,15 @@ public class StateBuildCompute : StateProcess
 		}
 
 		// Without a level a new local one is started; without a page one is added after the
-		// level's last page.
+		// level's last page. A given page that was never computed (a new drawing's) counts as
+		// added here.
 		level = scenario.level;
 		newLevel = (level == null);
 		if(newLevel)
 			level = new PW_Level(LIST_LEVEL_TYPE.LOCAL);
 		page = scenario.page;
-		newPage = (page == null);
-		if(newPage)
+		newPage = (page == null || page.backgroundUrl == null);
+		if(page == null)
 			page = level.NewPage();
 
 		levelProcessing = new PW_LevelProcessing(level, page, scenario.filename);

@@ -603,12 +603,6 @@ public class StateDraw : StateProcess
 		AudioInterface.instance.PlayAudio (AUDIO_TYPE.AUDIO_05_MENU_BACKWARD);
 		gameObject_dialogCompute.SetActive (false); 
 		Save ();
-		// A page made here is left to StateBuildCompute to add, so a failed compute takes it back.
-		if (newPageCreated) 
-		{
-			scenario.level.RemovePage (scenario.page);
-			scenario.page = null;
-		}
 		scenario.filename = filename; 
 		Process.SetState (typeof(StateBuildCompute), scenario);
 	}

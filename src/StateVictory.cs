@@ -73,6 +73,7 @@ public class StateVictory : StateProcess
 		{
 			level.myBestScore = score;
 			level.SaveAll();
+			Data.instance.Save(level.type);
 		}
 
 		if(level.campaign == "S01E01")

@@ -75,7 +75,7 @@ public class BuildTests
 	static void PublishedOnServer(Server server, string owner)
 	{
 		string now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
-		GameServer.Level level = new GameServer.Level { _id = "srv0000001", owner = owner, name = "Harbour", createdAt = now, updatedAt = now };
+		GameServer.Level level = new GameServer.Level { _id = "srv0000001", owner = owner, name = "Harbour", difficulty = "EASY", createdAt = now, updatedAt = now };
 		level.pages.Add(new GameServer.Page { x = 104, y = 78 });
 		server.Restart(db => db.levels.Add(level));
 	}

@@ -66,10 +66,14 @@ public class MenuTests
 			GameServer.User user = s.server.Stored().users.Values.Single();
 			Assert.Equal(new object[] { "Grace", "grace@example.org", 1990, "FR" }, new object[] { user.fullname, user.email, user.year, user.country });
 			Assert.Equal(0, PlayerPrefs.GetInt("audioEnable", 1));
-			Assert.Equal(0, PushInterface.instance.pushEnableRequest);
+			Assert.False(PushInterface.instance.pushEnable);
 			Assert.Equal(720, PlayerPrefs.GetInt("videoSize"));
 			Assert.False(File.Exists(Path.Combine(s.dataPath, "CAMPAIGN", "CAMPAIGN.llv")));
 			Assert.Contains("LOGGED AS Grace", s.Do("screen"));
+
+			// Push switched on again: the permission is asked (the device grants it) and push is on.
+			s.Do("click OnClickUser", "click OnClickPush", "wait 1");
+			Assert.True(PushInterface.instance.pushEnable);
 		}
 	}
 

@@ -155,6 +155,18 @@ public class OnlineTests
 			s.Do("click OnClickShareOK");
 			Assert.Contains(AndroidDevice.calls, c => c.StartsWith("share(dyg://" + level._id + "/Ada"));
 			Assert.True(s.OnScreen<StateListLevelsLocal>(1));
+
+			// My levels opened again (synced with the server): the level still awaits its votes.
+			s.Do("click OnClickClose", "click OnClickBuild", "wait 1");
+			Assert.Contains("text: Cancel publish?", s.Do("click OnClickUnpublishOrDeleteLevel 0", "screen"));
+			// Rejected by the voters, it is deleted from the device.
+			s.Do("click CancelDeleteLevel");
+			s.server.Restart(db => db.levels.Single().status = db.levels.Single().difficulty = "REJECTED");
+			s.Do("click OnClickClose", "click OnClickBuild", "wait 1");
+			Assert.Contains("text: Delete Level?", s.Do("click OnClickUnpublishOrDeleteLevel 0", "screen"));
+			s.Do("click DeleteLevel", "wait 1");
+			Assert.Null(PW_ListLevels.LoadFile(LIST_LEVEL_TYPE.LOCAL).FindLevel(level._id));
+			Assert.Empty(Directory.GetFiles(Path.Combine(s.dataPath, "LOCAL"), level._id + "*"));
 		}
 	}
 
@@ -177,6 +189,7 @@ public class OnlineTests
 				Assert.True(s.OnScreen<StateUnratedLevel>(1));
 				unrated = (StateUnratedLevel)Process.stateProcess;
 				Assert.True(unrated.gameObject_dialogSelectDifficulty.activeSelf);
+				Assert.Equal(PW_Level.STATUS.UNTESTED, ((PW_Level)typeof(StateUnratedLevel).GetField("level", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(unrated)).status);
 				s.Do("click OnClickSetDifficultyHard", "wait 2");
 
 				GameServer.Level stored = server.Stored().levels.Single();

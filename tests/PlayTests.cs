@@ -294,6 +294,7 @@ public class PlayTests
 				Assert.True(s.Until(() => Data.instance.FindListLevels(LIST_LEVEL_TYPE.CAMPAIGN).FindLevelByStage("S01E02").IsInCache()));
 				string screen = s.Do("screen");
 				Assert.Matches("text: ([0-9]\\.[0-9][0-9]s)\ntext: \\1", screen.Replace("\r", ""));
+				string best = victory.text_yourBestScore.text;
 				Assert.Equal(3, Stars());
 				Assert.Contains("season: 1 episode: 2", screen);
 				Assert.Contains("diamonds: 1", screen);
@@ -317,6 +318,16 @@ public class PlayTests
 				Assert.False(victory.buttonRedo.activeSelf);
 				s.Do("click OnClickShowAdvert", "wait 1");
 				Assert.Contains("Advertisement.Show video -> Skipped", s.log);
+
+				// Restarted, a slower win of the first episode keeps the first run's time as the best.
+				EngineLoop.Reset();
+				Environment.SetEnvironmentVariable("UNITY_DATA_PATH", s.dataPath);
+				s.player.LoadScene();
+				OpenCampaignLevel(s, 0);
+				s.Do("click OnClickPlay", "wait 1");
+				Assert.True(HoldUntil<StateVictory>(s, Right));
+				Assert.NotEqual(best, Screen<StateVictory>().text_yourScore.text);
+				Assert.Equal(best, Screen<StateVictory>().text_yourBestScore.text);
 			}
 		}
 	}
