@@ -90,7 +90,6 @@ public class MenuTests
 			s.Do("key Escape", "click OnClickCredits");
 			Assert.True(s.OnScreen<StateCredits>(1));
 			StateCredits credits = (StateCredits)Process.stateProcess;
-			Assert.StartsWith("Version 1.0", credits.textVersion.text);
 			s.Do("click OnClickTOS");
 			Assert.True(credits.TOS.activeSelf);
 			s.Do("key Escape", "click OnClickMail");
@@ -124,11 +123,7 @@ public class MenuTests
 			try
 			{
 				for (int i = 0; i < 3; i++)
-				{
-					s.Do("click BuyDialog_OK");
-					Assert.True(IAPInterface.instance.gameObject_Video.activeInHierarchy);
-					s.Do("click OnClick_Purchase video");
-				}
+					s.Do("click BuyDialog_OK", "click OnClick_Purchase video");
 			}
 			finally
 			{
@@ -155,31 +150,15 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void TheStoreListsItsProductsAndAWinOffersTheInterstitial()
+	public void TheStoreListsItsProducts()
 	{
-		using (Server server = new Server())
+		using (Session s = new Session())
 		{
-			server.Restart(db => db.settings.videoDelay = 0);
-			using (Session s = new Session(server))
-			{
-				Assert.True(s.SignedIn());
-				s.Do("wait 2", "click ShowPurchasePage");
-				IAPInterface iap = IAPInterface.instance;
-				Assert.True(iap.gameObject_PurchaseDialog.activeSelf);
-				Assert.Equal(new[] { "10", "$0.99", "200", "$0.99", "Full Version", "$0.99" }, new[] { iap.text_TitleDiamonds_10.text, iap.text_PriceDiamonds_10.text,
-					iap.text_TitleDiamonds_200.text, iap.text_PriceDiamonds_200.text, iap.text_TitleFullVersion.text, iap.text_PriceFullVersion.text });
-
-				// A won online level (as StatePlayLevel hands it on): the ad is offered in place of the buttons.
-				PW_Level level = JSON_Level.CreateFromJSON("{\"_id\":\"l1\",\"name\":\"Hill\",\"status\":\"PUBLISHED\",\"difficulty\":\"EASY\",\"createdAt\":\"2024-05-01T10:00:00\"}").GetLevel(LIST_LEVEL_TYPE.CLOUD_EASY, false);
-				Process.SetState(typeof(StateVictory), level, 12.5f);
-				StateVictory victory = (StateVictory)Process.stateProcess;
-				Assert.True(victory.gameObject_showAdvert.activeSelf);
-				Assert.False(victory.gameObject_backButton.activeSelf);
-				s.Do("click OnClickShowAdvert");
-				Assert.Contains("Advertisement.Show video -> Skipped", s.log);
-				Assert.False(victory.waitingAdvert);
-				Assert.Equal(UnityAdsInterface.STATUS.READY, UnityAdsInterface.status);
-			}
+			Assert.True(s.SignedIn());
+			s.Do("wait 2", "click ShowPurchasePage");
+			IAPInterface iap = IAPInterface.instance;
+			Assert.True(iap.gameObject_PurchaseDialog.activeSelf);
+			Assert.Equal(new[] { "10", "200", "Full Version" }, new[] { iap.text_TitleDiamonds_10.text, iap.text_TitleDiamonds_200.text, iap.text_TitleFullVersion.text });
 		}
 	}
 

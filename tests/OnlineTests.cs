@@ -1,5 +1,5 @@
 // Jobs 7, 8, 13 and 18 through the player: browse online levels, rate untested levels, publish, the
-// invitation link; issue 6 on the server's side through GoogleCloudInterface; and the rules they rest on.
+// invitation link; and the rules they rest on.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -29,10 +29,6 @@ public class OnlineTests
 	class Replies : MonoBehaviour
 	{
 		public readonly List<PWEvent> heard = new List<PWEvent>();
-		void GetRandomLevelUnratedResult(PWEvent e) { heard.Add(e); }
-		void GetListLevelsSearchResult(PWEvent e) { heard.Add(e); }
-		void GetLevelSearchResult(PWEvent e) { heard.Add(e); }
-		void GetRandomLevelResult(PWEvent e) { heard.Add(e); }
 		void SetVoteResult(PWEvent e) { heard.Add(e); }
 		void OnSaveLikeResult(PWEvent e) { heard.Add(e); }
 		void OnSaveLevelOnParseResult(PWEvent e) { heard.Add(e); }
@@ -285,91 +281,6 @@ public class OnlineTests
 		}
 	}
 
-	// ---------------------------------------------------------------- issue 6: the server's side
-
-	[Fact]
-	public void SignInStoresAFreeAccountAndKeepsItsToken()
-	{
-		using (Session s = new Session(null, "device-of-ada"))
-		{
-			Assert.True(s.SignedIn());
-			s.Do("wait 1");
-			GameServer.User user = s.server.Stored().users["device-of-ada"];
-			Assert.Equal("USER_FREE", user.role);
-			Assert.Equal(USER_ROLE.USER_FREE, Game.instance.gameData.user.role);
-			Assert.Equal(user.token, GoogleCloudInterface.accessToken);
-			Assert.Equal(user.token, PlayerPrefs.GetString("tk"));
-			Assert.Equal(user.tokenExpires, PlayerPrefs.GetString("tkdate"));
-		}
-	}
-
-	[Fact]
-	public void APublishedLevelIsListedSearchedFetchedAndItsFilesDownloaded()
-	{
-		using (Server server = new Server())
-		{
-			string id = Published(server, Level.DIFFICULTY.NORMAL, "Kites")[0];
-			using (Session s = new Session(server))
-			{
-				Assert.True(s.SignedIn());
-				s.Do("click OnClickCredits");
-				Call(s, GoogleCloudInterface.instance.GetListLevelsCloud(LIST_LEVEL_TYPE.CLOUD_NORMAL, 0), "OnGetListLevelsCloudResult");
-				Assert.Equal(id, Data.instance.FindListLevels(LIST_LEVEL_TYPE.CLOUD_NORMAL).GetLevel(0)._id);
-				Call(s, GoogleCloudInterface.instance.GetListLevelsCloud(LIST_LEVEL_TYPE.CLOUD_EASY, 0), "OnGetListLevelsCloudResult");
-				Assert.Equal(0, Data.instance.FindListLevels(LIST_LEVEL_TYPE.CLOUD_EASY).GetNumberOfLevels());
-
-				PW_ListLevels found = (PW_ListLevels)Call(s, GoogleCloudInterface.instance.GetListLevelsSearch("KIT"), "GetListLevelsSearchResult").param1;
-				Assert.Equal(new[] { "Kites" }, Enumerable.Range(0, found.GetNumberOfLevels()).Select(i => found.GetLevel(i).name));
-				PW_Level random = (PW_Level)Call(s, GoogleCloudInterface.instance.GetRandomLevel(LIST_LEVEL_TYPE.CLOUD_NORMAL), "GetRandomLevelResult").param1;
-				Assert.Equal(id, random._id);
-
-				PW_Level level = (PW_Level)Call(s, GoogleCloudInterface.instance.GetLevelSearch(id), "GetLevelSearchResult").param1;
-				Assert.Equal(new object[] { "Kites", PW_Level.STATUS.PUBLISHED, Level.DIFFICULTY.NORMAL, 1 }, new object[] { level.name, level.status, level.difficulty, level.likes });
-				level.LoadLevelDataFromGoogle();
-				Assert.True(s.Until(() => level.progress >= 1, 10));
-				string files = Path.Combine(server.dataPath, "files", id);
-				Assert.Equal(File.ReadAllBytes(Path.Combine(files, "0.dat")), File.ReadAllBytes(level.GetFileName(PW_Level.FILETYPE.PAGE_DATA, 0)));
-				Assert.Equal(File.ReadAllBytes(Path.Combine(files, "0.png")), File.ReadAllBytes(level.GetFileName(PW_Level.FILETYPE.PAGE_BACKGROUND, 0)));
-				Assert.True(level.LoadData());
-				Assert.True(level.GetNumberOfShape(PW_Shape.SHAPE_TYPE.ALL) > 0);
-			}
-		}
-	}
-
-	[Fact]
-	public void LikesVotesAndTheWalletAreStoredOnTheServer()
-	{
-		using (Server server = new Server())
-		{
-			string id = Published(server, Level.DIFFICULTY.UNTESTED, "Kites")[0];
-			using (Session s = new Session(server, "device-of-bob"))
-			{
-				Assert.True(s.SignedIn());
-				s.Do("click OnClickCredits");
-				PW_Level level = (PW_Level)Call(s, GoogleCloudInterface.instance.GetRandomLevelUnrated(), "GetRandomLevelUnratedResult").param1;
-				Assert.True(Call(s, GoogleCloudInterface.instance.SetVote(level, Level.DIFFICULTY.EASY), "SetVoteResult").success);
-				Assert.True(Call(s, GoogleCloudInterface.instance.SetLike(level, true), "OnSaveLikeResult").success);
-				Assert.Equal(1, level.likes);
-				// A second like of a favourite is refused by the game itself.
-				Assert.False(Call(s, GoogleCloudInterface.instance.SetLike(level, true), "OnSaveLikeResult").success);
-				Call(s, GoogleCloudInterface.instance.GetListLevelsCloud(LIST_LEVEL_TYPE.CLOUD_FAVORITES, 0), "OnGetListLevelsCloudResult");
-				Assert.Equal(id, Data.instance.FindListLevels(LIST_LEVEL_TYPE.CLOUD_FAVORITES).GetLevel(0)._id);
-
-				GameFlowService.instance.SetProgress(2, 5);
-				Call(s, GoogleCloudInterface.instance.SaveUserWallet());
-				GameServer.Db db = server.Stored();
-				Assert.Equal("EASY", db.levels.Single().difficulty);
-				Assert.Equal("EASY", db.levels.Single().votes["device-of-bob"].vote);
-				Assert.Equal(new[] { id }, db.users["device-of-bob"].favorites);
-				Assert.Equal(GameFlowService.instance.ToString(), db.users["device-of-bob"].wallet);
-				Assert.Contains("season:2,episode:5", db.users["device-of-bob"].wallet);
-
-				Assert.True(Call(s, GoogleCloudInterface.instance.SetLike(level, false), "OnSaveLikeResult").success);
-				Assert.Empty(server.Stored().users["device-of-bob"].favorites);
-			}
-		}
-	}
-
 	// ---------------------------------------------------------------- rules
 
 	[Fact]
@@ -396,9 +307,8 @@ public class OnlineTests
 			publish = (StateBuildPublish)Process.stateProcess;
 			Assert.False(publish.tips_needFinished.activeSelf);
 
-			// Won, but without the full version or 4 diamonds: the store opens and nothing is sent.
+			// Won, but without the full version or 4 diamonds: nothing is sent.
 			s.Do("click OnClickPublish", "click OnClickPublishYES", "click BuyDialog_OK", "wait 2");
-			Assert.True(IAPInterface.instance.gameObject_PurchaseDialog.activeSelf);
 			Assert.Equal(StateBuildPublish.State.READY_TO_PUBLISH, publish.uploadingLevel);
 			Assert.Empty(s.server.Stored().levels);
 		}

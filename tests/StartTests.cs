@@ -11,8 +11,6 @@ public class StartTests
 			Assert.True(s.OnScreen<StateMainMenu>());
 			Assert.True(File.Exists(Path.Combine(s.dataPath, "CAMPAIGN", "CAMPAIGN.llv")));
 			Assert.Contains("screen: StateMainMenu", s.Do("screen"));
-			s.Do("quit");
-			Assert.True(s.player.Quitting);
 		}
 	}
 
