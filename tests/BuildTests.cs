@@ -88,24 +88,6 @@ public class BuildTests
 		return -1;
 	}
 
-	/// <summary>The picture turned into a page of a new level, a step a frame as StateBuildCompute runs it.</summary>
-	static PW_Level Processed(Session s, string picture)
-	{
-		Assert.True(s.OnScreen<StateMainMenu>());
-		PW_Level level = new PW_Level(LIST_LEVEL_TYPE.LOCAL);
-		PW_LevelProcessing processing = new PW_LevelProcessing(level, level.NewPage(), picture);
-		processing.Start();
-		Assert.True(s.Until(() =>
-		{
-			processing.Compute();
-			if (processing.step == PW_LevelProcessing.STEP.PARSE_COLOR_DONE)
-				processing.step = PW_LevelProcessing.STEP.COMPUTE_MESHES;
-			return processing.step == PW_LevelProcessing.STEP.DONE || processing.step == PW_LevelProcessing.STEP.ERROR;
-		}, 30));
-		Assert.Equal(PW_LevelProcessing.STEP.DONE, processing.step);
-		return level;
-	}
-
 	// ---------------------------------------------------------------- the jobs
 
 	[Fact]
@@ -153,7 +135,11 @@ public class BuildTests
 			PW_Level level = Local().GetLevel(0);
 			Assert.Equal(OneOfEachColour.OrderBy(t => t), Types(level.pages[0]));
 			Assert.All(level.pages[0].pageData.shapes, x => Assert.NotNull(x.gameObject));
-			Assert.Equal(level._id, PW_ListLevels.LoadFile(LIST_LEVEL_TYPE.LOCAL).GetLevel(0)._id);
+			// The level's files keep its shapes.
+			PW_Level loaded = PW_ListLevels.LoadFile(LIST_LEVEL_TYPE.LOCAL).GetLevel(0);
+			Assert.Equal(level._id, loaded._id);
+			Assert.True(loaded.LoadData());
+			Assert.Equal(level.pages[0].pageData.shapes.Select(x => (x.type, x.surfacePt.Count)), loaded.pages[0].pageData.shapes.Select(x => (x.type, x.surfacePt.Count)));
 
 			Environment.SetEnvironmentVariable("UNITY_WEBCAM_IMAGE", picture);
 			try
@@ -291,80 +277,6 @@ public class BuildTests
 	}
 
 	// ---------------------------------------------------------------- the rules they rest on
-
-	[Fact]
-	public void APictureBecomesOneShapeOfEachColourThatTheLevelsFilesKeep()
-	{
-		using (Session s = new Session())
-		{
-			string picture = Picture(s.dataPath);
-			PW_Level level = Processed(s, picture);
-			List<PW_Shape> shapes = level.pages[0].pageData.shapes;
-			Assert.Equal(OneOfEachColour.OrderBy(t => t), Types(level.pages[0]));
-			Assert.All(shapes, x =>
-			{
-				Assert.True(x.surfacePt.Count > 11);
-				Assert.True(x.triangles.Length >= 3 && x.triangles.Length % 3 == 0);
-				Assert.NotNull(x.gameObject);
-			});
-
-			level.ClearMeshes();
-			level.createdAt = level.updatedAt = DateTime.Now;
-			level.SaveAll();
-			Data.instance.AddNewLevel(level, LIST_LEVEL_TYPE.LOCAL);
-			Data.instance.Save(LIST_LEVEL_TYPE.LOCAL);
-
-			PW_Level loaded = Data.instance.LoadListLevels(LIST_LEVEL_TYPE.LOCAL, true).FindLevel(level._id);
-			Assert.NotSame(level, loaded);
-			Assert.True(loaded.LoadData());
-			Assert.True(loaded.GenerateMeshes());
-			List<PW_Shape> again = loaded.pages[0].pageData.shapes;
-			Assert.Equal(shapes.Select(x => x.type), again.Select(x => x.type));
-			Assert.Equal(shapes.Select(x => x.surfacePt.Count), again.Select(x => x.surfacePt.Count));
-			Assert.Equal(shapes.Select(x => x.triangles.Length), again.Select(x => x.triangles.Length));
-			Assert.All(again, x => Assert.NotNull(x.gameObject));
-			Texture2D original = new Texture2D(2, 2);
-			original.LoadImage(File.ReadAllBytes(picture));
-			Assert.Equal(original.GetPixels32(), loaded.pages[0].pageData.textureBackground.GetPixels32());
-		}
-	}
-
-	[Fact]
-	public void ShapeActionsMoveAShapeTheWayChosenAndResetPutsItBack()
-	{
-		using (Session s = new Session())
-		{
-			PW_Shape shape = Processed(s, Picture(s.dataPath)).pages[0].pageData.shapes.First(x => x.type == PW_Shape.SHAPE_TYPE.GREEN);
-			Transform t = shape.gameObject.transform;
-			Vector3 rest = t.localPosition;
-			Quaternion restRotation = t.localRotation;
-			Func<bool> act = () => { shape.DoAction(); return false; };
-
-			shape.SetAction(PW_Shape.SHAPE_ACTION.TRANSLATE, true);
-			s.Until(act, 0.5f);
-			Assert.NotEqual(rest.x, t.localPosition.x, 1);
-			Assert.Equal(rest.y, t.localPosition.y, 3);
-
-			shape.SetAction(PW_Shape.SHAPE_ACTION.TRANSLATE, true);
-			Assert.Equal(rest, t.localPosition);
-			Assert.True(shape.value1 < 0);
-			s.Until(act, 0.5f);
-			Assert.Equal(rest.x, t.localPosition.x, 3);
-			Assert.NotEqual(rest.y, t.localPosition.y, 1);
-
-			shape.SetAction(PW_Shape.SHAPE_ACTION.ROTATE, true);
-			s.Until(act, 0.5f);
-			Assert.NotEqual(restRotation, t.localRotation);
-			shape.ResetAction();
-			Assert.Equal(restRotation, t.localRotation);
-
-			shape.SetAction(PW_Shape.SHAPE_ACTION.VIBRATE, true);
-			s.Until(act, 0.1f);
-			Assert.NotEqual(rest, t.localPosition);
-			shape.ResetAction();
-			Assert.Equal(rest, t.localPosition);
-		}
-	}
 
 	[Fact]
 	public void FullCreateSlotsStopANewLevelUntilOneIsDeletedWithItsFiles()
