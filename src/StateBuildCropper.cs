@@ -19,7 +19,7 @@ public class StateBuildCropper : StateProcess {
 	RectTransform currentDot = null;	
 	bool moveAll = false;
 	
-	public RectTransform [] lines = new RectTransform[4];
+	public RectTransform [] lines;
 	
 	public Material mat;
 

@@ -53,12 +53,11 @@ public class BuildTests
 		Assert.IsType<StateBuildSelectSource>(Process.stateProcess);
 	}
 
-	/// <summary>From the sources: the gallery hands back the picture, the cropper's OK computes it.</summary>
+	/// <summary>From the sources: the gallery hands back the picture, cropped by two handles, which computes.</summary>
 	static void FromGallery(Session s, string picture)
 	{
 		s.Do("click OnClickGalery", "pick " + picture, "wait 1");
-		s.HandlesOnCorners();
-		s.Do("click OnClickCrop");
+		s.Crop();
 	}
 
 	static PW_ListLevels Local()
@@ -151,6 +150,7 @@ public class BuildTests
 			FromGallery(s, picture);
 			Assert.True(s.OnScreen<StateBuildSetup>(30));
 			PW_Level level = Local().GetLevel(0);
+			Assert.True(File.Exists(Path.Combine(s.dataPath, "page_crop.png")));
 			Assert.Equal(OneOfEachColour.OrderBy(t => t), Types(level.pages[0]));
 			Assert.All(level.pages[0].pageData.shapes, x => Assert.NotNull(x.gameObject));
 			Assert.Equal(level._id, PW_ListLevels.LoadFile(LIST_LEVEL_TYPE.LOCAL).GetLevel(0)._id);
@@ -161,8 +161,7 @@ public class BuildTests
 				s.Do("click OnClickClose", "click OnClickAddLevel", "click OnClickOK", "click OnClickPhotoUnity");
 				Assert.IsType<StateBuildTakePicture>(Process.stateProcess);
 				s.Do("click OnClickPhoto");
-				s.HandlesOnCorners();
-				s.Do("click OnClickCrop");
+				s.Crop();
 				Assert.True(s.OnScreen<StateBuildSetup>(30));
 			}
 			finally
@@ -191,13 +190,8 @@ public class BuildTests
 			StateBuildSetup editor = (StateBuildSetup)Process.stateProcess;
 			PW_Level level = Local().GetLevel(0);
 
-			s.Do("wait 2", "input inputFieldTitle Red Sea", "click OnClickNextMode", "click OnModeDestroy");
-			editor.sliderZoom.value = 1.5f;
-			s.Do("click OnSliderChange", "click OnClickColorPicker true");
-			editor.colorPickerSliderR.value = 1;
-			editor.colorPickerSliderG.value = 0.5f;
-			editor.colorPickerSliderB.value = 0;
-			s.Do("click OnSliderColorChange", "click OnClickOverlayClose");
+			s.Do("wait 2", "input inputFieldTitle Red Sea", "click OnClickNextMode", "click OnModeDestroy", "input sliderZoom 1.5", "click OnClickColorPicker true");
+			s.Do("input colorPickerSliderR 1", "input colorPickerSliderG 0.5", "input colorPickerSliderB 0", "click OnClickOverlayClose", "wait 2");
 
 			Vector3 start = GameObject.Find("MoveButton").transform.position;
 			s.Do(Touch(start), Touch(start + new Vector3(30, 10, 0)), "release");
@@ -238,6 +232,15 @@ public class BuildTests
 			Assert.Equal(PW_Page.BACKSCREEN_TYPE.PAPER, saved.pages[0].backscreenType);
 			Assert.True(saved.LoadData());
 			Assert.Equal(PW_Shape.SHAPE_ACTION.TRANSLATE, saved.pages[0].pageData.shapes.First(x => x.type == PW_Shape.SHAPE_TYPE.BLUE).action);
+
+			// After a restart, the level's cell in my levels opens it in the editor with its zoom and colour.
+			s.Restart();
+			Assert.True(s.SignedIn());
+			s.Do("wait 1", "click OnClickBuild", "click scrollableGameObject.0.Button_Edit");
+			Assert.True(s.OnScreen<StateBuildSetup>(5));
+			editor = (StateBuildSetup)Process.stateProcess;
+			Assert.Equal(saved.zoom, editor.sliderZoom.value);
+			Assert.Equal(new Color(1, 0.5f, 0), Game.instance.mainCamera3D.backgroundColor);
 		}
 	}
 
@@ -250,9 +253,9 @@ public class BuildTests
 			ToSources(s);
 			s.Do("click OnClickDraw");
 			StateDraw draw = (StateDraw)Process.stateProcess;
-			draw.sizeSlider.value = 10;
 			// Blank toolbar buttons cover the sheet, so each stroke starts just right of it.
-			s.Do("click OnSliderChangeStrokeSize 10", "touch 60 -30", "touch -45 -30", "release");
+			s.Do("input sizeSlider 8", "touch 60 -30", "touch -45 -30", "release");
+			Assert.Equal("8", draw.textSlider.text);
 			s.Do("click OnClickColorBlue", "touch 60 30", "touch 10 30", "release");
 			s.Do("click OnClickColorRed", "touch 60 0", "touch 0 0", "release", "click OnClickUndo");
 			s.Do("click OnClickMove", "click OnClickZoomIn");
@@ -274,15 +277,13 @@ public class BuildTests
 			Assert.True(s.OnScreen<StateMainMenu>());
 			Picture(Game.instance.path, "first.png");
 			Picture(Game.instance.path, "second.png");
-			// What the scene's debug button calls; the screen's own buttons are on-screen GUI buttons.
-			Process.instance.SetNextState("StateDebug");
+			// The scene's debug button; the screen's own buttons are on-screen GUI buttons.
+			s.Do("click SetNextState StateDebug");
 			Rect button = Game.MyRect(0, 80, 200, 40);
 			s.Do("touch " + (int)(button.x + button.width / 2) + " " + (int)(Screen.height - button.y - button.height / 2), "release");
 
-			FieldInfo processing = typeof(StateDebug).GetField("levelProcessing", BindingFlags.NonPublic | BindingFlags.Instance);
-			Func<PW_LevelProcessing> current = () => (PW_LevelProcessing)processing.GetValue(Process.stateProcess);
-			Assert.True(s.Until(() => current() != null && current().progress > 0.3f && current().progress < 1));
-			Assert.True(s.Until(() => current() == null, 30));
+			Assert.True(s.Until(() => System.Text.RegularExpressions.Regex.IsMatch(s.Do("screen"), "text: [3-9][0-9]%")));
+			Assert.True(s.Until(() => !s.Do("screen").Contains("%"), 30));
 			PW_Level level = (PW_Level)typeof(StateDebug).GetField("level", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Process.stateProcess);
 			Assert.Equal(2, level.GetNumberOfPages());
 			Assert.All(level.pages, page => Assert.Equal(OneOfEachColour.OrderBy(t => t), Types(page)));

@@ -3,7 +3,6 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Advertisements;
 using Xunit;
 
 public class MenuTests
@@ -25,8 +24,7 @@ public class MenuTests
 				Assert.True(s.SignedIn());
 				s.Do("wait 0.5");
 				Assert.True(Game.instance.dialog_UpdateRequired.activeSelf);
-				Assert.True(Game.instance.dialog_GlobalMessage.activeSelf);
-				Assert.Equal("Maintenance\ntonight", Game.instance.text_GlobalMessage.text);
+				Assert.Contains("text: Maintenance tonight", s.Do("screen"));
 				Assert.Equal(42, UnityAdsInterface.videoDelay);
 				Assert.Equal(12, GoogleCloudInterface.cacheTime);
 
@@ -116,19 +114,11 @@ public class MenuTests
 
 			// Too few diamonds opens the store; its video, watched to the end, gives one.
 			s.Do("click OpenUnlockDialog CREATE_SLOT");
-			Advertisement.testResult = ShowResult.Finished;
-			try
+			for (int i = 0; i < 3; i++)
 			{
-				for (int i = 0; i < 3; i++)
-				{
-					s.Do("click BuyDialog_OK");
-					Assert.True(IAPInterface.instance.gameObject_Video.activeInHierarchy);
-					s.Do("click OnClick_Purchase video");
-				}
-			}
-			finally
-			{
-				Advertisement.testResult = ShowResult.Skipped;
+				s.Do("click BuyDialog_OK");
+				Assert.True(IAPInterface.instance.gameObject_Video.activeInHierarchy);
+				s.Do("click OnClick_Purchase video", "wait 16");
 			}
 			Assert.Equal(3, GameFlowService.instance.GetDiamonds());
 			s.Do("click BuyDialog_OK");
@@ -171,8 +161,8 @@ public class MenuTests
 				StateVictory victory = (StateVictory)Process.stateProcess;
 				Assert.True(victory.gameObject_showAdvert.activeSelf);
 				Assert.False(victory.gameObject_backButton.activeSelf);
-				s.Do("click OnClickShowAdvert");
-				Assert.Contains("Advertisement.Show video -> Skipped", s.log);
+				s.Do("click OnClickShowAdvert", "wait 16");
+				Assert.Contains("Advertisement.Show video -> Finished", s.log);
 				Assert.False(victory.waitingAdvert);
 				Assert.Equal(UnityAdsInterface.STATUS.READY, UnityAdsInterface.status);
 			}
@@ -193,15 +183,7 @@ public class MenuTests
 			s.Do("click OnClickShare", "click OnClickHelp");
 			Assert.Contains(AndroidDevice.calls, c => c.StartsWith("share(dyg://l1/"));
 			Assert.Equal("UNLOCK HELP", YoutubeInterface.instance.Text_title.text);
-			Advertisement.testResult = ShowResult.Finished;
-			try
-			{
-				s.Do("click OnClick_Unlock", "wait 1");
-			}
-			finally
-			{
-				Advertisement.testResult = ShowResult.Skipped;
-			}
+			s.Do("click OnClick_Unlock", "wait 16");
 			Assert.Contains("PlayFullScreenMovie(https://youtube.com/watch?v=abc123)", AndroidDevice.calls);
 
 			s.Do("wait 2");

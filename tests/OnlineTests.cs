@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Advertisements;
 using UnityEngine.UI;
 using Xunit;
 
@@ -115,8 +114,7 @@ public class OnlineTests
 			for (int i = 0; i < 20 && Process.stateProcess is StateBuildSlides; i++)
 				s.Do("click OnClickNext");
 			s.Do("pick " + Picture(s.dataPath), "click OnClickGalery", "wait 1");
-			s.HandlesOnCorners();
-			s.Do("click OnClickCrop");
+			s.Crop();
 			Assert.True(s.OnScreen<StateBuildSetup>());
 
 			s.Do("input inputFieldTitle Kites", "click OnClickPublish", "click OnClickPublish");
@@ -128,16 +126,8 @@ public class OnlineTests
 			Assert.Equal("4", GameFlowService.instance.unlock_price.text);
 
 			// No diamonds: the store opens; each rewarded video watched to the end gives one.
-			Advertisement.testResult = ShowResult.Finished;
-			try
-			{
-				for (int i = 0; i < 4; i++)
-					s.Do("click BuyDialog_OK", "click OnClick_Purchase video", "wait 1");
-			}
-			finally
-			{
-				Advertisement.testResult = ShowResult.Skipped;
-			}
+			for (int i = 0; i < 4; i++)
+				s.Do("click BuyDialog_OK", "click OnClick_Purchase video", "wait 16");
 			s.Do("click BuyDialog_OK", "wait 3");
 			StateBuildPublish publish = (StateBuildPublish)Process.stateProcess;
 			Assert.Equal(StateBuildPublish.State.PUBLISH_OK, publish.uploadingLevel);
@@ -257,7 +247,9 @@ public class OnlineTests
 			string id = Published(server, Level.DIFFICULTY.UNTESTED, "Kites")[0];
 			using (Session s = new Session(server, "device-of-bob"))
 			{
-				s.Do("link dyg://" + id + "/Ada");
+				// A returning player (signed in before) launches the game with the link.
+				Assert.True(s.SignedIn());
+				s.Restart("dyg://" + id + "/Ada");
 				Assert.True(s.SignedIn());
 				s.Do("wait 2");
 				Assert.Contains("text: Accept invitation of Ada?", s.Do("screen"));
@@ -431,9 +423,8 @@ public class OnlineTests
 		using (Server server = new Server())
 		{
 			Published(server, Level.DIFFICULTY.EASY, "Kites");
-			using (Session s = new Session(server))
+			using (Session s = new Session(server, null, "dyg://0123456789ab/Ada"))
 			{
-				s.Do("link dyg://0123456789ab/Ada");
 				Assert.True(s.SignedIn());
 				s.Do("wait 2", "click PlayInvite", "wait 1");
 				Assert.True(s.OnScreen<StateMainMenu>(1));

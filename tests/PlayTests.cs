@@ -110,13 +110,7 @@ public class PlayTests
 	/// player accepts it and the level loads.</summary>
 	static void OpenLink(Session s, string id)
 	{
-		if (Process.stateProcess != null)
-		{
-			EngineLoop.Reset();
-			Environment.SetEnvironmentVariable("UNITY_DATA_PATH", s.dataPath);
-			s.player.LoadScene();
-		}
-		s.Do("link dyg://" + id + "/Ada");
+		s.Restart("dyg://" + id + "/Ada");
 		Assert.True(s.OnScreen<StateMainMenu>());
 		Assert.True(s.Until(() => Field<PW_Level>(Process.stateProcess, "levelInvitation") != null));
 		s.Do("click PlayInvite");
@@ -214,16 +208,8 @@ public class PlayTests
 				s.Do("click OnClickShare");
 				Assert.Contains(AndroidDevice.calls, c => c.Contains("dyg://invited/"));
 
-				// The help video is unlocked by a rewarded ad.
-				UnityEngine.Advertisements.Advertisement.testResult = UnityEngine.Advertisements.ShowResult.Finished;
-				try
-				{
-					s.Do("click OnClickHelp", "click OnClick_Unlock", "wait 1", "click OnClickHelp");
-				}
-				finally
-				{
-					UnityEngine.Advertisements.Advertisement.testResult = UnityEngine.Advertisements.ShowResult.Skipped;
-				}
+				// The help video is unlocked by a rewarded ad, watched to its end.
+				s.Do("click OnClickHelp", "click OnClick_Unlock", "wait 16", "click OnClickHelp");
 				Assert.Contains(AndroidDevice.calls, c => c.StartsWith("PlayFullScreenMovie(") && c.Contains("vid42"));
 
 				// A new player cannot choose a character; one who has it unlocked (season 15) picks one and plays with it.
@@ -315,8 +301,8 @@ public class PlayTests
 				victory = Screen<StateVictory>();
 				Assert.True(victory.gameObject_showAdvert.activeSelf);
 				Assert.False(victory.buttonRedo.activeSelf);
-				s.Do("click OnClickShowAdvert", "wait 1");
-				Assert.Contains("Advertisement.Show video -> Skipped", s.log);
+				s.Do("click OnClickShowAdvert", "wait 16");
+				Assert.Contains("Advertisement.Show video -> Finished", s.log);
 			}
 		}
 	}

@@ -5,6 +5,7 @@
 // unpaid purchase.
 using System;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using UnityEngine.Purchasing;
 using Xunit;
 
@@ -176,9 +177,18 @@ public class RulesTests
 		using (Session s = new Session())
 		{
 			Assert.True(s.SignedIn());
-			// The store's video, skipped (the ad stand-in's answer unless a test sets it), gives no diamond.
-			s.Do("wait 2", "click ShowPurchasePage", "click OnClick_Purchase video", "wait 0.5");
+			// The store's video, skipped, gives no diamond; nor do the callbacks of billing and ads, which no button reaches.
+			try
+			{
+				Advertisement.testResult = ShowResult.Skipped;
+				s.Do("wait 2", "click ShowPurchasePage", "click OnClick_Purchase video", "wait 16");
+			}
+			finally
+			{
+				Advertisement.testResult = ShowResult.Finished;
+			}
 			Assert.Contains("Advertisement.Show rewardedVideo -> Skipped", s.log);
+			Assert.Contains("click: no PurchaseConfirmed(full_version)", s.Do("click PurchaseConfirmed full_version", "click AddDiamonds 500", "click PurchaseOK", "click CheckVideoToWin"));
 			s.Do("click OnClick_Purchase diamonds_100", "click OnClick_Purchase full_version");
 			Assert.Contains("InitiatePurchase diamonds_100", s.log);
 			try

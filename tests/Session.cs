@@ -74,8 +74,9 @@ public sealed class Session : IDisposable
 	public readonly Player player = new Player();
 	public readonly List<string> log = new List<string>();
 
-	/// <summary>A new device (its own data folder and android id) against a server of its own, or the one given.</summary>
-	public Session(Server shared = null, string androidId = null)
+	/// <summary>A new device (its own data folder and android id) against a server of its own, or the
+	/// one given; the game launched with the link given, if any.</summary>
+	public Session(Server shared = null, string androidId = null, string link = null)
 	{
 		ownServer = shared == null;
 		server = shared ?? new Server();
@@ -84,6 +85,7 @@ public sealed class Session : IDisposable
 		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dataPath);
 		Environment.SetEnvironmentVariable("UNITY_ANDROID_ID", androidId ?? Guid.NewGuid().ToString("N").Substring(0, 16));
 		Environment.SetEnvironmentVariable("UNITY_HOSTS", "game-backend.example=" + local + ",www.upload-host.example=" + local + ",www.google-analytics.com=" + local);
+		Environment.SetEnvironmentVariable("UNITY_LAUNCH_LINK", link);
 		EngineLoop.logSink = line => { lock (log) log.Add(line); };
 		AndroidDevice.calls.Clear();
 		player.LoadScene();
@@ -132,18 +134,19 @@ public sealed class Session : IDisposable
 		done();
 	}
 
-	/// <summary>
-	/// The scene's cropper handles lie on the corners of the picture's frame (scenes are not in the
-	/// repository; blank handles all sit in the middle, which crops the picture to one pixel).
-	/// </summary>
-	public void HandlesOnCorners()
+	/// <summary>The game started again on this device, its data kept; launched with the link given, if any.</summary>
+	public void Restart(string link = null)
 	{
-		StateBuildCropper cropper = (StateBuildCropper)Process.stateProcess;
-		Rect frame = new Rect(cropper.rawImage_sheet.rectTransform.offsetMin, cropper.rawImage_sheet.rectTransform.sizeDelta);
-		cropper.dots[0].anchoredPosition = new Vector2(frame.xMin, frame.yMax);
-		cropper.dots[2].anchoredPosition = new Vector2(frame.xMax, frame.yMax);
-		cropper.dots[4].anchoredPosition = new Vector2(frame.xMax, frame.yMin);
-		cropper.dots[6].anchoredPosition = new Vector2(frame.xMin, frame.yMin);
+		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dataPath);
+		Environment.SetEnvironmentVariable("UNITY_LAUNCH_LINK", link);
+		player.LoadScene();
+	}
+
+	/// <summary>In the cropper, the handles on the frame's top left and bottom right corners dragged a
+	/// little inwards (again: a little further), then OK.</summary>
+	public void Crop()
+	{
+		Do("touch 28 1344", "touch 48 1314", "release", "touch 1052 576", "touch 1032 606", "release", "click OnClickCrop");
 	}
 
 	public void Dispose()

@@ -1,4 +1,4 @@
-// Stands in for the Unity Ads module (UnityEngine.Advertisements): initialized at start, as the engine's Ads service is, so ready; Show reports Advertisement.testResult (Skipped unless a test sets it) on the next frame.
+// Stands in for the Unity Ads module (UnityEngine.Advertisements): initialized at start, as the engine's Ads service is, so ready; a shown ad plays to its end and reports Advertisement.testResult (Finished unless a test sets Skipped or Failed) after its length in game time.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -29,7 +29,10 @@ namespace UnityEngine.Advertisements
 		/// <summary>
 		/// What Show reports. Only tests set it.
 		/// </summary>
-		public static ShowResult testResult = ShowResult.Skipped;
+		public static ShowResult testResult = ShowResult.Finished;
+
+		/// <summary>An ad's length, in seconds of game time.</summary>
+		public const float length = 15f;
 
 		public static DebugLevel debugLevel { get; set; }
 
@@ -50,7 +53,7 @@ namespace UnityEngine.Advertisements
 		}
 
 		/// <summary>
-		/// The ad "plays" and the callback hears testResult a frame later, through the caller's own object.
+		/// The ad "plays" and the callback hears testResult at its end, through the caller's own object.
 		/// </summary>
 		public static void Show(string placementId = null, ShowOptions options = null) {
 			Debug.Log("Advertisement.Show " + placementId + " -> " + testResult);
@@ -58,7 +61,7 @@ namespace UnityEngine.Advertisements
 				return;
 			Action<ShowResult> callback = options.resultCallback;
 			ShowResult result = testResult;
-			ServiceCallbacks.NextFrame(callback.Target, () => callback(result));
+			ServiceCallbacks.NextFrame(callback.Target, () => callback(result), length);
 		}
 	}
 }

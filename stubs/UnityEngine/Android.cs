@@ -261,22 +261,22 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// Callbacks that the real services deliver later: on the next frame, through a coroutine of the
-	/// behaviour they are for (at once when there is none or it is inactive).
+	/// Callbacks that the real services deliver later: on the next frame or after the seconds given,
+	/// through a coroutine of the behaviour they are for (at once when there is none or it is inactive).
 	/// </summary>
 	internal static class ServiceCallbacks
 	{
-		public static void NextFrame(object host, Action action) {
+		public static void NextFrame(object host, Action action, float seconds = 0f) {
 			MonoBehaviour mb = host as MonoBehaviour;
 			if (mb != null && mb.gameObject.activeInHierarchy) {
-				mb.StartCoroutine(Wait(action));
+				mb.StartCoroutine(Wait(action, seconds));
 				return;
 			}
 			action();
 		}
 
-		static IEnumerator Wait(Action action) {
-			yield return null;
+		static IEnumerator Wait(Action action, float seconds) {
+			yield return seconds > 0f ? new WaitForSeconds(seconds) : null;
 			action();
 		}
 	}

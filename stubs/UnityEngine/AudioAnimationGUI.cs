@@ -1,5 +1,6 @@
-// Part of the stand-in for the Unity engine: holders for animation, sound, GL and the immediate GUI.
+// Part of the stand-in for the Unity engine: holders for animation, sound, GL and the immediate GUI (its labels kept for the player's `screen`).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -161,12 +162,26 @@ namespace UnityEngine
 			return position.Contains(new Vector2(p.x, Screen.height - p.y));
 		}
 
+		static readonly List<string> labels = new List<string>();
+		static int labelsFrame;
+
+		/// <summary>The texts that Label drew in the last frame.</summary>
+		public static List<string> shownLabels
+		{
+			get { return labelsFrame == EngineLoop.frameCount ? labels : new List<string>(); }
+		}
+
 		public static void Label(Rect position, string text)
 		{
+			if (labelsFrame != EngineLoop.frameCount)
+				labels.Clear();
+			labelsFrame = EngineLoop.frameCount;
+			labels.Add(text);
 		}
 
 		public static void Label(Rect position, string text, GUIStyle style)
 		{
+			Label(position, text);
 		}
 
 		public static void DrawTexture(Rect position, Texture image)

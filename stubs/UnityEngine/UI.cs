@@ -7,6 +7,7 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
 
 	public abstract class UnityEventBase
 	{
@@ -31,6 +32,21 @@ namespace UnityEngine.Events
 		public void Invoke() {
 			foreach (UnityAction call in listeners.ToArray())
 				call();
+		}
+	}
+
+	[Serializable]
+	public abstract class UnityEvent<T0>
+	{
+		List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+
+		public void AddListener(UnityAction<T0> call) {
+			listeners.Add(call);
+		}
+
+		public void Invoke(T0 arg0) {
+			foreach (UnityAction<T0> call in listeners.ToArray())
+				call(arg0);
 		}
 	}
 }
@@ -124,8 +140,23 @@ namespace UnityEngine.UI
 
 	public class Slider : Selectable
 	{
+		[Serializable]
+		public class SliderEvent : UnityEvent<float>
+		{
+		}
+
 		[SerializeField]
 		float m_Value;
+
+		SliderEvent m_OnValueChanged = new SliderEvent();
+
+		/// <summary>
+		/// What a drag calls: the listeners the scene wired.
+		/// </summary>
+		public SliderEvent onValueChanged {
+			get { return m_OnValueChanged; }
+			set { m_OnValueChanged = value; }
+		}
 
 		/// <summary>
 		/// Kept as set: the scene's min and max are not here.
