@@ -190,6 +190,7 @@ public class MenuTests
 			string[] hits;
 			lock (s.server.server.hits)
 				hits = s.server.server.hits.ToArray();
+			Assert.Contains(hits, h => h.Contains("t=appview") && h.Contains("cd=StateInit") && h.Contains("&cid="));
 			Assert.Contains(hits, h => h.Contains("t=appview") && h.Contains("cd=StateDetailLevel"));
 			Assert.Contains(hits, h => h.Contains("ec=Invites&ea=Send"));
 			Assert.Contains(hits, h => h.Contains("ec=Pub&ea=VideoAds+completed"));
