@@ -3,7 +3,6 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Advertisements;
 using Xunit;
 
 public class MenuTests
@@ -25,8 +24,7 @@ public class MenuTests
 				Assert.True(s.SignedIn());
 				s.Do("wait 0.5");
 				Assert.True(Game.instance.dialog_UpdateRequired.activeSelf);
-				Assert.True(Game.instance.dialog_GlobalMessage.activeSelf);
-				Assert.Equal("Maintenance\ntonight", Game.instance.text_GlobalMessage.text);
+				Assert.Contains("text: Maintenance tonight", s.Do("screen"));
 				Assert.Equal(42, UnityAdsInterface.videoDelay);
 				Assert.Equal(12, GoogleCloudInterface.cacheTime);
 
@@ -119,16 +117,8 @@ public class MenuTests
 
 			// Too few diamonds opens the store; its video, watched to the end, gives one.
 			s.Do("click OpenUnlockDialog CREATE_SLOT");
-			Advertisement.testResult = ShowResult.Finished;
-			try
-			{
-				for (int i = 0; i < 3; i++)
-					s.Do("click BuyDialog_OK", "click OnClick_Purchase video");
-			}
-			finally
-			{
-				Advertisement.testResult = ShowResult.Skipped;
-			}
+			for (int i = 0; i < 3; i++)
+				s.Do("click BuyDialog_OK", "click OnClick_Purchase video", "wait 16");
 			Assert.Equal(3, GameFlowService.instance.GetDiamonds());
 			s.Do("click BuyDialog_OK");
 			Assert.Equal(3, GameFlowService.instance.GetUnlockedCreateSlot());
@@ -176,21 +166,14 @@ public class MenuTests
 			s.Do("click OnClickShare", "click OnClickHelp");
 			Assert.Contains(AndroidDevice.calls, c => c.StartsWith("share(dyg://l1/"));
 			Assert.Equal("UNLOCK HELP", YoutubeInterface.instance.Text_title.text);
-			Advertisement.testResult = ShowResult.Finished;
-			try
-			{
-				s.Do("click OnClick_Unlock", "wait 1");
-			}
-			finally
-			{
-				Advertisement.testResult = ShowResult.Skipped;
-			}
+			s.Do("click OnClick_Unlock", "wait 16");
 			Assert.Contains("PlayFullScreenMovie(https://youtube.com/watch?v=abc123)", AndroidDevice.calls);
 
 			s.Do("wait 2");
 			string[] hits;
 			lock (s.server.server.hits)
 				hits = s.server.server.hits.ToArray();
+			Assert.Contains(hits, h => h.Contains("t=appview") && h.Contains("cd=StateInit") && h.Contains("&cid="));
 			Assert.Contains(hits, h => h.Contains("t=appview") && h.Contains("cd=StateDetailLevel"));
 			Assert.Contains(hits, h => h.Contains("ec=Invites&ea=Send"));
 			Assert.Contains(hits, h => h.Contains("ec=Pub&ea=VideoAds+completed"));
