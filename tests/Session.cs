@@ -85,10 +85,11 @@ public sealed class Session : IDisposable
 		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dataPath);
 		Environment.SetEnvironmentVariable("UNITY_ANDROID_ID", androidId ?? Guid.NewGuid().ToString("N").Substring(0, 16));
 		Environment.SetEnvironmentVariable("UNITY_HOSTS", "game-backend.example=" + local + ",www.upload-host.example=" + local + ",www.google-analytics.com=" + local);
-		Environment.SetEnvironmentVariable("UNITY_LAUNCH_LINK", link);
 		EngineLoop.logSink = line => { lock (log) log.Add(line); };
 		AndroidDevice.calls.Clear();
 		player.LoadScene();
+		if (link != null)
+			Do("link " + link);
 	}
 
 	/// <summary>Runs typed commands as a person would type them; returns what they printed.</summary>
@@ -138,8 +139,9 @@ public sealed class Session : IDisposable
 	public void Restart(string link = null)
 	{
 		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", dataPath);
-		Environment.SetEnvironmentVariable("UNITY_LAUNCH_LINK", link);
 		player.LoadScene();
+		if (link != null)
+			Do("link " + link);
 	}
 
 	/// <summary>In the cropper, the handles on the frame's top left and bottom right corners dragged a

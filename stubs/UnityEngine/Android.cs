@@ -30,7 +30,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// The link the game was launched with (the player's setting UNITY_LAUNCH_LINK); getUrlScheme hands it over once.
+		/// The link the game was launched with (the player's `link URL`); getUrlScheme hands it over once.
 		/// </summary>
 		public static string launchLink;
 
