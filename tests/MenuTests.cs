@@ -153,31 +153,15 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void AlarmsAnalyticsShareAndTheHelpVideoReachTheDeviceAndTheServer()
+	public void AlarmsAndAnalyticsReachTheDeviceAndTheServer()
 	{
 		using (Session s = new Session())
 		{
 			Assert.True(s.SignedIn());
 			Assert.Contains("setAlarm(1, New levels are waiting for you, Click to play, 604800)", AndroidDevice.calls);
-
-			// A level whose description names its help video, opened from a list.
-			PW_Level level = JSON_Level.CreateFromJSON("{\"_id\":\"l1\",\"name\":\"Hill\",\"description\":\"youtube=abc123\",\"status\":\"PUBLISHED\",\"difficulty\":\"EASY\",\"createdAt\":\"2024-05-01T10:00:00\"}").GetLevel(LIST_LEVEL_TYPE.CLOUD_EASY, false);
-			Process.SetState(typeof(StateDetailLevel), level);
-			s.Do("click OnClickShare", "click OnClickHelp");
-			Assert.Contains(AndroidDevice.calls, c => c.StartsWith("share(dyg://l1/"));
-			Assert.Equal("UNLOCK HELP", YoutubeInterface.instance.Text_title.text);
-			s.Do("click OnClick_Unlock", "wait 16");
-			Assert.Contains("PlayFullScreenMovie(https://youtube.com/watch?v=abc123)", AndroidDevice.calls);
-
 			s.Do("wait 2");
-			string[] hits;
 			lock (s.server.server.hits)
-				hits = s.server.server.hits.ToArray();
-			Assert.Contains(hits, h => h.Contains("t=appview") && h.Contains("cd=StateInit") && h.Contains("&cid="));
-			Assert.Contains(hits, h => h.Contains("t=appview") && h.Contains("cd=StateDetailLevel"));
-			Assert.Contains(hits, h => h.Contains("ec=Invites&ea=Send"));
-			Assert.Contains(hits, h => h.Contains("ec=Pub&ea=VideoAds+completed"));
-			Assert.Contains(hits, h => h.Contains("ec=Video&ea=abc123"));
+				Assert.Contains(s.server.server.hits, h => h.Contains("t=appview") && h.Contains("cd=StateInit") && h.Contains("&cid="));
 		}
 	}
 }

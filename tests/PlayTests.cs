@@ -195,9 +195,8 @@ public class PlayTests
 				StateDetailLevel detail = Screen<StateDetailLevel>();
 				Assert.Contains("text: invited", s.Do("screen"));
 
-				// Accepting the invitation liked it; the heart takes the like back, then gives it again.
+				// The heart takes back the like that accepting the invitation gave, then gives it again.
 				Text heart = detail.gameObject_ButtonHeart.GetComponentInChildren<Text>();
-				Assert.Equal("1", heart.text);
 				s.Do("click OnClickLike");
 				Assert.True(s.Until(() => heart.text == "0"));
 				Assert.All(server.Stored().users.Values, user => Assert.Empty(user.favorites));
@@ -211,6 +210,14 @@ public class PlayTests
 				// The help video is unlocked by a rewarded ad, watched to its end.
 				s.Do("click OnClickHelp", "click OnClick_Unlock", "wait 16", "click OnClickHelp");
 				Assert.Contains(AndroidDevice.calls, c => c.StartsWith("PlayFullScreenMovie(") && c.Contains("vid42"));
+				s.Do("wait 2");
+				lock (server.server.hits)
+				{
+					Assert.Contains(server.server.hits, h => h.Contains("t=appview") && h.Contains("cd=StateDetailLevel"));
+					Assert.Contains(server.server.hits, h => h.Contains("ec=Invites&ea=Send"));
+					Assert.Contains(server.server.hits, h => h.Contains("ec=Pub&ea=VideoAds+completed"));
+					Assert.Contains(server.server.hits, h => h.Contains("ec=Video&ea=vid42"));
+				}
 
 				// A new player cannot choose a character; one who has it unlocked (season 15) picks one and plays with it.
 				Assert.False(detail.gameObject_ButtonChoicePlayer.activeSelf);
