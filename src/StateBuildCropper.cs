@@ -15,6 +15,8 @@ public class StateBuildCropper : StateProcess {
 
 	int rotating = 0;
 	float rotatingTime = -1;
+	// Set once the picture has had a quarter turn, which lives only in texture2D.
+	bool turned;
 
 	RectTransform currentDot = null;	
 	bool moveAll = false;
@@ -66,6 +68,7 @@ public class StateBuildCropper : StateProcess {
 		rawImage_sheet.texture = texture2D;
 		currentDot = null;
 		moveAll = false;
+		turned = false;
 		
 		mainCamera = Game.instance.mainCameraGUI;
 
@@ -466,9 +469,11 @@ public class StateBuildCropper : StateProcess {
 		var diff1 = uvd - uva;
 		var diff2 = uvc - uvb;
 		
-		// Warping runs only when the left or right edge is not vertical or does not span the full
-		// height. Otherwise no file is written, and the filename stays as it was.
-		if(Mathf.Abs (diff1.x) > 0.001f  || 
+		// Warping runs only when the picture was turned, or the left or right edge is not vertical
+		// or does not span the full height. Otherwise no file is written, and the filename stays
+		// as it was.
+		if(turned ||
+		   Mathf.Abs (diff1.x) > 0.001f  || 
 		   Mathf.Abs (diff1.y) < 0.999f ||
 		   Mathf.Abs (diff2.x) > 0.001f  || 
 		   Mathf.Abs (diff2.y) < 0.999f) {
@@ -618,6 +623,7 @@ public class StateBuildCropper : StateProcess {
 			rawImage_sheet.transform.localRotation = Quaternion.identity;
 
 			rotating = 0;
+			turned = true;
 		}
 	}
 

@@ -73,7 +73,8 @@ public class StateVictory : StateProcess
 		{
 			level.myBestScore = score;
 			level.SaveAll();
-			Data.instance.Save(level.type);
+			if (Data.instance.FindListLevels(level.type) != null)
+				Data.instance.Save(level.type);
 		}
 
 		if(level.campaign == "S01E01")

@@ -141,13 +141,15 @@ public class BuildTests
 			Assert.True(loaded.LoadData());
 			Assert.Equal(level.pages[0].pageData.shapes.Select(x => (x.type, x.surfacePt.Count)), loaded.pages[0].pageData.shapes.Select(x => (x.type, x.surfacePt.Count)));
 
-			Environment.SetEnvironmentVariable("UNITY_WEBCAM_IMAGE", picture);
+			// The camera's picture a quarter turn off, turned back in the cropper, the handles (where the
+			// first crop left them) dragged out to the frame's corners.
+			Environment.SetEnvironmentVariable("UNITY_WEBCAM_IMAGE", Pictures.Save(Pictures.Picture(256, (x, y) => Ink(y, 255 - x)), s.dataPath, "turned.png"));
 			try
 			{
 				s.Do("click OnClickClose", "click OnClickAddLevel", "click OnClickOK", "click OnClickPhotoUnity");
 				Assert.IsType<StateBuildTakePicture>(Process.stateProcess);
-				s.Do("click OnClickPhoto");
-				s.Crop();
+				s.Do("click OnClickPhoto", "click Rotate true", "wait 1",
+					"touch 252 1314", "touch 200 1400", "release", "touch 828 606", "touch 1000 300", "release", "click OnClickCrop");
 				Assert.True(s.OnScreen<StateBuildSetup>(30));
 			}
 			finally
@@ -157,6 +159,8 @@ public class BuildTests
 			Assert.Equal(2, Local().GetNumberOfLevels());
 			PW_Level second = Local().FindLevelByName("World Ada #2");
 			Assert.Equal(OneOfEachColour.OrderBy(t => t), Types(second.pages[0]));
+			List<Vector2Serializer> bar = second.pages[0].pageData.shapes.Single(x => x.type == PW_Shape.SHAPE_TYPE.BLACK).surfacePt;
+			Assert.True(bar.Max(p => p.x) - bar.Min(p => p.x) > 3 * (bar.Max(p => p.y) - bar.Min(p => p.y)));
 			lock (s.log)
 				Assert.DoesNotContain(s.log, line => line.StartsWith("Exception"));
 		}

@@ -58,7 +58,9 @@ public class MenuTests
 			// Refresh (after a video size) shows the stored profile again, so the choices come first.
 			s.Do("click OnClickVideoSize 720", "click OnClickAudio", "click OnClickPush", "click OnClick_ClearCache",
 				"input inputField_Login Grace", "input inputField_Mail grace@example.org", "input inputField_Year 1990",
-				"click OnClickPays", "click OnClickOnePays FR", "click OnClickClose", "wait 1");
+				"click OnClickPays", "click OnClickOnePays FR");
+			Assert.Contains("text: France", s.Do("screen"));
+			s.Do("click OnClickClose", "wait 1");
 
 			Assert.True(s.OnScreen<StateMainMenu>(1));
 			GameServer.User user = s.server.Stored().users.Values.Single();

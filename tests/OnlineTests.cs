@@ -269,6 +269,8 @@ public class OnlineTests
 				s.Do("wait 1", "touch 280 90", "wait 3", "release");
 				Assert.True(s.OnScreen<StateVictory>(1));
 				Assert.Equal(1, server.Stored().levels.Single().runs);
+				// The level has no list of its own, so its best time is kept with the level alone.
+				Assert.DoesNotContain(s.log, l => l.Contains("Cannot find listLevels"));
 			}
 		}
 	}

@@ -13,8 +13,8 @@ public class PlayTests
 {
 	// ---------------------------------------------------------------- pictures
 
-	// Touch zones of the play controls (screen pixels, y up).
-	const string Left = "touch 90 90", Right = "touch 280 90";
+	// Touch zones of the play controls and the save button (screen pixels, y up).
+	const string Left = "touch 90 90", Right = "touch 280 90", SaveButton = "touch 938 1806";
 
 	// The pictures: rectangles on white paper (picture pixels, y = 0 the bottom row). The start
 	// point is the page's middle, (100, 100); the page is 195 units for 200 pixels.
@@ -251,12 +251,13 @@ public class PlayTests
 				Assert.Equal(1, level.CountShapeRecon(PW_Shape.SHAPE_TYPE.RED));
 
 				// A few steps right, then a checkpoint there; the camera has followed.
-				s.Do("wait 1", Right, "wait 0.2", "release", "wait 2", "click SaveProfile");
+				s.Do("wait 1", Right, "wait 0.2", "release", "wait 4", SaveButton, "release");
 				Vector3 checkpoint = Character();
 				Assert.InRange(checkpoint.x, 310f, 350f);
 				Assert.InRange(CameraZoom.instance.transform.position.x, checkpoint.x - 1, checkpoint.x + 1);
 
-				// Into the red wall: death, then the character is back at the checkpoint.
+				// Into the red wall (a win is not a button's): death, then the character is back at the checkpoint.
+				Assert.Contains("click: no SetVictory()", s.Do("click SetVictory"));
 				s.Do(Right);
 				Assert.True(s.Until(Dead, 5));
 				s.Do("release");
@@ -382,6 +383,7 @@ public class PlayTests
 				Assert.Contains("text: SEASON 2/2", s.Do("screen"));
 				Assert.Equal(Local.Get("UNLOCK NEXT SEASON"), GameFlowService.instance.unlock_titleSeason.text);
 				Assert.False(GameFlowService.instance.unlock_buttonOKSeason.activeSelf);
+				Assert.Contains("click: OnClick_UnlockNextSeason is not shown", s.Do("click OnClick_UnlockNextSeason"));
 
 				// After the wait (5 s of the clock in the first seasons) it is free.
 				System.Threading.Thread.Sleep(5100);

@@ -11,6 +11,7 @@ public class StartTests
 			Assert.True(s.OnScreen<StateMainMenu>());
 			Assert.True(File.Exists(Path.Combine(s.dataPath, "CAMPAIGN", "CAMPAIGN.llv")));
 			Assert.Contains("screen: StateMainMenu", s.Do("screen"));
+			Assert.DoesNotContain(s.log, l => l.Contains("Failed to initialize Unity Ads"));
 		}
 	}
 

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Resources and TextAsset: files in the folder "Resources" beside the game (AppContext.BaseDirectory/Resources); art that has no file gives null.
+// Stands in for UnityEngine.Resources and TextAsset: files in the folder "Resources" beside the game (AppContext.BaseDirectory/Resources); an image that has no file gives a blank texture, other assets null.
 using System;
 using System.IO;
 using System.Text;
@@ -47,7 +47,8 @@ namespace UnityEngine
 
 		/// <summary>
 		/// The first file named path.&lt;any extension&gt; whose asset is of the type asked for: .png/.jpg/.jpeg
-		/// give a Texture2D, anything else a TextAsset. Null when there is none.
+		/// give a Texture2D, anything else a TextAsset. When there is none, an image asked for is blank
+		/// art (missing art is a blank placeholder), anything else null.
 		/// </summary>
 		public static Object Load(string path, Type systemTypeInstance) {
 			if (systemTypeInstance == null)
@@ -57,7 +58,7 @@ namespace UnityEngine
 			string dir = Path.GetDirectoryName(full);
 			string name = Path.GetFileName(full);
 			if (!Directory.Exists(dir))
-				return null;
+				return Missing(systemTypeInstance, name);
 
 			string[] files = Directory.GetFiles(dir);
 			Array.Sort(files, StringComparer.Ordinal);
@@ -83,7 +84,11 @@ namespace UnityEngine
 				asset.name = Path.GetFileNameWithoutExtension(file);
 				return asset;
 			}
-			return null;
+			return Missing(systemTypeInstance, name);
+		}
+
+		static Object Missing(Type type, string name) {
+			return type == typeof(Texture) || type == typeof(Texture2D) ? BlankScene.MakeBlank(type, name, null) : null;
 		}
 	}
 }
