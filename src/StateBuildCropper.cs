@@ -469,10 +469,10 @@ public class StateBuildCropper : StateProcess {
 		var diff1 = uvd - uva;
 		var diff2 = uvc - uvb;
 		
-		// Warping runs only when the picture was turned, or the left or right edge is not vertical
-		// or does not span the full height. Otherwise no file is written, and the filename stays
-		// as it was.
-		if(turned ||
+		// Warping runs only when the picture was turned, or the left or right edge is not vertical,
+		// not on its side of the frame or does not span the full height. Otherwise no file is
+		// written, and the filename stays as it was.
+		if(turned || uva.x > 0.001f || uvb.x < 0.999f ||
 		   Mathf.Abs (diff1.x) > 0.001f  || 
 		   Mathf.Abs (diff1.y) < 0.999f ||
 		   Mathf.Abs (diff2.x) > 0.001f  || 

@@ -194,10 +194,12 @@ public class BuildTests
 			Assert.Equal(rest, blue.gameObject.transform.position);
 			s.Do("click OnClickBacksreen", "click selectorList[3]", "click OnClickOverlayClose");
 
-			s.Do("click OnClickAddPage");
-			FromGallery(s, picture);
+			// A page cropped on its left side only: the left middle handle dragged in cuts the blue disc away.
+			s.Do("click OnClickAddPage", "click OnClickGalery", "pick " + picture, "wait 1",
+				"touch 28 960", "touch 128 960", "touch 228 960", "touch 328 960", "touch 428 960", "release", "click OnClickCrop");
 			Assert.True(s.OnScreen<StateBuildSetup>(30));
 			Assert.Equal(2, level.GetNumberOfPages());
+			Assert.DoesNotContain(PW_Shape.SHAPE_TYPE.BLUE, Types(level.pages[1]));
 			s.Do("wait 2");
 			Vector3 page = level.pages[1].gameObject.transform.position;
 			s.Do(Touch(page + new Vector3(-80, 80, 0)), Touch(page + new Vector3(-40, 80, 0)), "release");

@@ -1,5 +1,6 @@
 // Jobs 2, 14-17 and 19 through the player: sign-in, settings, credits and progress, unlocks and
 // diamonds, store and ads, and the calls that reach the device and the servers.
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -58,7 +59,10 @@ public class MenuTests
 			// Refresh (after a video size) shows the stored profile again, so the choices come first.
 			s.Do("click OnClickVideoSize 720", "click OnClickAudio", "click OnClickPush", "click OnClick_ClearCache",
 				"input inputField_Login Grace", "input inputField_Mail grace@example.org", "input inputField_Year 1990",
-				"click OnClickPays", "click OnClickOnePays FR");
+				"click OnClickPays");
+			// The country list's cells, "Not set" first: France's cell is pressed.
+			List<string> cells = s.Do("screen").Split('\n').Select(l => l.Trim()).SkipWhile(l => l != "text: Not set").ToList();
+			s.Do("click gameObject_paysScrollRect.Scrolling[" + cells.IndexOf("text: France") + "]");
 			Assert.Contains("text: France", s.Do("screen"));
 			s.Do("click OnClickClose", "wait 1");
 
@@ -116,6 +120,7 @@ public class MenuTests
 			s.Do("wait 2", "click OnClickBuild");
 			Assert.True(GameFlowService.instance.unlockAuto_dialog.activeSelf);
 			Assert.Equal("UNLOCK AT SEASON 2", GameFlowService.instance.unlockAuto_title.text);
+			Assert.Contains("BuyDialog_OK is not shown", s.Do("click BuyDialog_OK"));
 
 			// Too few diamonds opens the store; its video, watched to the end, gives one.
 			s.Do("click OpenUnlockDialog CREATE_SLOT");

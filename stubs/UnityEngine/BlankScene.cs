@@ -26,6 +26,9 @@ namespace UnityEngine
 		{
 			GameObject go = new GameObject(name);
 			go.isBlank = true;
+			// a blank may stand for a UI element: it has its RectTransform from its making, so the
+			// Transform that the code holds stays its transform
+			go.MakeRectTransform();
 			go.transform.SetParent(parent.transform, false);
 			return go;
 		}
