@@ -223,8 +223,7 @@ namespace UnityEngine
 				if (concrete == null || filling.Contains(concrete))
 					return null;
 				GameObject child = CreateBlankChild(owner, name);
-				// a Transform field holds a UI element's RectTransform, which stays when the blank answers with UI components
-				return child.AddComponent(concrete == typeof(Transform) ? typeof(RectTransform) : concrete);
+				return child.AddComponent(concrete);
 			}
 			if (type == typeof(Texture) || type == typeof(Texture2D))
 				return WhiteTexture(name);
