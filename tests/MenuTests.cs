@@ -121,23 +121,41 @@ public class MenuTests
 			Assert.True(GameFlowService.instance.unlockAuto_dialog.activeSelf);
 			Assert.Equal("UNLOCK AT SEASON 2", GameFlowService.instance.unlockAuto_title.text);
 			Assert.Contains("BuyDialog_OK is not shown", s.Do("click BuyDialog_OK"));
+			// Only the store sells the full version: no button opens its unlock.
+			Assert.Contains("click: no OpenUnlockDialog(FULL_VERSION)", s.Do("click OpenUnlockDialog FULL_VERSION"));
 
-			// Too few diamonds opens the store; its video, watched to the end, gives one.
-			s.Do("click OpenUnlockDialog CREATE_SLOT");
+			// Two levels of the player's, from another device; the server's keeper filed the first in the campaign.
+			string now = System.DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+			s.server.Restart(db =>
+			{
+				foreach (string stage in new[] { "S01E01", "" })
+					db.levels.Add(new GameServer.Level { _id = "srv000000" + db.levels.Count, owner = db.users.Keys.Single(), name = "Kites", status = stage == "" ? "PUBLISHED" : "CAMPAIGN", campaign = stage, createdAt = now, updatedAt = now, pages = { new GameServer.Page() } });
+			});
+
+			// Season 1 done (a save past its last episode): the campaign offers the next season, without
+			// waiting, free while the player has fewer diamonds than its price.
+			Assert.True(GameFlowService.instance.Load(new GameFlow { episode = 8 }.ToString()));
+			s.Do("click Onclick_UnlockAuto", "click OnClickPlay");
+			Assert.True(s.Until(() => GameFlowService.instance.unlock_dialogSeason.activeSelf));
+			s.Do("click BuyDialog_OK", "wait 1");
+			Assert.Equal(2, GameFlowService.instance.GetUnlockedSeason());
+			Assert.Contains("removeAlarm(0)", AndroidDevice.calls);
+			Assert.True(GameFlowService.instance.IsUnlocked(FLOW.CREATE));
+			Assert.Same(GameFlowService.instance.icon_createSlot, GameFlowService.instance.image_NotifIcon.sprite);
+			s.Do("click OnClickClose", "wait 1");
+			Assert.False(((StateMainMenu)Process.stateProcess).flowBuildLock.activeSelf);
+
+			// Both create slots taken: too few diamonds opens the store; its video, watched to the end, gives one.
+			s.Do("click OnClickBuild", "input inputField_Login Eve", "click OnClickChangePseudo");
+			Assert.True(s.OnScreen<StateListLevelsLocal>(5));
+			s.Do("click OnClickAddLevel");
 			for (int i = 0; i < 3; i++)
 				s.Do("click BuyDialog_OK", "click OnClick_Purchase video", "wait 16");
 			Assert.Equal(3, GameFlowService.instance.GetDiamonds());
 			s.Do("click BuyDialog_OK");
 			Assert.Equal(3, GameFlowService.instance.GetUnlockedCreateSlot());
 			Assert.Equal(0, GameFlowService.instance.GetDiamonds());
-
-			// The next season, without waiting: free while the player has fewer diamonds than its price.
-			s.Do("click OpenUnlockDialog SEASON", "click BuyDialog_OK", "wait 1");
-			Assert.Equal(2, GameFlowService.instance.GetUnlockedSeason());
-			Assert.Contains("removeAlarm(0)", AndroidDevice.calls);
-			Assert.True(GameFlowService.instance.IsUnlocked(FLOW.CREATE));
-			Assert.Same(GameFlowService.instance.icon_createSlot, GameFlowService.instance.image_NotifIcon.sprite);
-			Assert.False(((StateMainMenu)Process.stateProcess).flowBuildLock.activeSelf);
+			Assert.False(GameFlowService.instance.IsUnlocked(FLOW.FULL_VERSION));
 
 			string wallet = GameFlowService.instance.ToString();
 			Assert.Contains("CREATE:True", wallet);

@@ -18,10 +18,11 @@ public class OnlineTests
 		return Pictures.Save(Pictures.Picture(200, (Pictures.Black, 20, 80, 160, 10), (Pictures.Blue, 20, 160, 20, 20)), folder, "page.png");
 	}
 
-	/// <summary>The catalogue opens at season 3: a new player gets there through the season dialog (free while short of diamonds).</summary>
+	/// <summary>The catalogue opens at season 3: the player's save has reached it (the seasons' unlock is the campaign's and the wallet's tests' own).</summary>
 	static void ReachSeason3(Session s)
 	{
-		s.Do("wait 2", "click OpenUnlockDialog SEASON", "click BuyDialog_OK", "click OpenUnlockDialog SEASON", "click BuyDialog_OK", "wait 1");
+		Assert.True(GameFlowService.instance.Load(new GameFlow { season = 3 }.ToString()));
+		s.Do("wait 2");
 	}
 
 	/// <summary>Hears the replies GoogleCloudInterface sends, as Process hands them to its children.</summary>
@@ -117,6 +118,8 @@ public class OnlineTests
 			Assert.True(s.OnScreen<StatePlayLevel>(1));
 			s.Do("touch 280 90", "wait 3", "release");
 			Assert.True(s.OnScreen<StateBuildPublish>(1));
+			// Only the paid unlock dialog's OK publishes: no button reaches DoPublish.
+			Assert.Contains("click: no DoPublish()", s.Do("click DoPublish"));
 			s.Do("click OnClickPublish", "click OnClickPublishYES");
 			Assert.True(GameFlowService.instance.unlock_dialog.activeSelf);
 			Assert.Equal("4", GameFlowService.instance.unlock_price.text);

@@ -158,15 +158,24 @@ public class RulesTests
 		using (Session s = new Session())
 		{
 			Assert.True(s.SignedIn());
-			// Season 4 with 5 diamonds: the next season costs 20, colours 10.
-			Assert.True(GameFlowService.instance.Load(new GameFlow { season = 4, diamonds = 5 }.ToString()));
-			s.Do("wait 2", "click OpenUnlockDialog SEASON", "click BuyDialog_OK");
+			// Season 4 done with 5 diamonds: the next season costs 20, drawing 21. A level the server's keeper
+			// filed in the campaign lets its list open.
+			string now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+			s.server.Restart(db => db.levels.Add(new GameServer.Level { _id = "srv0000001", owner = "keeper", name = "Kites", status = "CAMPAIGN", campaign = "S01E01", createdAt = now, updatedAt = now, pages = { new GameServer.Page() } }));
+			Assert.True(GameFlowService.instance.Load(new GameFlow { season = 4, episode = 8, diamonds = 5 }.ToString()));
+			s.Do("wait 2", "click OnClickPlay", "click OnClickPlayCampaign");
+			Assert.True(s.Until(() => GameFlowService.instance.unlock_dialogSeason.activeSelf));
+			s.Do("click BuyDialog_OK");
 			Assert.Equal((4, 5), (GameFlowService.instance.GetUnlockedSeason(), GameFlowService.instance.GetDiamonds()));
 			Assert.True(GameFlowService.instance.unlock_dialogSeason.activeSelf);
 			Assert.True(IAPInterface.instance.gameObject_PurchaseDialog.activeSelf);
 
-			s.Do("click OnClickCloseUnlockDialog", "click OpenUnlockDialog COLOR", "click BuyDialog_OK");
-			Assert.False(GameFlowService.instance.IsUnlocked(FLOW.COLOR));
+			s.Do("click OnClickCloseUnlockDialog", "click OnClickClose", "click OnClickBuild", "input inputField_Login Ada", "click OnClickChangePseudo");
+			for (int i = 0; i < 20 && Process.stateProcess is StateBuildSlides; i++)
+				s.Do("click OnClickNext");
+			s.Do("click OnClickDraw", "click BuyDialog_OK");
+			Assert.True(GameFlowService.instance.unlock_dialog.activeSelf);
+			Assert.False(GameFlowService.instance.IsUnlocked(FLOW.DRAW));
 			Assert.Equal(5, GameFlowService.instance.GetDiamonds());
 		}
 	}
