@@ -70,15 +70,6 @@ public class BuildTests
 		return page.pageData.shapes.Select(x => x.type).OrderBy(t => t);
 	}
 
-	/// <summary>A level of the player's on the server, published from another of their devices.</summary>
-	static void PublishedOnServer(Server server, string owner)
-	{
-		string now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
-		GameServer.Level level = new GameServer.Level { _id = "srv0000001", owner = owner, name = "Harbour", difficulty = "EASY", createdAt = now, updatedAt = now };
-		level.pages.Add(new GameServer.Page { x = 104, y = 78 });
-		server.Restart(db => db.levels.Add(level));
-	}
-
 	static int IndexOf(string name)
 	{
 		for (int i = 0; i < Local().GetNumberOfLevels(); i++)
@@ -94,7 +85,7 @@ public class BuildTests
 	{
 		using (Server server = new Server())
 		{
-			PublishedOnServer(server, "device-of-ada");
+			server.AddLevel("srv0000001", "device-of-ada", "Harbour");
 			using (Session s = new Session(server, "device-of-ada"))
 			{
 				ToSources(s);
@@ -290,7 +281,7 @@ public class BuildTests
 	{
 		using (Server server = new Server())
 		{
-			PublishedOnServer(server, "device-of-bo");
+			server.AddLevel("srv0000001", "device-of-bo", "Harbour");
 			using (Session s = new Session(server, "device-of-bo"))
 			{
 				ToSources(s);

@@ -125,12 +125,9 @@ public class MenuTests
 			Assert.Contains("click: no OpenUnlockDialog(FULL_VERSION)", s.Do("click OpenUnlockDialog FULL_VERSION"));
 
 			// Two levels of the player's, from another device; the server's keeper filed the first in the campaign.
-			string now = System.DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
-			s.server.Restart(db =>
-			{
-				foreach (string stage in new[] { "S01E01", "" })
-					db.levels.Add(new GameServer.Level { _id = "srv000000" + db.levels.Count, owner = db.users.Keys.Single(), name = "Kites", status = stage == "" ? "PUBLISHED" : "CAMPAIGN", campaign = stage, createdAt = now, updatedAt = now, pages = { new GameServer.Page() } });
-			});
+			string player = s.server.Stored().users.Keys.Single();
+			s.server.AddLevel("srv0000001", player, "Kites", "S01E01");
+			s.server.AddLevel("srv0000002", player, "Clouds");
 
 			// Season 1 done (a save past its last episode): the campaign offers the next season, without
 			// waiting, free while the player has fewer diamonds than its price.

@@ -160,8 +160,7 @@ public class RulesTests
 			Assert.True(s.SignedIn());
 			// Season 4 done with 5 diamonds: the next season costs 20, drawing 21. A level the server's keeper
 			// filed in the campaign lets its list open.
-			string now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
-			s.server.Restart(db => db.levels.Add(new GameServer.Level { _id = "srv0000001", owner = "keeper", name = "Kites", status = "CAMPAIGN", campaign = "S01E01", createdAt = now, updatedAt = now, pages = { new GameServer.Page() } }));
+			s.server.AddLevel("srv0000001", "keeper", "Kites", "S01E01");
 			Assert.True(GameFlowService.instance.Load(new GameFlow { season = 4, episode = 8, diamonds = 5 }.ToString()));
 			s.Do("wait 2", "click OnClickPlay", "click OnClickPlayCampaign");
 			Assert.True(s.Until(() => GameFlowService.instance.unlock_dialogSeason.activeSelf));

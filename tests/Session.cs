@@ -49,6 +49,16 @@ public sealed class Server : IDisposable
 		return Stored().levels.First(l => l._id == id);
 	}
 
+	/// <summary>A level of the owner's on the server, published from another of their devices, or filed by the
+	/// server's keeper in the campaign at the stage given.</summary>
+	public void AddLevel(string id, string owner, string name, string stage = "")
+	{
+		string now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+		GameServer.Level level = new GameServer.Level { _id = id, owner = owner, name = name, status = stage == "" ? "PUBLISHED" : "CAMPAIGN", campaign = stage, difficulty = "EASY", createdAt = now, updatedAt = now };
+		level.pages.Add(new GameServer.Page { x = 104, y = 78 });
+		Restart(db => db.levels.Add(level));
+	}
+
 	/// <summary>Changes what the server has stored (its settings, a user's role, its levels) and starts it again.</summary>
 	public void Restart(Action<GameServer.Db> change)
 	{
