@@ -24,8 +24,8 @@ public class Data {
 			return false ;
 		}
 		PW_ListLevels listLevels = LoadListLevels(levelType);
-		// LoadListLevels can hand back a new list it did not register, so this branch is kept for
-		// a null result.
+		// LoadListLevels registers every list it hands back, so this branch is kept for a null
+		// result.
 		if(listLevels == null){
 			listLevels = new PW_ListLevels(levelType);
 			allListLevels.Add(listLevels);
@@ -159,8 +159,8 @@ public class Data {
 			loadListLevels = PW_ListLevels.LoadFile(leveltype);
 			// cannot load -> new
 			if(loadListLevels == null){
-				// This fresh list is not added to the cache.
-				return new PW_ListLevels(leveltype);
+				// This fresh list is added to the cache below, so a Save finds it.
+				loadListLevels = new PW_ListLevels(leveltype);
 			}
 		}
 		
