@@ -542,7 +542,7 @@ public class PW_Color
 		// normalised against that doubled value.
 		_L = (2 - _s) * _v;
 		_S = _s * _v;
-		if (_L > 0)
+		if (_L > 0 && _L < 2)
 			_S /= (_L <= 1) ? _L : 2 - _L;
 		else
 			_S = 0;
