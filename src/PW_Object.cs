@@ -48,6 +48,13 @@ public class PW_Object
 	public PW_Object() 
 	{
 	}
+
+	[System.Runtime.Serialization.OnDeserializing]
+	private void OnDeserializing(System.Runtime.Serialization.StreamingContext context)
+	{
+		// The serializer runs no field initializer, so the cache is set unresolved here.
+		_type = PW_Object.TYPE.INVALID;
+	}
 	
 	public static PW_Object.TYPE GetType( string typeStr )
 	{
