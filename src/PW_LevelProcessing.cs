@@ -256,7 +256,11 @@ public class PW_LevelProcessing
 						return false;
 				}
 
-				byte[] bytes = File.ReadAllBytes (filenamePicture);
+				byte[] bytes = null;
+				try {
+						bytes = File.ReadAllBytes (filenamePicture);
+				} catch (Exception) {
+				}
 		        
 				if (bytes == null) {
 						error = "Failed to load " + filenamePicture;
@@ -267,7 +271,11 @@ public class PW_LevelProcessing
 				// The 4x4 size is only initial. LoadImage replaces it with the decoded image's
 				// size, and width and height are read from it afterwards.
 				levelData.textureBackground = new Texture2D (4, 4);
-				levelData.textureBackground.LoadImage (bytes);
+				if (!levelData.textureBackground.LoadImage (bytes)) {
+						error = "Failed to decode " + filenamePicture;
+						Debug.LogError (error);
+						return false;
+				}
 		
 				width = levelData.textureBackground.width;
 				height = levelData.textureBackground.height;
@@ -458,6 +466,7 @@ public class PW_LevelProcessing
 				}
 				mean /= points.Count;
 				
+				col = new PW_Color (col);
 				col.X = mean.x;
 				col.Y = mean.y;
 				col.Z = mean.z;
@@ -509,6 +518,7 @@ public class PW_LevelProcessing
 				}
 				mean /= points.Count;
 					
+				col = new PW_Color (col);
 				col.X = mean.x;
 				col.Y = mean.y;
 				col.Z = mean.z;
@@ -945,7 +955,7 @@ public class PW_LevelProcessing
 				// skips the seed.
 				background [(int)position.x, (int)position.y].shape = shape;
 				shape.AddPoint (new Point2D (position));
-				PW_Color col = background [(int)position.x, (int)position.y].color;
+				PW_Color col = new PW_Color (background [(int)position.x, (int)position.y].color);
 				PW_Color col1 = new PW_Color (col);
 				Color col2 = shape.GetColor ();
 				int values = 1;
