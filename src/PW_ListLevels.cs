@@ -501,8 +501,14 @@ public class PW_ListLevels
 			return false;
 		}
 		BinaryFormatter bformatter = new BinaryFormatter();
-		bformatter.Serialize(stream, this);
-		stream.Close();
+		try
+		{
+			bformatter.Serialize(stream, this);
+		}
+		finally
+		{
+			stream.Close();
+		}
 		return true;
 	}
 
