@@ -744,11 +744,13 @@ public class PW_Level {
             WWW thumbData = new WWW(thumb_url);
             yield return thumbData;
 
-            // The result of LoadImage is not checked, so a failed download still ends up saved as
-            // the thumbnail file.
-            thumb.LoadImage(thumbData.bytes);
+            // Only a downloaded image that decodes is saved as the thumbnail file.
+            if (thumbData.error == null && thumb.LoadImage(thumbData.bytes)) {
 
-            SaveThumb();
+                SaveThumb();
+
+            }
+
             if (rawImage != null) {
 
                 rawImage.texture = thumb;
@@ -834,8 +836,7 @@ public class PW_Level {
 
         var bytes = File.ReadAllBytes(fileName);
 
-        // A file of 256 bytes or less is treated as a broken thumbnail. Note that EraseLocalFile
-        // then removes all of the level's cached files, not only the thumbnail.
+        // A file of 256 bytes or less is treated as a broken thumbnail, and only it is removed.
         if (bytes != null && bytes.Length > 256) {
 
             thumb = new Texture2D(4, 4);
@@ -852,7 +853,7 @@ public class PW_Level {
         } else {
 
             // bad file got clean it
-            EraseLocalFile();
+            File.Delete(GetFileName(FILETYPE.THUMBNAIL));
             return false;
 
         }
