@@ -30,7 +30,7 @@ public class Local {
         if (traductions.ContainsKey(key))
             return traductions[key].Replace("%s", value);
 
-        Debug.Log("Unknown trad '" + value + "'");
+        Debug.Log("Unknown trad '" + key + "'");
         return key.Replace("%s", value);
     } // method
 
