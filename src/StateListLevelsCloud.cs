@@ -131,9 +131,9 @@ public class StateListLevelsCloud : StateProcess
 			return;
 		}
 
-		// Same cap as Refresh uses for lists with a Random cell: with 11 levels, (11 + 1) / 6 = 2.
-		if (page > (cloudListLevels.GetNumberOfLevels () + 1) / NB_LEVEL_BY_PAGE) {
-			page = (cloudListLevels.GetNumberOfLevels () + 1) / NB_LEVEL_BY_PAGE;
+		// Same cap as Refresh uses: with a Random cell and 11 levels, (11 + 1) / 6 = 2.
+		if (page > (cloudListLevels.GetNumberOfLevels () + nbRandom) / NB_LEVEL_BY_PAGE) {
+			page = (cloudListLevels.GetNumberOfLevels () + nbRandom) / NB_LEVEL_BY_PAGE;
 		}
 
 		// The level boxes hold three pages in a row; this loop only touches the middle six, boxes
@@ -172,7 +172,7 @@ public class StateListLevelsCloud : StateProcess
 		// The swipe counts once the strip has moved a tenth of the way to a neighbour page: below
 		// -150 goes forward, above 150 goes back, each only if such a page exists.
 		if (scrolling.anchoredPosition.x < (pageSnap [1] * 9 + pageSnap [2]) / 10 &&
-		    page < (cloudListLevels.GetNumberOfLevels () + 1) / NB_LEVEL_BY_PAGE) {
+		    page < (cloudListLevels.GetNumberOfLevels () + nbRandom) / NB_LEVEL_BY_PAGE) {
 			currentScrollPage = 2;
 		} else if (scrolling.anchoredPosition.x > (pageSnap [1] * 9 + pageSnap [0]) / 10 &&
 		           page > 0) {
@@ -224,8 +224,8 @@ public class StateListLevelsCloud : StateProcess
 		}
 		
 		// The fetch above uses the page number before this cap.
-		if (page > (cloudListLevels.GetNumberOfLevels()+1)/NB_LEVEL_BY_PAGE) {
-			page = (cloudListLevels.GetNumberOfLevels()+1)/NB_LEVEL_BY_PAGE;
+		if (page > (cloudListLevels.GetNumberOfLevels()+nbRandom)/NB_LEVEL_BY_PAGE) {
+			page = (cloudListLevels.GetNumberOfLevels()+nbRandom)/NB_LEVEL_BY_PAGE;
 		}
 
 		Refresh ();

@@ -216,9 +216,15 @@ public class OnlineTests
 				Assert.Null(CellText(list, 7, "mask/title"));
 				Assert.Equal(new[] { "Kites 1", "Kites 2", "Kites 3", "Kites 4", "Kites 5", "Kites 6" }, titles.OrderBy(t => t));
 
+				// Kites 2 now has four pages: opened and left while they download, its own cell shows the bar.
+				server.Restart(db => db.levels.First(l => l._id == ids[1]).pages.AddRange(Enumerable.Repeat(db.levels.First(l => l._id == ids[1]).pages[0], 3)));
 				s.Do("click OnClickSelectBest", "click OnClickBestOfDelay 1", "wait 2");
 				Assert.Equal("♥ EASY 1", list.textPager.text);
 				Assert.Equal(6, Enumerable.Range(6, 6).Count(n => CellText(list, n, "mask/title") != null));
+				int box = Enumerable.Range(6, 6).Single(n => CellText(list, n, "mask/title") == "Kites 2");
+				s.Do("click OnClickLevel " + (box - 6), "click OnClickClose");
+				Assert.True(list.levelBox[box].transform.Find("progress").localScale.x > 0);
+				server.Restart(db => db.levels.First(l => l._id == ids[1]).pages.RemoveRange(1, 3));
 				s.Do("click OnClickClose", "click OnClickTop", "wait 2");
 				list = (StateListLevelsCloud)Process.stateProcess;
 				Assert.Equal("TOP 1", list.textPager.text);
