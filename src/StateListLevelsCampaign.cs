@@ -93,7 +93,7 @@ public class StateListLevelsCampaign : StateProcess
         pas = scrolling.transform.position.x;
 
         // This is the current page we're at.
-        if (scrolling.anchoredPosition.x < (pageSnap[1]*9+pageSnap[2])/10 && season < campaignListLevels.GetNumberOfLevels() / 4 - 1)
+        if (scrolling.anchoredPosition.x < (pageSnap[1]*9+pageSnap[2])/10 && season < campaignListLevels.FindLatestSeason())
             currentScrollPage = 2;
         else if (scrolling.anchoredPosition.x > (pageSnap[1]*9+pageSnap[0])/10 && season > 1)
             currentScrollPage = 0;
