@@ -519,10 +519,10 @@ public class StateListLevelsCampaign : StateProcess
 
                 // Age is the time since the first level was cached, in whole minutes and seconds.
                 // Below cacheTime no download is needed.
-                if (diff.Minutes < GoogleCloudInterface.cacheTime)
-                    GUI.Label(Game.MyRect(10, ypos -= 15, 500, 50), "Cache valid for " + (GoogleCloudInterface.cacheTime - 1 - diff.Minutes) + ":" + (59 - diff.Seconds).ToString("00") + " more => do not download", style);
+                if (diff.TotalMinutes < GoogleCloudInterface.cacheTime)
+                    GUI.Label(Game.MyRect(10, ypos -= 15, 500, 50), "Cache valid for " + (GoogleCloudInterface.cacheTime - 1 - (int)diff.TotalMinutes) + ":" + (59 - diff.Seconds).ToString("00") + " more => do not download", style);
                 else
-                    GUI.Label(Game.MyRect(10, ypos -= 15, 500, 50), "Cache invalid " + (diff.Minutes - GoogleCloudInterface.cacheTime) + ":" + diff.Seconds.ToString("00") + " => DOWNLOAD required", style);
+                    GUI.Label(Game.MyRect(10, ypos -= 15, 500, 50), "Cache invalid " + ((int)diff.TotalMinutes - GoogleCloudInterface.cacheTime) + ":" + diff.Seconds.ToString("00") + " => DOWNLOAD required", style);
 
                 if (GUI.Button(Game.MyRect(10, 445, 150, 30), "RESET CAMPAIGN"))
                 {
