@@ -192,9 +192,9 @@ public class StateMainMenu : StateProcess
 				if(offset > 0)
 				{
 					schemeInviteLevelID = scheme.Substring(0, offset);
-					// The name runs from just after the first '/' to the '?', so the query part
-					// never reaches the invite text.
-					if(offset2 > 0)
+					// The name runs from just after the first '/' to a '?' after it, so a query
+					// after the name never reaches the invite text.
+					if(offset2 > offset)
 						schemeInviteName = scheme.Substring(offset+1, offset2-offset-1);
 					else
 						schemeInviteName = scheme.Substring(offset+1);
