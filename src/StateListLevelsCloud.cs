@@ -248,10 +248,10 @@ public class StateListLevelsCloud : StateProcess
 			break;
 		}
 		cloudListLevels = Data.instance.LoadListLevels (levelsType, false);
+		// The page is reset before the redraw, so the cells and the pager show the first page.
+		page = 0;
 		Refresh ();
 		
-		// The list is redrawn before page is reset, so that redraw still uses the old page.
-		page = 0;
 		Game.instance.StartCoroutine (GoogleCloudInterface.instance.GetListLevelsCloud (levelsType, 0, false));
 	}
 	
@@ -685,9 +685,9 @@ public class StateListLevelsCloud : StateProcess
 		}
 
 		cloudListLevels = Data.instance.LoadListLevels (levelsType, false);
+		page = 0;
 		Refresh ();
 		
-		page = 0;
 		dialog_BestOf.SetActive (false);
 		Game.instance.StartCoroutine (GoogleCloudInterface.instance.GetListLevelsTop (levelsType, bestOfDelay, false));
 	}
