@@ -302,6 +302,13 @@ public class GoogleCloudInterface {
             Debug.LogError(www.error);
             AndroidNativeFunctions.ShowToast(www.error);
             GoogleAnalytics.LogEvent("Error", "CreateAccount", www.error.Substring(0, Mathf.Min(www.error.Length, 128)));
+            // Of the error answers, only the server's refusal of a taken id is read below.
+            if (!www.text.Contains("duplicate key"))
+            {
+                AuthenticateInterface.status = AuthenticateInterface.STATUS.FAILED;
+                AuthenticateInterface.error_code = ERROR_CODE.UNKNOWN;
+                yield break;
+            }
         }
 
         if (debug)
