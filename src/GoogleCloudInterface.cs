@@ -517,6 +517,7 @@ public class GoogleCloudInterface {
             if (www.responseCode == 400)
             {
                 TokenExpired();
+                yield break;
             }
 
             // A rejected level is deleted once unpublished; the others go back to local.

@@ -150,6 +150,11 @@ public class OnlineTests
 			Assert.Contains("text: Cancel publish?", s.Do("click OnClickUnpublishOrDeleteLevel 0", "screen"));
 			// Rejected by the voters, it is deleted from the device.
 			s.Do("click CancelDeleteLevel");
+			// Confirmed with a token the server no longer takes: refused there, it still awaits its votes here.
+			s.server.Restart(db => db.users.Values.Single().token = "expired");
+			s.Do("click OnClickUnpublishOrDeleteLevel 0", "click DeleteLevel", "wait 1");
+			Assert.Equal("PUBLISHED", s.server.Stored(level._id).status);
+			Assert.Equal(PW_Level.STATUS.UNTESTED, PW_ListLevels.LoadFile(LIST_LEVEL_TYPE.LOCAL).FindLevel(level._id).status);
 			s.server.Restart(db => db.levels.Single().status = db.levels.Single().difficulty = "REJECTED");
 			s.Do("click OnClickClose", "click OnClickBuild", "wait 1");
 			Assert.Contains("text: Delete Level?", s.Do("click OnClickUnpublishOrDeleteLevel 0", "screen"));
