@@ -1782,6 +1782,8 @@ public class GoogleCloudInterface {
         }
         catch (Exception e)
         {
+            // The sign-in's password is kept out of the log and the analytics.
+            strInput = System.Text.RegularExpressions.Regex.Replace(strInput, "\"password\":\"[^\"]*\"", "\"password\":\"\"");
             Debug.LogError("excep = " + e);
             Debug.LogError("strInput = " + strInput);
             GoogleAnalytics.LogEvent("Error", "jsonformat", strInput.Substring(0, Mathf.Min(strInput.Length, 128)));
