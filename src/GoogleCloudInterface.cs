@@ -685,7 +685,7 @@ public class GoogleCloudInterface {
             else
                 AndroidNativeFunctions.ShowToast("No internet (" + GetResponseCode(www) + "-42)");
 
-            Process.SendEvent("GetListLevelsFavoritesResult", false, www.error);
+            Process.SendEvent("OnGetListLevelsCloudResult", false, www.error);
             yield break;
         }
 
@@ -1199,7 +1199,7 @@ public class GoogleCloudInterface {
         if (www.error != null)
         {
             Debug.LogError("GetListLevelsLocal " + www.error);
-            Process.SendEvent("GetListLevelsLocalResult", false, www.error);
+            Process.SendEvent("OnGetListLevelsCloudResult", false, www.error);
             yield break;
         }
 

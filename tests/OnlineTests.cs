@@ -220,6 +220,10 @@ public class OnlineTests
 				titles.Add(CellText(list, 6, "mask/title"));
 				Assert.Null(CellText(list, 7, "mask/title"));
 				Assert.Equal(new[] { "Kites 1", "Kites 2", "Kites 3", "Kites 4", "Kites 5", "Kites 6" }, titles.OrderBy(t => t));
+				// Reloaded with a token the server no longer takes: the list hears of the failure.
+				server.Restart(db => db.users["device-of-bob"].token = "expired");
+				s.Do("click OnClickForceReload", "wait 1");
+				Assert.Contains(s.log, l => l.Contains("OnGetParseListLevelsResult Failed"));
 
 				s.Do("click OnClickSelectBest", "click OnClickBestOfDelay 1", "wait 2");
 				Assert.Equal("♥ EASY 1", list.textPager.text);
