@@ -82,7 +82,9 @@ public class YoutubeInterface : MonoBehaviour {
             try {
                 Handheld.PlayFullScreenMovie(RequestVideo(videoUrl, videoSize), Game.instance.PW_Red);
             }
-            finally {     
+            catch (Exception e) {
+                // No stream of the chosen height, or the video's page could not be read.
+                Debug.LogError("Video " + videoUrl + ": " + e.Message);
             }            
         }
     }
@@ -108,7 +110,7 @@ public class YoutubeInterface : MonoBehaviour {
         VideoInfo bestVideo = null;
         foreach (var info in videoInfos) {
             // Takes the first MP4 stream whose height equals quality exactly; bestVideo stays null
-            // when there is no such stream.
+            // when there is no such stream, and Play reports it.
             if (info.VideoType == VideoType.Mp4 && info.Resolution == quality) {
                 bestVideo = info;
                 break;
