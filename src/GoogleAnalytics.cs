@@ -184,9 +184,8 @@ public class GoogleAnalytics : MonoBehaviour
 
         transactionID = "&ti=" + WWW.EscapeURL(transactionID);
         var type = "&t=transaction";
-        // The revenue is formatted with the current culture, so a decimal comma can appear, for
-        // example "&tr=1,99".
-        var totalRevenue = string.Format("&tr=" + revenue);
+        // The revenue is written with a decimal point whatever the device's culture, e.g. "&tr=1.99".
+        var totalRevenue = string.Format("&tr=" + revenue.ToString(CultureInfo.InvariantCulture));
         // The currency and product ID are appended without URL escaping, unlike the other values.
         var currencyCode = "&cu=" + currency;
         var productAction = "&pa=purchase";
