@@ -21,7 +21,7 @@ public class NativeInterface : MonoBehaviour {
 
     /// <summary>
     /// Awake needs the activity already resolved by SetCallbackObject, because the content resolver
-    /// is read from _activityObject directly afterwards.
+    /// is read from _activityObject directly afterwards; in the Windows editor it reads nothing.
     /// </summary>
     public void Awake() {
         _instance = this;
@@ -30,7 +30,9 @@ public class NativeInterface : MonoBehaviour {
         // an object with that name.
         SetCallbackObject("~Scripts");
 
-        // android id
+        // android id (none in the Windows editor, where no activity is resolved)
+        if (!CheckJNIInit())
+            return;
         AndroidJavaObject contentResolver = _activityObject.Call<AndroidJavaObject>("getContentResolver");
         if (contentResolver == null)
             return;
