@@ -45,8 +45,8 @@ public class UnityInterface : MonoBehaviour {
     } // method
 
     public static void SendLog() {
-        // The log text goes into the URL unescaped, so newlines or '&' can cut the body short.
-        Application.OpenURL("mailto:support@studio.example?subject=logcat&body=" + logcat);
+        // The log text is escaped for the URL, spaces as %20 (a mail body takes '+' as it is).
+        Application.OpenURL("mailto:support@studio.example?subject=logcat&body=" + WWW.EscapeURL(logcat).Replace("+", "%20"));
     } // method
 
     void Awake() {
