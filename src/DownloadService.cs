@@ -118,6 +118,7 @@ public class DownloadService : MonoBehaviour
 				currentRequest.success = false;
 			else
 				System.IO.File.WriteAllBytes(filename, www.bytes);
+			www.Dispose();
 		}
 		finally
 		{
