@@ -436,8 +436,10 @@ public class GoogleCloudInterface {
             string currentVersionField = cur[i];
             int minValue = -1;
             int curValue = -1;
-            int.TryParse(minVersionField, out minValue);
-            int.TryParse(currentVersionField, out curValue);
+            if (!int.TryParse(minVersionField, out minValue))
+                minValue = -1;
+            if (!int.TryParse(currentVersionField, out curValue))
+                curValue = -1;
             if ((minValue == -1) || (curValue == -1))
                 return false; // Consider the Store is empty
 
@@ -797,7 +799,7 @@ public class GoogleCloudInterface {
                     for (int i = (loadPointPage * 6) + 1; (i < ((loadPointPage + 1) * 6)) && (i < cloudListLevels.GetNumberOfLevels()); i++)
                     {
                         PW_Level level = cloudListLevels.GetLevel(i);
-                        if (oldestDateCacheLocal < level.cacheLocal)
+                        if (oldestDateCacheLocal > level.cacheLocal)
                             oldestDateCacheLocal = level.cacheLocal;
                     }
 
