@@ -331,7 +331,8 @@ public class PlayTests
 	{
 		using (Server server = new Server())
 		{
-			MakeLevels(server, new[] { new Made { id = "shared", page = Floor } });
+			MakeLevels(server, new[] { new Made { id = "shared", page = Floor }, new Made { id = "lost", page = Floor } });
+			File.Delete(Path.Combine(server.dataPath, "files", "lost", "0.dat"));
 			using (Session s = new Session(server))
 			{
 				OpenLink(s, "shared");
@@ -341,6 +342,12 @@ public class PlayTests
 				Assert.Equal(File.ReadAllBytes(Path.Combine(files, "0.png")), File.ReadAllBytes(level.GetFileName(PW_Level.FILETYPE.PAGE_BACKGROUND, 0)));
 				Assert.True(s.Until(() => GoogleCloudInterface.working == 0));
 				Assert.True(HoldUntil<StateVictory>(s, Right));
+
+				// A level whose page the server no longer has: the download says it failed.
+				s.Restart("dyg://lost/Ada");
+				Assert.True(s.Until(() => Field<PW_Level>(Process.stateProcess, "levelInvitation") != null));
+				s.Do("click PlayInvite");
+				Assert.True(s.Until(() => s.log.Any(l => l.Contains("Download Failed lost"))));
 			}
 		}
 	}
