@@ -302,6 +302,13 @@ public class GoogleCloudInterface {
             Debug.LogError(www.error);
             AndroidNativeFunctions.ShowToast(www.error);
             GoogleAnalytics.LogEvent("Error", "CreateAccount", www.error.Substring(0, Mathf.Min(www.error.Length, 128)));
+            // Of the error answers, only the server's refusal of a taken id is read below.
+            if (!www.text.Contains("duplicate key"))
+            {
+                AuthenticateInterface.status = AuthenticateInterface.STATUS.FAILED;
+                AuthenticateInterface.error_code = ERROR_CODE.UNKNOWN;
+                yield break;
+            }
         }
 
         if (debug)
@@ -429,8 +436,10 @@ public class GoogleCloudInterface {
             string currentVersionField = cur[i];
             int minValue = -1;
             int curValue = -1;
-            int.TryParse(minVersionField, out minValue);
-            int.TryParse(currentVersionField, out curValue);
+            if (!int.TryParse(minVersionField, out minValue))
+                minValue = -1;
+            if (!int.TryParse(currentVersionField, out curValue))
+                curValue = -1;
             if ((minValue == -1) || (curValue == -1))
                 return false; // Consider the Store is empty
 
@@ -510,6 +519,7 @@ public class GoogleCloudInterface {
             if (www.responseCode == 400)
             {
                 TokenExpired();
+                yield break;
             }
 
             // A rejected level is deleted once unpublished; the others go back to local.
@@ -677,7 +687,7 @@ public class GoogleCloudInterface {
             else
                 AndroidNativeFunctions.ShowToast("No internet (" + GetResponseCode(www) + "-42)");
 
-            Process.SendEvent("GetListLevelsFavoritesResult", false, www.error);
+            Process.SendEvent("OnGetListLevelsCloudResult", false, www.error);
             yield break;
         }
 
@@ -789,7 +799,7 @@ public class GoogleCloudInterface {
                     for (int i = (loadPointPage * 6) + 1; (i < ((loadPointPage + 1) * 6)) && (i < cloudListLevels.GetNumberOfLevels()); i++)
                     {
                         PW_Level level = cloudListLevels.GetLevel(i);
-                        if (oldestDateCacheLocal < level.cacheLocal)
+                        if (oldestDateCacheLocal > level.cacheLocal)
                             oldestDateCacheLocal = level.cacheLocal;
                     }
 
@@ -1191,7 +1201,7 @@ public class GoogleCloudInterface {
         if (www.error != null)
         {
             Debug.LogError("GetListLevelsLocal " + www.error);
-            Process.SendEvent("GetListLevelsLocalResult", false, www.error);
+            Process.SendEvent("OnGetListLevelsCloudResult", false, www.error);
             yield break;
         }
 
@@ -1774,6 +1784,8 @@ public class GoogleCloudInterface {
         }
         catch (Exception e)
         {
+            // The sign-in's password is kept out of the log and the analytics.
+            strInput = System.Text.RegularExpressions.Regex.Replace(strInput, "\"password\":\"[^\"]*\"", "\"password\":\"\"");
             Debug.LogError("excep = " + e);
             Debug.LogError("strInput = " + strInput);
             GoogleAnalytics.LogEvent("Error", "jsonformat", strInput.Substring(0, Mathf.Min(strInput.Length, 128)));

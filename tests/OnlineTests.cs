@@ -150,6 +150,11 @@ public class OnlineTests
 			Assert.Contains("text: Cancel publish?", s.Do("click OnClickUnpublishOrDeleteLevel 0", "screen"));
 			// Rejected by the voters, it is deleted from the device.
 			s.Do("click CancelDeleteLevel");
+			// Confirmed with a token the server no longer takes: refused there, it still awaits its votes here.
+			s.server.Restart(db => db.users.Values.Single().token = "expired");
+			s.Do("click OnClickUnpublishOrDeleteLevel 0", "click DeleteLevel", "wait 1");
+			Assert.Equal("PUBLISHED", s.server.Stored(level._id).status);
+			Assert.Equal(PW_Level.STATUS.UNTESTED, PW_ListLevels.LoadFile(LIST_LEVEL_TYPE.LOCAL).FindLevel(level._id).status);
 			s.server.Restart(db => db.levels.Single().status = db.levels.Single().difficulty = "REJECTED");
 			s.Do("click OnClickClose", "click OnClickBuild", "wait 1");
 			Assert.Contains("text: Delete Level?", s.Do("click OnClickUnpublishOrDeleteLevel 0", "screen"));
@@ -215,6 +220,10 @@ public class OnlineTests
 				titles.Add(CellText(list, 6, "mask/title"));
 				Assert.Null(CellText(list, 7, "mask/title"));
 				Assert.Equal(new[] { "Kites 1", "Kites 2", "Kites 3", "Kites 4", "Kites 5", "Kites 6" }, titles.OrderBy(t => t));
+				// Reloaded with a token the server no longer takes: the list hears of the failure.
+				server.Restart(db => db.users["device-of-bob"].token = "expired");
+				s.Do("click OnClickForceReload", "wait 1");
+				Assert.Contains(s.log, l => l.Contains("OnGetParseListLevelsResult Failed"));
 
 				// Kites 2 now has four pages: opened and left while they download, its own cell shows the bar.
 				server.Restart(db => db.levels.First(l => l._id == ids[1]).pages.AddRange(Enumerable.Repeat(db.levels.First(l => l._id == ids[1]).pages[0], 3)));
