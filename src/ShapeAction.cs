@@ -79,6 +79,7 @@ public class ShapeAction : MonoBehaviour
         level.ReleaseShapeRecon(shape);
 
         Destroy(GetComponent<Collider>());
+        Destroy(GetComponent<Collider2D>());
     }
 
     void OnCollisionEnter2D(Collision2D collision)
@@ -230,6 +231,12 @@ public class ShapeAction : MonoBehaviour
                 if (GetComponent<Rigidbody2D>() == null)
                 {
                     AwakePhysic(0.2f);
+                }
+                // The first touch once awake explodes it; awakeAlarm, cleared here, makes it once
+                // (a player's touch comes twice, the second time with the normal reversed).
+                else if (awakeAlarm > 0)
+                {
+                    awakeAlarm = -1;
                     goto case LevelConfig.TOUCH_ACTION.BOUNCE;
                 }
                 break;

@@ -655,7 +655,7 @@ public class StatePlayLevel : StateProcess
 
         currentProfile = null;
 
-		if (level.type == LIST_LEVEL_TYPE.LOCAL)
+		if ((level == null) || (level.type == LIST_LEVEL_TYPE.LOCAL))
 		{
             if (fromProcess != null)
             {

@@ -34,6 +34,12 @@ public class PlayTests
 	/// <summary>The floor ends under a blue block that hangs in the air at the character's height.</summary>
 	static Texture2D BlueAhead() { return Pictures.Picture(200, (Pictures.Black, 20, 70, 130, 10), (Pictures.Blue, 152, 82, 18, 18)); }
 
+	/// <summary>The floor with a blue block standing on it, right of the start point.</summary>
+	static Texture2D BlueOnFloor() { return Pictures.Picture(200, (Pictures.Black, 20, 70, 160, 10), (Pictures.Blue, 125, 80, 15, 15)); }
+
+	/// <summary>BlueAhead with a red bar under the blue block.</summary>
+	static Texture2D BlueOverRed() { return Pictures.Picture(200, (Pictures.Black, 20, 70, 130, 10), (Pictures.Blue, 152, 82, 18, 18), (Pictures.Red, 145, 20, 40, 10)); }
+
 	// ---------------------------------------------------------------- levels on the server
 
 	class Made
@@ -239,9 +245,14 @@ public class PlayTests
 	{
 		using (Server server = new Server())
 		{
-			MakeLevels(server, new[] { new Made { id = "wall", stage = "S01E01", page = RedWall } });
+			MakeLevels(server, new[] { new Made { id = "wall", stage = "S01E01", page = RedWall }, new Made { id = "kick", page = BlueOnFloor, mode = "KILL_BLUE" }, new Made { id = "onred", page = BlueOverRed, mode = "KILL_BLUE" } });
 			using (Session s = new Session(server))
 			{
+				// The debug button opening the play screen with no level: it closes, to my levels (empty: the slides).
+				s.Do("wait 2", "click SetNextState StatePlayLevel");
+				Assert.IsType<StateBuildSlides>(Process.stateProcess);
+				s.Do("click OnClickClose");
+
 				OpenCampaignLevel(s, 0);
 				s.Do("click OnClickPlay");
 				Assert.True(s.OnScreen<StatePlayLevel>());
@@ -267,6 +278,23 @@ public class PlayTests
 				// Out by the left end: a win, and one run counted on the server.
 				Assert.True(HoldUntil<StateVictory>(s, Left));
 				Assert.True(s.Until(() => server.Stored("wall").runs == 1));
+
+				// Where every blue must go, a blue woken by a touch is knocked away by the next one, and falls off the sheet.
+				OpenLink(s, "kick");
+				ShapeAction blue = Field<PW_Level>(Process.stateProcess, "level").GetShapeRecon(PW_Shape.SHAPE_TYPE.BLUE, 0).gameObject.GetComponent<ShapeAction>();
+				s.Do("wait 1", Right);
+				Assert.True(s.Until(() => blue.awakeAlarm > 0, 5));
+				s.Do("release", Left, "wait 0.3", "release", "wait 0.5", Right);
+				Assert.True(s.Until(() => blue != null && blue.GetComponent<Rigidbody2D>().velocity.x > 100, 3));
+				s.Do("release");
+				Assert.True(s.OnScreen<StateVictory>(10));
+
+				// A blue killed by the red it falls on stops colliding at once.
+				OpenLink(s, "onred");
+				s.Do(Right);
+				Assert.True(s.Until(() => UnityEngine.Object.FindObjectsOfType(typeof(ShapeAction)).Cast<ShapeAction>().Any(a => a.killed), 10));
+				s.Do("release");
+				Assert.Null(UnityEngine.Object.FindObjectsOfType(typeof(ShapeAction)).Cast<ShapeAction>().Single(a => a.killed).GetComponent<Collider2D>());
 				Assert.DoesNotContain(s.log, l => l.StartsWith("Exception: "));
 			}
 		}
