@@ -63,6 +63,7 @@ public class PlayerControl2D : PlayerControl
 
 	private void Update ()
 	{
+		updateDone = true;
 		this._rigidbody2D = this.GetComponent<Rigidbody2D> ();
 
 		if (InputInterface.Clic (rightRectInvert)) {

@@ -346,8 +346,8 @@ public class StateBuildSetup : StateProcess
 			startingPoint = (GameObject)Object.Instantiate(PlayerInterface.instance.FindCurrentPlayer().gameObject);
 			break;
 		case LEVEL_MODE.BALL_ESCAPE:
-		// The ball modes leave startingPoint unassigned after the Destroy above.
 		case LEVEL_MODE.BALL_TOUCH_ONE_BLUE:
+			startingPoint = (GameObject)Object.Instantiate(PlayerInterface.instance.FindCurrentPlayer().gameObject);
 			break;
 		default:
 			startingPoint = (GameObject)Object.Instantiate(PlayerInterface.instance.FindCurrentPlayer().gameObject);

@@ -80,7 +80,7 @@ public class StateBuildSlides : StateProcess
 
 	public void OnClickNext()
 	{
-		AudioInterface.instance.PlayAudio (AUDIO_TYPE.AUDIO_05_MENU_BACKWARD);
+		AudioInterface.instance.PlayAudio (AUDIO_TYPE.AUDIO_06_MENU_FORWARD);
 		page++;
 		// Finishing the slides marks the tutorial as seen before the state changes.
 		if (page == Slides.Length) 
@@ -95,7 +95,7 @@ public class StateBuildSlides : StateProcess
 
 	public void OnClickPrevious()
 	{
-		AudioInterface.instance.PlayAudio (AUDIO_TYPE.AUDIO_06_MENU_FORWARD);
+		AudioInterface.instance.PlayAudio (AUDIO_TYPE.AUDIO_05_MENU_BACKWARD);
 		page--;
 		// Going back from the first page closes the pager instead of leaving page at -1.
 		if (page < 0) 

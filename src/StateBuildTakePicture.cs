@@ -70,6 +70,7 @@ public class StateBuildTakePicture : StateProcess
 	{
 		Texture2D tex = GetTexture2D(webcamTexture.GetPixels32(), webcamTexture.width, webcamTexture.height, reverseScreen);
 		byte[] bytes = tex.EncodeToPNG();
+		Destroy(tex);
 
 		// The file name has a random suffix from 0 to 9999, so two captures can overwrite each
 		// other.

@@ -99,8 +99,8 @@ public class StateDraw : StateProcess
 		sliderDialog.SetActive (false);
 		sizeSlider.value = size;
 
-		// A new page is created only when none is given; Close removes it again unless the user
-		// saved it.
+		// A new page is created only when none is given; Close removes it again, saved or not: its
+		// saved drawing stays in the scratch file, which the next new page opens.
 		if (scenario.level == null)
 			scenario.level = new PW_Level (LIST_LEVEL_TYPE.LOCAL);
 		if (scenario.page == null) 
@@ -505,6 +505,7 @@ public class StateDraw : StateProcess
 
 	public override void Exit()
 	{
+		Destroy (texture2D);
 	}
 
 	public void OnClickSave() 
@@ -517,7 +518,7 @@ public class StateDraw : StateProcess
 	{
 		AudioInterface.instance.PlayAudio (AUDIO_TYPE.AUDIO_06_MENU_FORWARD);
 
-		// Leaving a page that was never saved removes it from the level.
+		// Leaving a new page removes it from the level; only a computed drawing becomes a page.
 		if (newPageCreated) 
 		{
 			scenario.level.RemovePage (scenario.page);

@@ -254,15 +254,15 @@ public class StatePlayLevel : StateProcess
 				break;
 
 			    case LEVEL_MODE.BALL_TOUCH_ONE_BLUE:
-                    p = null;
+                    p = PlayerInterface.instance.FindCurrentPlayer().gameObject;
 				break;
 
 			    case LEVEL_MODE.BALL_ESCAPE:
-                    p = null;
+                    p = PlayerInterface.instance.FindCurrentPlayer().gameObject;
 				break;
 
 			    default:
-                    p = null;
+                    p = PlayerInterface.instance.FindCurrentPlayer().gameObject;
 				break;
             }
 		}
@@ -277,7 +277,6 @@ public class StatePlayLevel : StateProcess
 			p = PlayerInterface.instance.FindPlayer(PLAYER_TYPE.SKELETON).gameObject;
         }
 
-        // In ball modes with character choice unlocked, p is null here and Instantiate throws.
         GameObject player = (GameObject)Instantiate(p, position, Quaternion.identity);
 		player.name = "Player";
 
@@ -618,10 +617,12 @@ public class StatePlayLevel : StateProcess
 			{
 				collider.enabled = true;
 			}
+			else
+			{
+				continue;
+			}
 
-			// The collider is read again here without a null check, so a page object with no
-			// Collider throws.
-			Bounds bounds = page.gameObject.GetComponent<Collider>().bounds;
+			Bounds bounds = collider.bounds;
 
 			// Strict bounds: a player exactly on a page edge belongs to no page.
 			if ((bounds.min.x < playerPosition.x) && (bounds.max.x > playerPosition.x))
