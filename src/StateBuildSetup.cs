@@ -742,7 +742,7 @@ public class StateBuildSetup : StateProcess
 			Destroy(startingPoint);
 		if(level != null)
 			foreach(PW_Page page in level.pages)
-				if(page.gameObject != null)
+				if(page.gameObject != null && page.gameObject.GetComponent<Collider>() != null)
 					page.gameObject.GetComponent<Collider>().enabled = false;
 		CameraZoom.instance.SetLevel(null);
 		CameraZoom.instance.lockOut = true;
@@ -967,7 +967,9 @@ public class StateBuildSetup : StateProcess
 			Collider collider = page.gameObject.GetComponent<Collider>();
 			if(collider != null)
 				collider.enabled = true;
-			Bounds bounds = page.gameObject.GetComponent<Collider>().bounds;
+			else
+				continue;
+			Bounds bounds = collider.bounds;
 			if(bounds.min.x < playerPosition.x && bounds.max.x > playerPosition.x)
 			{
 				if(bounds.min.y < playerPosition.y && bounds.max.y > playerPosition.y)
