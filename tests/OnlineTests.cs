@@ -226,7 +226,7 @@ public class OnlineTests
 				Assert.Contains(s.log, l => l.Contains("OnGetParseListLevelsResult Failed"));
 
 				// Kites 2 now has four pages: opened and left while they download, its own cell shows the bar.
-				server.Restart(db => db.levels.First(l => l._id == ids[1]).pages.AddRange(Enumerable.Repeat(db.levels.First(l => l._id == ids[1]).pages[0], 3)));
+				server.Restart(db => { var pages = db.levels.First(l => l._id == ids[1]).pages; pages.AddRange(Enumerable.Repeat(pages[0], 3)); });
 				s.Do("click OnClickSelectBest", "click OnClickBestOfDelay 1", "wait 2");
 				Assert.Equal("♥ EASY 1", list.textPager.text);
 				Assert.Equal(6, Enumerable.Range(6, 6).Count(n => CellText(list, n, "mask/title") != null));
