@@ -32,11 +32,11 @@ public class GameData
 
 	public void Load ()
 	{
-		this.orthographicCamera = (PlayerPrefs.GetInt ("orthographicCamera", (int)1) != 0);
+		this.orthographicCamera = (PlayerPrefs.GetInt ("orthographicCamera", 1) != 0);
 		this.level = PlayerPrefs.GetInt ("level");
 		this.user.Load ();
-		this.followCamera = (PlayerPrefs.GetInt ("followCamera", (int)1) != 0);
-		this.verticalJump = (PlayerPrefs.GetInt ("verticalJump", (int)1) != 0);
+		this.followCamera = (PlayerPrefs.GetInt ("followCamera", 1) != 0);
+		this.verticalJump = (PlayerPrefs.GetInt ("verticalJump", 1) != 0);
 		this.playerType = (PLAYER_TYPE)PlayerPrefs.GetInt ("playerType", 0);
 	}
 
