@@ -22,7 +22,7 @@ public class LevelStat {
 		
 		int duration_minute = (int)score / 60;
 		
-		return ((int)duration_minute).ToString()+":"+((int)duration_second).ToString("00")+"."+( duration_millisecond).ToString("00");
+		return duration_minute.ToString()+":"+duration_second.ToString("00")+"."+duration_millisecond.ToString("00");
 	}
 	
 	public string parse_id;
