@@ -14,15 +14,15 @@ public class LevelStat {
 	}
 	public static string GetScoreString(float score){
 		
-		// Hundredths, not milliseconds. Example: 75.437 gives "1:15.43".
-		int duration_millisecond = (int)(score * 100f) % 100;
+		// Hundredths of a second. Example: 75.437 gives "1:15.43".
+		int duration_hundredth = (int)(score * 100f) % 100;
 		
 		// Truncates toward zero; negative scores give negative parts.
 		int duration_second = (int)score % 60;
 		
 		int duration_minute = (int)score / 60;
 		
-		return duration_minute.ToString()+":"+duration_second.ToString("00")+"."+duration_millisecond.ToString("00");
+		return duration_minute.ToString()+":"+duration_second.ToString("00")+"."+duration_hundredth.ToString("00");
 	}
 	
 	public string parse_id;
