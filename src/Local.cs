@@ -84,7 +84,7 @@ public class Local {
                 string p = string.Empty;
                 Transform tp = t.transform;
                 while (tp != null) {
-                    p = tp.name.ToString() + '/' + p;
+                    p = tp.name + '/' + p;
                     tp = tp.parent;
                 }
             }
