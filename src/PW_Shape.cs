@@ -121,8 +121,8 @@ public class PW_Shape
 	// ***********************************************************************
 	public void AddPoint (Point2D point)
 	{
-		int x = (int)point.x;
-		int y = (int)point.y;
+		int x = point.x;
+		int y = point.y;
 		points.Add (x + y * 65536);
 		nbPoints++;
 
@@ -135,7 +135,7 @@ public class PW_Shape
 	// true when the pixel was added to this fill
 	public bool Contains (Point2D point)
 	{
-		return points.Contains ((int)point.x + (int)point.y * 65536);
+		return points.Contains (point.x + point.y * 65536);
 	}
 
 	// ***********************************************************************
