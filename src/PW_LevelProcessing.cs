@@ -865,8 +865,8 @@ public class PW_LevelProcessing
 				
 				// One shape per call keeps each frame short. parseX is always below Count here
 				// because the phase ends as soon as it reaches Count.
-				PW_Shape shape3 = newShapes [parseX];
-				shape3.ConcaveHullWindowed (this); //concave Hull donc pour  a chaque fois faire rentrer les foms sur le gpu 
+				PW_Shape shape = newShapes [parseX];
+				shape.ConcaveHullWindowed (this); //concave Hull donc pour  a chaque fois faire rentrer les foms sur le gpu 
 				progress = 0.5f + (float)(parseX) / (float)(newShapes.Count) * 0.25f;
 				parseX++; //on prend un à un
 				if (parseX < newShapes.Count) { //tant qu'i lreste des formes à entrer ds le gpu
@@ -887,8 +887,8 @@ public class PW_LevelProcessing
 						return true;
 				}
 		
-				PW_Shape shape2 = newShapes [parseX]; //toutes les shapes 
-				shape2.Smooth ();
+				PW_Shape shape = newShapes [parseX]; //toutes les shapes 
+				shape.Smooth ();
 				progress = 0.75f + (float)(parseX) / (float)(newShapes.Count) * 0.05f;
 				parseX++;
 				if (parseX < newShapes.Count) {
@@ -912,8 +912,8 @@ public class PW_LevelProcessing
 						return true;
 				}			
 		
-				PW_Shape shape1 = newShapes [parseX];
-				shape1.Triangulate ();// on cut le concave object
+				PW_Shape shape = newShapes [parseX];
+				shape.Triangulate ();// on cut le concave object
 				progress = 0.8f + (float)(parseX) / (float)(newShapes.Count) * 0.2f;
 				parseX++;
 				if (parseX < newShapes.Count) {
