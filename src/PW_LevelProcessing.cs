@@ -803,7 +803,7 @@ public class PW_LevelProcessing
 								// shape.
 								if (bg.shape == null) { //s'il n'y a pas de mesh appliqué au fond  sur lesquels on applique les mesh 
 
-										PW_Shape.SHAPE_TYPE type = (PW_Shape.SHAPE_TYPE)(bg.color.GetShapeColor ());//juste une color 
+										PW_Shape.SHAPE_TYPE type = bg.color.GetShapeColor ();//juste une color 
 										// This relies on every coloured SHAPE_TYPE value being
 										// lower than WHITE in the enum order.
 										if (type < PW_Shape.SHAPE_TYPE.WHITE) { //s'il n'est pas blanc 
@@ -1011,7 +1011,7 @@ public class PW_LevelProcessing
 															
 														}
 												}
-												queue.Enqueue (new Vector2 ((float)i, (float)j )); // on met tout ça dans la queue
+												queue.Enqueue (new Vector2 (i, j)); // on met tout ça dans la queue
 										}
 								}
 						}
