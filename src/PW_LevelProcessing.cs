@@ -1026,8 +1026,7 @@ public class PW_LevelProcessing
 		// CREATE MESH
 		private PW_Shape CreateShape (PW_Shape.SHAPE_TYPE color, Vector2 position)//juste création de la shape 
 		{
-				PW_Shape shape = new PW_Shape (position, color, levelData.textureBackground);
-				return shape;
+				return new PW_Shape (position, color, levelData.textureBackground);
 		}
 				
 		private List<PW_Shape> CleanShapes (List<PW_Shape> newShapes)
