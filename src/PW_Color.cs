@@ -766,8 +766,7 @@ public class PW_Color
 	{
 		ComputeCieLab();
 		color.ComputeCieLab();
-		float res = Mathf.Sqrt(((_CieL - color._CieL) * (_CieL - color._CieL)) + ((_Ciea - color._Ciea) * (_Ciea - color._Ciea)) + ((_Cieb - color._Cieb) * (_Cieb - color._Cieb)));
-		return (res);
+		return Mathf.Sqrt(((_CieL - color._CieL) * (_CieL - color._CieL)) + ((_Ciea - color._Ciea) * (_Ciea - color._Ciea)) + ((_Cieb - color._Cieb) * (_Cieb - color._Cieb)));
 	}
 
 	public string ToHex()
