@@ -1170,7 +1170,7 @@ public class PW_Level {
                 // The file is named _id + "_" + page index, the same base that GetFileName uses
                 // for PAGE_DATA, so saved pages line up with what LoadData reads back. The first
                 // failed save stops the loop, and the pages after it are not written.
-                if (!data.pageData.SaveFile(path, _id.ToString() + '_' + page.ToString())) {
+                if (!data.pageData.SaveFile(path, _id + '_' + page.ToString())) {
 
                     return false;
 
@@ -1591,7 +1591,7 @@ public class PW_Level {
 
     public string GetFileName(FILETYPE fileType, int page = 0) {
 
-        var str = path + _id.ToString();
+        var str = path + _id;
         switch (fileType) {
 
             case FILETYPE.THUMBNAIL:
@@ -1616,7 +1616,7 @@ public class PW_Level {
 
         // This mirrors GetFileName file for file, so that a streaming-asset copy can be sent
         // straight to the matching local cache path. The two switches must be kept in step.
-        var str = Application.streamingAssetsPath + "/" + _id.ToString();
+        var str = Application.streamingAssetsPath + "/" + _id;
         switch (fileType) {
 
             case FILETYPE.THUMBNAIL:
