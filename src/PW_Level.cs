@@ -383,7 +383,7 @@ public class PW_Level {
         }
 
         PW_Page newPage = new PW_Page(this);
-        newPage.position = new Vector2Serializer(195 + x, y);
+        newPage.position = new Vector2Serializer(PW_Page.PAGE_SIZE + x, y);
 
         return newPage;
 
