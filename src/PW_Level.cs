@@ -1474,8 +1474,8 @@ public class PW_Level {
                 if (page.gameObject != null) {
 
                     if (page.gameObject.GetComponent<Collider>() != null) {
-                        var go2d = page.gameObject.GetComponent<Collider>();
-                        go2d.enabled = true;
+                        var collider = page.gameObject.GetComponent<Collider>();
+                        collider.enabled = true;
                     }
 
                 }
