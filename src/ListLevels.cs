@@ -18,7 +18,7 @@ public class ListLevels {
 	}
 
 	/// <summary>
-	/// The levels as a LOCAL list, each with its old cache id in cache_id_UNUSED (its own _id when
+	/// The levels as a LOCAL list, each with its old cache id in cache_id (its own _id when
 	/// none was kept).
 	/// </summary>
 	public PW_ListLevels Get ()
@@ -31,7 +31,7 @@ public class ListLevels {
 			// Typed LOCAL first, so AddOrReplace keeps this instance rather than a copy without
 			// the cache id.
 			level.type = LIST_LEVEL_TYPE.LOCAL;
-			level.cache_id_UNUSED = (cache_ids != null && i < cache_ids.Count && !string.IsNullOrEmpty (cache_ids [i])) ? cache_ids [i] : level._id;
+			level.cache_id = (cache_ids != null && i < cache_ids.Count && !string.IsNullOrEmpty (cache_ids [i])) ? cache_ids [i] : level._id;
 			listLevels.AddOrReplace (level);
 		}
 		return listLevels;

@@ -84,7 +84,7 @@ public class PW_Level {
     public string _id = string.Empty;
 
     [System.NonSerialized]
-    public string cache_id_UNUSED = string.Empty; // _id of the level before we save it locally
+    public string cache_id = string.Empty; // _id of the level before we save it locally
 
     public string name;
 

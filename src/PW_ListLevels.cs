@@ -575,7 +575,7 @@ public class PW_ListLevels
 				{
 					string srcPath = path;
 					string dir = Game.instance.path + LIST_LEVEL_TYPE.LOCAL.ToString() + "/";
-					string cache_id		= l.cache_id_UNUSED;
+					string cache_id		= l.cache_id;
 					string id			= l._id;
 
 
