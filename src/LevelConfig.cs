@@ -25,31 +25,31 @@ public class LevelConfig
 		mode = _mode;
 		blocHitAction = new LevelConfig.TOUCH_ACTION[5, 5];
 
-		blocHitAction [3, 3] = TOUCH_ACTION.NONE;
-		blocHitAction [3, 0] = TOUCH_ACTION.NONE;
-		blocHitAction [3, 2] = TOUCH_ACTION.NONE;
-		blocHitAction [3, 1] = TOUCH_ACTION.NONE;
-		blocHitAction [3, 4] = TOUCH_ACTION.NONE;
-		blocHitAction [0, 3] = TOUCH_ACTION.NONE;
-		blocHitAction [0, 0] = TOUCH_ACTION.AWAKE_THEN_FALL;
-		blocHitAction [0, 2] = TOUCH_ACTION.BOUNCE;
-		blocHitAction [0, 1] = TOUCH_ACTION.KILL;
-		blocHitAction [0, 4] = TOUCH_ACTION.AWAKE_THEN_MOVE;
-		blocHitAction [2, 3] = TOUCH_ACTION.NONE;
-		blocHitAction [2, 0] = TOUCH_ACTION.NONE;
-		blocHitAction [2, 2] = TOUCH_ACTION.BOUNCE;
-		blocHitAction [2, 1] = TOUCH_ACTION.KILL;
-		blocHitAction [2, 4] = TOUCH_ACTION.NONE;
-		blocHitAction [1, 3] = TOUCH_ACTION.NONE;
-		blocHitAction [1, 0] = TOUCH_ACTION.NONE;
-		blocHitAction [1, 2] = TOUCH_ACTION.NONE;
-		blocHitAction [1, 1] = TOUCH_ACTION.NONE;
-		blocHitAction [1, 4] = TOUCH_ACTION.NONE;
-		blocHitAction [4, 3] = TOUCH_ACTION.NONE;
-		blocHitAction [4, 0] = TOUCH_ACTION.NONE;
-		blocHitAction [4, 2] = TOUCH_ACTION.BOUNCE;
-		blocHitAction [4, 1] = TOUCH_ACTION.KILL;
-		blocHitAction [4, 4] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLACK, (int)PW_Shape.SHAPE_TYPE.BLACK] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLACK, (int)PW_Shape.SHAPE_TYPE.BLUE] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLACK, (int)PW_Shape.SHAPE_TYPE.GREEN] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLACK, (int)PW_Shape.SHAPE_TYPE.RED] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLACK, (int)PW_Shape.SHAPE_TYPE.MARIO] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLUE, (int)PW_Shape.SHAPE_TYPE.BLACK] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLUE, (int)PW_Shape.SHAPE_TYPE.BLUE] = TOUCH_ACTION.AWAKE_THEN_FALL;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLUE, (int)PW_Shape.SHAPE_TYPE.GREEN] = TOUCH_ACTION.BOUNCE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLUE, (int)PW_Shape.SHAPE_TYPE.RED] = TOUCH_ACTION.KILL;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLUE, (int)PW_Shape.SHAPE_TYPE.MARIO] = TOUCH_ACTION.AWAKE_THEN_MOVE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.GREEN, (int)PW_Shape.SHAPE_TYPE.BLACK] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.GREEN, (int)PW_Shape.SHAPE_TYPE.BLUE] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.GREEN, (int)PW_Shape.SHAPE_TYPE.GREEN] = TOUCH_ACTION.BOUNCE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.GREEN, (int)PW_Shape.SHAPE_TYPE.RED] = TOUCH_ACTION.KILL;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.GREEN, (int)PW_Shape.SHAPE_TYPE.MARIO] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.RED, (int)PW_Shape.SHAPE_TYPE.BLACK] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.RED, (int)PW_Shape.SHAPE_TYPE.BLUE] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.RED, (int)PW_Shape.SHAPE_TYPE.GREEN] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.RED, (int)PW_Shape.SHAPE_TYPE.RED] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.RED, (int)PW_Shape.SHAPE_TYPE.MARIO] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.MARIO, (int)PW_Shape.SHAPE_TYPE.BLACK] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.MARIO, (int)PW_Shape.SHAPE_TYPE.BLUE] = TOUCH_ACTION.NONE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.MARIO, (int)PW_Shape.SHAPE_TYPE.GREEN] = TOUCH_ACTION.BOUNCE;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.MARIO, (int)PW_Shape.SHAPE_TYPE.RED] = TOUCH_ACTION.KILL;
+		blocHitAction [(int)PW_Shape.SHAPE_TYPE.MARIO, (int)PW_Shape.SHAPE_TYPE.MARIO] = TOUCH_ACTION.NONE;
 
 		switch (mode) {
 		case LEVEL_MODE.BALL_TOUCH_ONE_BLUE:
@@ -62,39 +62,39 @@ public class LevelConfig
 			break; 
 		case LEVEL_MODE.MARIO_KILL_ALL_BLUE:
 			{
-				blocHitAction [0, 4] = TOUCH_ACTION.AWAKE_THEN_EXPLODE_ONCE;
-				blocHitAction [0, 0] = TOUCH_ACTION.AWAKE_THEN_EXPLODE_ONCE;
-				blocHitAction [0, 2] = TOUCH_ACTION.BOUNCE;
-				blocHitAction [0, 1] = TOUCH_ACTION.KILL;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLUE, (int)PW_Shape.SHAPE_TYPE.MARIO] = TOUCH_ACTION.AWAKE_THEN_EXPLODE_ONCE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLUE, (int)PW_Shape.SHAPE_TYPE.BLUE] = TOUCH_ACTION.AWAKE_THEN_EXPLODE_ONCE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLUE, (int)PW_Shape.SHAPE_TYPE.GREEN] = TOUCH_ACTION.BOUNCE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLUE, (int)PW_Shape.SHAPE_TYPE.RED] = TOUCH_ACTION.KILL;
 				break;
 			}
 		case LEVEL_MODE.MARIO_LEAVE_SHEET:
 			{
-				blocHitAction [3, 3] = TOUCH_ACTION.NONE;
-				blocHitAction [3, 0] = TOUCH_ACTION.NONE;
-				blocHitAction [3, 2] = TOUCH_ACTION.NONE;
-				blocHitAction [3, 1] = TOUCH_ACTION.NONE;
-				blocHitAction [3, 4] = TOUCH_ACTION.NONE;
-				blocHitAction [0, 3] = TOUCH_ACTION.NONE;
-				blocHitAction [0, 0] = TOUCH_ACTION.AWAKE_THEN_FALL;
-				blocHitAction [0, 2] = TOUCH_ACTION.BOUNCE;
-				blocHitAction [0, 1] = TOUCH_ACTION.KILL;
-				blocHitAction [0, 4] = TOUCH_ACTION.AWAKE_THEN_FALL;
-				blocHitAction [2, 3] = TOUCH_ACTION.NONE;
-				blocHitAction [2, 0] = TOUCH_ACTION.BOUNCE;
-				blocHitAction [2, 2] = TOUCH_ACTION.BOUNCE;
-				blocHitAction [2, 1] = TOUCH_ACTION.KILL;
-				blocHitAction [2, 4] = TOUCH_ACTION.NONE;
-				blocHitAction [1, 3] = TOUCH_ACTION.NONE;
-				blocHitAction [1, 0] = TOUCH_ACTION.NONE;
-				blocHitAction [1, 2] = TOUCH_ACTION.NONE;
-				blocHitAction [1, 1] = TOUCH_ACTION.NONE;
-				blocHitAction [1, 4] = TOUCH_ACTION.NONE;
-				blocHitAction [4, 3] = TOUCH_ACTION.NONE;
-				blocHitAction [4, 0] = TOUCH_ACTION.NONE;
-				blocHitAction [4, 2] = TOUCH_ACTION.BOUNCE;
-				blocHitAction [4, 1] = TOUCH_ACTION.KILL;
-				blocHitAction [4, 4] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLACK, (int)PW_Shape.SHAPE_TYPE.BLACK] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLACK, (int)PW_Shape.SHAPE_TYPE.BLUE] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLACK, (int)PW_Shape.SHAPE_TYPE.GREEN] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLACK, (int)PW_Shape.SHAPE_TYPE.RED] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLACK, (int)PW_Shape.SHAPE_TYPE.MARIO] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLUE, (int)PW_Shape.SHAPE_TYPE.BLACK] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLUE, (int)PW_Shape.SHAPE_TYPE.BLUE] = TOUCH_ACTION.AWAKE_THEN_FALL;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLUE, (int)PW_Shape.SHAPE_TYPE.GREEN] = TOUCH_ACTION.BOUNCE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLUE, (int)PW_Shape.SHAPE_TYPE.RED] = TOUCH_ACTION.KILL;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.BLUE, (int)PW_Shape.SHAPE_TYPE.MARIO] = TOUCH_ACTION.AWAKE_THEN_FALL;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.GREEN, (int)PW_Shape.SHAPE_TYPE.BLACK] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.GREEN, (int)PW_Shape.SHAPE_TYPE.BLUE] = TOUCH_ACTION.BOUNCE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.GREEN, (int)PW_Shape.SHAPE_TYPE.GREEN] = TOUCH_ACTION.BOUNCE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.GREEN, (int)PW_Shape.SHAPE_TYPE.RED] = TOUCH_ACTION.KILL;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.GREEN, (int)PW_Shape.SHAPE_TYPE.MARIO] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.RED, (int)PW_Shape.SHAPE_TYPE.BLACK] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.RED, (int)PW_Shape.SHAPE_TYPE.BLUE] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.RED, (int)PW_Shape.SHAPE_TYPE.GREEN] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.RED, (int)PW_Shape.SHAPE_TYPE.RED] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.RED, (int)PW_Shape.SHAPE_TYPE.MARIO] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.MARIO, (int)PW_Shape.SHAPE_TYPE.BLACK] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.MARIO, (int)PW_Shape.SHAPE_TYPE.BLUE] = TOUCH_ACTION.NONE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.MARIO, (int)PW_Shape.SHAPE_TYPE.GREEN] = TOUCH_ACTION.BOUNCE;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.MARIO, (int)PW_Shape.SHAPE_TYPE.RED] = TOUCH_ACTION.KILL;
+				blocHitAction [(int)PW_Shape.SHAPE_TYPE.MARIO, (int)PW_Shape.SHAPE_TYPE.MARIO] = TOUCH_ACTION.NONE;
 				break;
 			}
 		}
