@@ -32,7 +32,7 @@ public abstract class PlayerControl : MonoBehaviour
 			shapeActionCollide.PW_OnPlayerCollisionEnter (this, point, normal);
 		previousTouch = shapeActionCollide.shape.type;
 
-		LevelConfig.TOUCH_ACTION action = level.config.blocHitAction [4, (int)shapeActionCollide.shape.type];
+		LevelConfig.TOUCH_ACTION action = level.config.blocHitAction [(int)PW_Shape.SHAPE_TYPE.MARIO, (int)shapeActionCollide.shape.type];
 		DoAction (action, point, normal.normalized);
 	}
 

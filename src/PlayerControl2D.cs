@@ -109,7 +109,7 @@ public class PlayerControl2D : PlayerControl
 
 			bool blink = ((bulleRequestTime - Time.time) % 1) > 0.3f;
 			this.bulleExit.SetActive (bulleType == BULLE_TYPE.ESCAPE && blink);
-			this.bulleKillBlue.SetActive (bulleType == 0 && blink);
+			this.bulleKillBlue.SetActive (bulleType == BULLE_TYPE.KILL_BLUE && blink);
 			if (bulleType == BULLE_TYPE.STRING) {
 				this.bulleTextMesh.gameObject.SetActive (blink);
 			} else {
