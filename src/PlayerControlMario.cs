@@ -90,7 +90,7 @@ public class PlayerControlMario : PlayerControl
 	
 	void OnCollisionStay2D(Collision2D collision)
 	{
-		ShapeAction shapeAction =(ShapeAction) collision.collider.gameObject.GetComponent<ShapeAction >();
+		ShapeAction shapeAction = collision.collider.gameObject.GetComponent<ShapeAction >();
 		
 		if(shapeAction  != null)
 		{
@@ -309,12 +309,12 @@ public class PlayerControlMario : PlayerControl
 				AudioInterface.instance.PlayAudio(AUDIO_TYPE.AUDIO_02_JUMP_1);
 
 
-				physic.AddForce(groundNormal*90 *(float) level.zoom * groundForce,ForceMode2D.Impulse);
+				physic.AddForce(groundNormal*90 * level.zoom * groundForce,ForceMode2D.Impulse);
 				_upTime = Time.time;
 			}
 			else 
 			{	
-				physic.AddForce(groundNormal*295 *(float) level.zoom/ (0.5f + 3*(Time.time-_upTime) ) );
+				physic.AddForce(groundNormal*295 * level.zoom/ (0.5f + 3*(Time.time-_upTime) ) );
 			}
 		} 
 
