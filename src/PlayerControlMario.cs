@@ -193,13 +193,13 @@ public class PlayerControlMario : PlayerControl
             }
 
 
-            bool t = ((bulleRequestTime - Time.time) % 1) > 0.3f;
-            bulleExit.SetActive(bulleType == BULLE_TYPE.ESCAPE && t );
-            bulleKillBlue.SetActive(bulleType == BULLE_TYPE.KILL_BLUE && t);
+            bool blink = ((bulleRequestTime - Time.time) % 1) > 0.3f;
+            bulleExit.SetActive(bulleType == BULLE_TYPE.ESCAPE && blink );
+            bulleKillBlue.SetActive(bulleType == BULLE_TYPE.KILL_BLUE && blink);
 
             if (bulleType == BULLE_TYPE.STRING)
             {
-                bulleTextMesh.gameObject.SetActive(t);
+                bulleTextMesh.gameObject.SetActive(blink);
             }
             else
             {

@@ -88,10 +88,10 @@ public class PlayerControlPhysics : PlayerControl
 	{
         if (dead )
         {
-            MeshRenderer meshRend2= GetComponentInChildren<MeshRenderer> ();
-            Material material2 = meshRend2.material;
+            MeshRenderer meshRend= GetComponentInChildren<MeshRenderer> ();
+            Material material = meshRend.material;
 
-            material2.color = (Time.time % 0.3f > 0.15f )? Color.white:Color.red;
+            material.color = (Time.time % 0.3f > 0.15f )? Color.white:Color.red;
             
         }
 		
