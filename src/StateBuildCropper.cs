@@ -166,9 +166,9 @@ public class StateBuildCropper : StateProcess {
 
 					// True for even ids, which are the corners 0, 2, 4 and 6; odd ids are the edge
 					// midpoints.
-					var odd = id%2 == 0;
+					var corner = id%2 == 0;
 
-					if(odd) {
+					if(corner) {
 
 						var sposA = (Vector2)(mousePos - delta);
 						var sposB = (Vector2)(mousePos);
@@ -574,9 +574,9 @@ public class StateBuildCropper : StateProcess {
 
 		// True when the frame is portrait, 576 by 768. The frame then animates to landscape, 1024
 		// by 768, or the reverse.
-		var isSquare =  rawImage_sheet.rectTransform.sizeDelta.x < rawImage_sheet.rectTransform.sizeDelta.y;
+		var portrait =  rawImage_sheet.rectTransform.sizeDelta.x < rawImage_sheet.rectTransform.sizeDelta.y;
 
-		if (isSquare) {
+		if (portrait) {
 			rawImage_sheet.rectTransform.sizeDelta = new Vector2 (Mathf.Lerp(576,768,2 * (Time.time - rotatingTime)),
 			                                                       Mathf.Lerp(768,1024,2 * (Time.time - rotatingTime)));
 		} else {
@@ -609,7 +609,7 @@ public class StateBuildCropper : StateProcess {
 
 			// Swaps the frame to the other orientation, so the next rotation animates from the
 			// correct size.
-			if (!isSquare)
+			if (!portrait)
 				rawImage_sheet.rectTransform.sizeDelta = new Vector2 (576, 768);
 			else
 				rawImage_sheet.rectTransform.sizeDelta = new Vector2 (1024, 768);
