@@ -621,10 +621,10 @@ public class StateBuildSetup : StateProcess
 			Color color = selectedShape.GetColor();
 			// The offset swings between 0 and 3 at 20 rad/s, so the selected shape flashes quickly
 			// between its own colour and white.
-			float _rg = (Mathf.Sin(20.0f * Time.time) + 1.0f) * 1.5f;
-			color.r = Mathf.Clamp01(color.r + _rg);
-			color.g = Mathf.Clamp01(color.g + _rg);
-			color.b = Mathf.Clamp01(color.b + _rg);
+			float offset = (Mathf.Sin(20.0f * Time.time) + 1.0f) * 1.5f;
+			color.r = Mathf.Clamp01(color.r + offset);
+			color.g = Mathf.Clamp01(color.g + offset);
+			color.b = Mathf.Clamp01(color.b + offset);
 
 			selectedShape.gameObject.GetComponent<Renderer>().material.color = new Color(color.r, color.g, color.b, color.a);
 			selectedShape.DoAction();
@@ -677,7 +677,7 @@ public class StateBuildSetup : StateProcess
 
 		// Idle pulse for every shape: an offset from 0 to 3 at 2 rad/s. While a shape is selected,
 		// the offset is fixed at 1, so the other shapes stay whitened.
-		float time = (Mathf.Sin(2 * Time.time) + 1.0f) * 1.5f;
+		float offset = (Mathf.Sin(2 * Time.time) + 1.0f) * 1.5f;
 		if(level != null)
 		{
 			if(Mathf.Abs(zoomDestination - level.zoom) > 0.05f)
@@ -698,10 +698,10 @@ public class StateBuildSetup : StateProcess
                     {
                         Color color = shape.GetColor();
                         if (selectedShape != null)
-                            time = 1.0f;
-                        color.r = Mathf.Clamp01(color.r + time);
-                        color.g = Mathf.Clamp01(color.g + time);
-                        color.b = Mathf.Clamp01(color.b + time);
+                            offset = 1.0f;
+                        color.r = Mathf.Clamp01(color.r + offset);
+                        color.g = Mathf.Clamp01(color.g + offset);
+                        color.b = Mathf.Clamp01(color.b + offset);
 
                         shape.gameObject.GetComponent<Renderer>().material.color = new Color(color.r, color.g, color.b, color.a);
                     }
