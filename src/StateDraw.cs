@@ -238,14 +238,14 @@ public class StateDraw : StateProcess
 
 			if (InputInterface.touchCount () == 2) 
 			{
-				float f = InputInterface.DistanceTwoPoints ();
-				if (f > 0) 
+				float distance = InputInterface.DistanceTwoPoints ();
+				if (distance > 0) 
 				{
 					if (previousDistance > 0) 
 					{
 						// Pinch scaling uses the ratio of finger distances between frames.
 						// Example: 200px to 220px gives 1.1x.
-						sheet.transform.localScale *= f / previousDistance;
+						sheet.transform.localScale *= distance / previousDistance;
 						sheetRect = GetScreenRect (sheet.GetComponent<RectTransform> ());
 					}
 					// Zooming out below 1x also re-centres the sheet, so it cannot be left off
@@ -259,7 +259,7 @@ public class StateDraw : StateProcess
 					if (sheet.transform.localScale.x > 8) 
 						sheet.transform.localScale = Vector3.one * 8;
 
-					previousDistance = f;
+					previousDistance = distance;
 				}
 				else	
 					previousDistance = -1;
