@@ -283,8 +283,7 @@ public class StatePlayLevel : StateProcess
 		playerControlScript = (PlayerControl)player.GetComponent(typeof(PlayerControl));
 		if (playerControlScript != null)
 			playerControlScript.level = level;
-		// Scale is multiplied by the level zoom after initialYScale was read by Init? No: Init
-		// reads the y scale after this call, so it already includes the zoom.
+		// Init reads the y scale after this call, so initialYScale already includes the zoom.
 		player.transform.localScale *= level.zoom;
 
 		return player;
