@@ -383,7 +383,7 @@ public class StatePlayLevel : StateProcess
 
 				Vector3 meanPositionIt = InputInterface.positionMean();
 				meanPositionIt.z = -CameraZoom.instance.transform.position.z;
-				Vector2 meanPositionItOnScreen = (Vector2)cameraObject.ScreenToWorldPoint(meanPositionIt);
+				Vector2 meanPositionItInWorld = (Vector2)cameraObject.ScreenToWorldPoint(meanPositionIt);
 				float distance = InputInterface.DistanceTwoPoints(cameraObject);
 
 				// A new gesture, a change in finger count or a camera projection switch only
@@ -391,7 +391,7 @@ public class StatePlayLevel : StateProcess
 				if ((CameraZoom.instance.state != CameraZoom.STATUS.MOVING) || (previousNbTouch != InputInterface.touchCount()) || (previousOrthographic != cameraObject.orthographic))
 				{
 					previousOrthographic = cameraObject.orthographic;
-					previousMean = meanPositionItOnScreen;
+					previousMean = meanPositionItInWorld;
 					previousNbTouch = InputInterface.touchCount();
 					previousDistance = distance;
 				}
@@ -403,7 +403,7 @@ public class StatePlayLevel : StateProcess
 						distanceVariation = 1.0f * (distance - previousDistance);
 					}
 
-					CameraZoom.instance.ForcedTranslate(new Vector3(previousMean.x - meanPositionItOnScreen.x, previousMean.y - meanPositionItOnScreen.y, distanceVariation));
+					CameraZoom.instance.ForcedTranslate(new Vector3(previousMean.x - meanPositionItInWorld.x, previousMean.y - meanPositionItInWorld.y, distanceVariation));
 					// Pinch spread becomes a zoom change: fingers moving 100 units farther apart
 					// lower the zoom by 1.5.
 					CameraZoom.instance.ForceTranslateZoom(-distanceVariation * 0.015f);
@@ -718,12 +718,11 @@ public class StatePlayLevel : StateProcess
 			OnClickRedo();
 		}
 
-		// minute holds the seconds within the minute and heur the whole minutes, so 125 s shows as
-		// 02:05.
-		int seconds = (int)(Time.time - startedTime);
-		int minute = seconds % 60;
-		int heur = seconds / 60;
-		GUI.Label(Game.MyRect(330, 20, 140, 40), heur.ToString("00") + ":" + minute.ToString("00"), Game.instance.playGUIStyle);
+		// 125 s shows as 02:05.
+		int elapsed = (int)(Time.time - startedTime);
+		int seconds = elapsed % 60;
+		int minutes = elapsed / 60;
+		GUI.Label(Game.MyRect(330, 20, 140, 40), minutes.ToString("00") + ":" + seconds.ToString("00"), Game.instance.playGUIStyle);
 		
 		if ((level != null) && (level.config.mode == LEVEL_MODE.MARIO_KILL_ALL_BLUE))
 		{
