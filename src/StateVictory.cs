@@ -204,8 +204,8 @@ public class StateVictory : StateProcess
 				rectTransform_sourceDiamond.SetActive(true);
 				animateDiamondRequest = Time.time+0.25f;
 				text_remainWinByDay.gameObject.SetActive(true);
-				// Shows the count left after this win, over a fixed daily cap of 5.
-				text_remainWinByDay.text = "("+(GameFlowService.instance.RemainingWinByDay()-1).ToString()+"/"+5+")";
+				// Shows the count left after this win, over the daily cap.
+				text_remainWinByDay.text = "("+(GameFlowService.instance.RemainingWinByDay()-1).ToString()+"/"+GameFlowService.WIN_BY_DAY+")";
 			}
 			else
 			{
