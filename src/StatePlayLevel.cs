@@ -237,7 +237,7 @@ public class StatePlayLevel : StateProcess
 	GameObject PopNewPlayer()
 	{
         // z is -3 so the player sits in front of the pages.
-        Vector3 position = new Vector3(level.startPosition.x + 0f, level.startPosition.y + 0f, -3);
+        Vector3 position = new Vector3(level.startPosition.x, level.startPosition.y, -3);
 
         UnityEngine.Object p = null;
 
