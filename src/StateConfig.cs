@@ -150,7 +150,7 @@ public class StateConfig : StateProcess
                     if (texture != null)
                     {
                         image_PaysFlag.texture = texture;
-                        text_Pays.text = currentPays.name.ToString();
+                        text_Pays.text = currentPays.name;
                     }
                 }
             }
@@ -308,7 +308,7 @@ public class StateConfig : StateProcess
                     if (texture != null)
                     {
                         image_PaysFlag.texture = texture;
-                        text_Pays.text = currentPays.name.ToString();
+                        text_Pays.text = currentPays.name;
                     }
                 }
             }
