@@ -261,7 +261,7 @@ public class StateListLevelsLocal : StateProcess {
                 {
                     go_Status.gameObject.SetActive(true);
                     goText_Status.text = GetLabel(level.status).name;
-                    goImage_Status.color = GetLabel((PW_Level.STATUS)level.status).color;
+                    goImage_Status.color = GetLabel(level.status).color;
                 }
         }
 
