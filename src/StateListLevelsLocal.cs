@@ -140,7 +140,7 @@ public class StateListLevelsLocal : StateProcess {
                 Image im = deleteButton.gameObject.GetComponent<Image>();
                 // Local and rejected levels show the first delete icon; published and in-review
                 // levels show the second, matching the unpublish wording of the confirmation.
-                if (level.status == 0 || (level.status == PW_Level.STATUS.REJECTED ))
+                if (level.status == PW_Level.STATUS.LOCAL || (level.status == PW_Level.STATUS.REJECTED ))
                     im.sprite = spriteDeleteIcon[0];
                 else
                     im.sprite = spriteDeleteIcon[1];
@@ -574,7 +574,7 @@ public class StateListLevelsLocal : StateProcess {
     {
         // Reason names are matched by their enum text, scanning from INAPPROPRIATE_CONTENT up to
         // value 10; a stored reason outside that range returns empty.
-        for (int i = (int)PW_Level.REJECT_REASON.INAPPROPRIATE_CONTENT; i < 11; i++)
+        for (int i = (int)PW_Level.REJECT_REASON.INAPPROPRIATE_CONTENT; i < (int)PW_Level.REJECT_REASON.COUNT; i++)
         {
             if (((PW_Level.REJECT_REASON)i).ToString() == rejectStatus)
             {
