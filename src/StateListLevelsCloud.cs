@@ -276,7 +276,7 @@ public class StateListLevelsCloud : StateProcess
 		int v = (int)sortBy;
 		v++;
 		// Cycles through ten sort values, wrapping back to the first.
-		v %= 10;
+		v %= (int)PW_ListLevels.SORT_BY.COUNT;
 		sortBy = (PW_ListLevels.SORT_BY)v;
 		Refresh ();
 	}
