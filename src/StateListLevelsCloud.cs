@@ -602,15 +602,15 @@ public class StateListLevelsCloud : StateProcess
 	{
 		if(Game.instance != null && Game.IsDebugMode) {
 		
-			GUIStyle gUIStyle = new GUIStyle ();
-			gUIStyle.normal.textColor = Color.black;
+			GUIStyle guiStyle = new GUIStyle ();
+			guiStyle.normal.textColor = Color.black;
 			
 			if (cloudListLevels != null) {
 				int y = 200;
 				y += 15;
-				GUI.Label (Game.MyRect (10, y, 500, 50), "NbLevels = " + cloudListLevels.GetNumberOfLevels (), gUIStyle);
+				GUI.Label (Game.MyRect (10, y, 500, 50), "NbLevels = " + cloudListLevels.GetNumberOfLevels (), guiStyle);
 				y += 15;
-				GUI.Label (Game.MyRect (10, y, 500, 50), "Type = " + levelsType, gUIStyle);
+				GUI.Label (Game.MyRect (10, y, 500, 50), "Type = " + levelsType, guiStyle);
 			}
 		}
 	}
