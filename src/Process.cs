@@ -171,7 +171,7 @@ public class Process : MonoBehaviour
 		}
 		else
 		{
-			return (T)null;
+			return null;
 		}
 	}
 
