@@ -61,8 +61,7 @@ public class StateDebug : StateProcess
 
                     for (int i = 0; i < files.Length; i++)
                     {
-                        string str = files[i];
-                        fileToCompute.Add(str);
+                        fileToCompute.Add(files[i]);
                     }
                 }
 

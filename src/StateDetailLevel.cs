@@ -113,7 +113,7 @@ public class StateDetailLevel : StateProcess
 
 		// Like state comes from the local favorites list, so it is set here before Refresh draws
 		// the heart and before any like request is sent.
-		level.myLike = Game.instance.gameData.user.favorites.Contains(level._id); ;
+		level.myLike = Game.instance.gameData.user.favorites.Contains(level._id);
 		Refresh();
 		RefreshPlayerChoice();
 
@@ -636,10 +636,8 @@ public class StateDetailLevel : StateProcess
 	//------------------------------------
 	private void RefreshPlayerChoice()
 	{
-		PLAYER_TYPE type = currentCenterPlayerType;
-		
 		PlayerControlMario player;
-		player = PlayerInterface.instance.FindPlayer( type );
+		player = PlayerInterface.instance.FindPlayer( currentCenterPlayerType );
 		image_ButtonPlayerCenter.sprite = player.icon ;
 
 		player = PlayerInterface.instance.FindPlayerTypePrevious( currentCenterPlayerType );

@@ -385,8 +385,7 @@ public class StateUnratedLevel : StateProcess
 		{	
 			listTestedLevels.Enqueue(level._id);
 
-			string evtText = difficulty.ToString();
-			GoogleAnalytics.LogEvent("Vote",evtText, System.String.Empty);
+			GoogleAnalytics.LogEvent("Vote",difficulty.ToString(), System.String.Empty);
 
 			Game.instance.StartCoroutine( GoogleCloudInterface.instance.SetVote(level, difficulty));
 			// Loading stays on until SetVoteResult arrives and moves to the next level.
