@@ -245,7 +245,7 @@ public class GoogleAnalytics : MonoBehaviour
         }
         else
         {
-            Debug.LogWarning(www.error.ToString());
+            Debug.LogWarning(www.error);
         }
 
         // Dispose runs on every path after the response, releasing the request whether it
