@@ -79,7 +79,7 @@ public class UnityAdsInterface : MonoBehaviour {
     } // method
 
     public int PreviousPubTime() {
-        return (int)((TimeSpan)(DateTime.Now - previousCall)).TotalSeconds;
+        return (int)(DateTime.Now - previousCall).TotalSeconds;
     } // method
 
     public void ShowInterstitial(string zoneId) {
