@@ -30,7 +30,7 @@ public class DownloadService : MonoBehaviour
 	public static DownloadService instance;
 
 	float max = 0;
-	float parcec = 0;
+	float progressPerFile = 0;
 
 	void Awake()
 	{
@@ -48,7 +48,7 @@ public class DownloadService : MonoBehaviour
 				currentRequest = requests.Dequeue();
 				max = currentRequest.subRequests.Count;
 				// Per-file share of progress: with four files, each is 0.25.
-				parcec = 1/max;
+				progressPerFile = 1/max;
 			}
 		}
 		else
