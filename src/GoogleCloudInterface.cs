@@ -1749,11 +1749,11 @@ public class GoogleCloudInterface {
         www.SetRequestHeader("Authorization", "Bearer " + accessToken);
         www.SetRequestHeader("redirect", "0");
     }
-    private void SetHeaders(WWWForm www)
+    private void SetHeaders(WWWForm form)
     {
-        www.headers["Content-Type"] = "application/json";
-        www.headers["Authorization"] = "Bearer " + accessToken;
-        www.headers["redirect"] = "0"; // http://answers.unity3d.com/questions/680076/downloading-large-files-with-wwwwithform.html
+        form.headers["Content-Type"] = "application/json";
+        form.headers["Authorization"] = "Bearer " + accessToken;
+        form.headers["redirect"] = "0"; // http://answers.unity3d.com/questions/680076/downloading-large-files-with-wwwwithform.html
     }
 
     private Dictionary<string, string> getHeaders
